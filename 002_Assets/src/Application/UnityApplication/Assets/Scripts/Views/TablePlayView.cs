@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+namespace Meldaren.UI
+{
+    public class TablePlayView : WaysToPlayView
+    {
+    }
+}

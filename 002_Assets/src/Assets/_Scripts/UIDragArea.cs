@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Meldaren.UI
+{
+    public class UIDragArea : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Meldaren.UI
+{
+    public class UIDropArea : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,39 @@
+using Meldaren.BonusFramework;
+using Meldaren.Data;
+using Meldaren.Models;
+using UIToolkit.UI;
+using UnityEngine;
+using Meldaren.Bonuses.Jackpot;
+
+public class JackpotInitTestView : UIView
+{
+    public BonusJackpotConfig Config;
+    public BonusJackpotModel BonusModel;
+    public BonusTestPhotonModel BonusTestPhotonModel;
+    public UISegue SegueToBonusGame;
+    
+    override public void ViewAppeared()
+    {
+        base.ViewAppeared();
+
+        this.BonusTestPhotonModel.OnRoomJoined += RoomJoined;
+        BonusModel.OnInitialized += Initialized;
+    }
+
+    override public void ViewWillDissappear()
+    {
+        base.ViewWillDissappear();
+        this.BonusTestPhotonModel.OnRoomJoined -= RoomJoined;
+        BonusModel.OnInitialized -= Initialized;
+    }
+
+    private void RoomJoined()
+    {
+        BonusModel.InitBonus(Config, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+    }
+
+    private void Initialized()
+    {
+        SegueToBonusGame.Perform();
+    }
+}

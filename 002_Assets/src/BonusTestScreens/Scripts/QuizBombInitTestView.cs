@@ -1,0 +1,38 @@
+using Meldaren.BonusFramework;
+using Meldaren.Data;
+using Meldaren.Models;
+using UIToolkit.UI;
+using UnityEngine;
+
+public class QuizBombInitTestView : UIView
+{
+    public QuizBombModel BonusModel;
+    public BonusTestPhotonModel BonusTestPhotonModel;
+    public UISegue SegueToBonusGame;
+    public QuizBombConfig QuizBombConfig;
+    
+    override public void ViewAppeared()
+    {
+        base.ViewAppeared();
+
+        this.BonusTestPhotonModel.OnRoomJoined += RoomJoined;
+        BonusModel.OnInitialized += Initialized;
+    }
+
+    override public void ViewWillDissappear()
+    {
+        base.ViewWillDissappear();
+        this.BonusTestPhotonModel.OnRoomJoined -= RoomJoined;
+        BonusModel.OnInitialized -= Initialized;
+    }
+
+    private void RoomJoined()
+    {
+        BonusModel.InitBonus(QuizBombConfig, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+    }
+
+    private void Initialized()
+    {
+        SegueToBonusGame.Perform();
+    }
+}

@@ -1,0 +1,38 @@
+using Meldaren.BonusFramework;
+using Meldaren.Data;
+using Meldaren.Models;
+using UIToolkit.UI;
+using UnityEngine;
+
+public class SpinWheelInitTestView : UIView
+{
+    public SpinWheelModel BonusModel;
+    public BonusTestPhotonModel BonusTestPhotonModel;
+    public UISegue SegueToBonusGame;
+    public SpinWheelConfig SpinWheelConfig;
+    
+    override public void ViewAppeared()
+    {
+        base.ViewAppeared();
+
+        this.BonusTestPhotonModel.OnRoomJoined += RoomJoined;
+        BonusModel.OnInitialized += Initialized;
+    }
+
+    override public void ViewWillDissappear()
+    {
+        base.ViewWillDissappear();
+        this.BonusTestPhotonModel.OnRoomJoined -= RoomJoined;
+        BonusModel.OnInitialized -= Initialized;
+    }
+
+    private void RoomJoined()
+    {
+        BonusModel.InitBonus(SpinWheelConfig, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+    }
+
+    private void Initialized()
+    {
+        SegueToBonusGame.Perform();
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using System;
+
+public class UITapToSpinButton : MonoBehaviour
+{
+    public Action OnFlash;
+
+    public void OnFlashEvent()
+    {
+        OnFlash?.Invoke();
+    }
+}

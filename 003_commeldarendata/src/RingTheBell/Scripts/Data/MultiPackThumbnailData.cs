@@ -1,0 +1,9 @@
+using UnityEngine;
+namespace Meldaren.Data
+{
+    public class MultiPackThumbnailData : MonoBehaviour
+    {
+        public string Thumbnail;
+        public string CategoryName;
+    }    
+}

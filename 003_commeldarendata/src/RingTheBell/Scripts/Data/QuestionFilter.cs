@@ -1,0 +1,13 @@
+namespace Meldaren.Data
+{
+    public class QuestionFilter
+    {
+        public enum FilterType
+        {
+            NoFilter,
+            Audio,
+            Video,
+            Image
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Meldaren.Data
+{
+    public class QuestionSorting
+    {
+        public enum SortingType
+        {
+            RANDOM,
+            SEQUENTIAL
+        }
+    }
+}

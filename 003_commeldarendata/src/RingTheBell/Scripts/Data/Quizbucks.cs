@@ -1,0 +1,10 @@
+using System;
+namespace Meldaren.Data
+{
+    [Serializable]
+    public class Quizbucks
+    {
+        public string ProductTier;
+        public int Amount;
+    }    
+}

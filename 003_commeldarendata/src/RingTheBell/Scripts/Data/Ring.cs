@@ -1,0 +1,7 @@
+namespace Meldaren.Data
+{
+    public class Ring
+    {
+        public string Color;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Meldaren.Data
+{
+    public class Board
+    {
+        public enum Type
+        {
+            Physical,
+            Virtual,
+            None
+        }
+    }
+}

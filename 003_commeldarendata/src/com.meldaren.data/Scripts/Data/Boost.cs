@@ -1,0 +1,15 @@
+namespace Meldaren.Data
+{
+    public class Boost
+    {
+        public enum Type
+        {
+            Safe,
+            Spin,
+            Skill,
+            Point,
+            PreQuestion,
+            None
+        }
+    }
+}

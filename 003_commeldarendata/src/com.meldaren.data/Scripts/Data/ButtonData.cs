@@ -1,0 +1,8 @@
+namespace Meldaren.Data
+{
+    public class ButtonData
+    {
+        public string TermKey;
+        public string Text;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Meldaren.Data
+{
+    public class CategoriesSort
+    {
+        public enum Type
+        {
+            Latest,
+            Price,
+            Recommended = 4
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Meldaren.Data
+{
+    public class DiceData
+    {
+        public enum DiceState
+        {
+            None,
+            Init,
+            Update,
+            End,
+            Complete,
+            Reset
+        }
+
+        public DiceState State;
+        public int DiceResult;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Meldaren.Data
+{
+    [Serializable]
+    public class FlagData
+    {
+        public string Region;
+        public string AssetPath;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Meldaren.Data
+{
+    public class Game
+    {
+        public enum Type
+        {
+            Unknown,
+            Standard,
+            Points
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Meldaren.Data
+{
+    public class GameSetup
+    {
+        public enum State
+        {
+            GameType,
+            PlayersType,
+            GameTimer,
+            Other
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Meldaren.Data
+{
+    public class ResponseData
+    {
+        [JsonProperty("status")]
+        public string Status;
+    }
+}
