@@ -21,7 +21,7 @@ public static class ExtenssionMethods
     
     #region Texture and Sprites
     
-    public static IEnumerator GetRemoteTexture(string path, Action<Texture2D> onResult)
+    public static IEnumerator GetRemoteTexture(this string path, Action<Texture2D> onResult)
     {
         var url = Constants.STORAGE_HOST_BASE_URL + path;
 
@@ -246,7 +246,7 @@ public static class ExtenssionMethods
     }
     #endregion
 
-    public static string GetFormattedDate(DateTime date)
+    public static string GetFormattedDate(this DateTime date)
     {
         var dateString = "";
         var culture = new System.Globalization.CultureInfo(LocalizationManager.CurrentCulture.ToString());
@@ -276,7 +276,7 @@ public static class ExtenssionMethods
         return dateString;
     }
     
-    public static bool ContainsSuperscriptOrSubscript(string text)
+    public static bool ContainsSuperscriptOrSubscript(this string text)
     {
         foreach (char c in text)
         {

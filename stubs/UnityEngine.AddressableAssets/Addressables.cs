@@ -1,0 +1,119 @@
+// Stand-in for Unity's UnityEngine.AddressableAssets.Addressables: no asset bundles. InstantiateAsync(key) makes a
+// new GameObject named after the key's stem ("UI/NextPlayerIcon.prefab" -> "NextPlayerIcon") carrying the game's
+// component of that class name, if one exists, else a bare object; LoadAssetAsync<T> gives a blank T.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+namespace UnityEngine.AddressableAssets
+{
+    public static class Addressables
+    {
+        private static readonly HashSet<GameObject> instances = new HashSet<GameObject>();
+        private static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null,
+            bool instantiateInWorldSpace = false, bool trackHandle = true)
+        {
+            string stem = Stem(key);
+            return new AsyncOperationHandle<GameObject>(new AddressableOperation<GameObject>(() =>
+            {
+                var instance = new GameObject(stem);
+                if (parent != null)
+                    instance.transform.SetParent(parent, instantiateInWorldSpace);
+                Type type = ComponentType(stem);
+                if (type != null)
+                    instance.AddComponent(type);
+                lock (instances)
+                    instances.Add(instance);
+                return instance;
+            }));
+        }
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
+        {
+            string stem = Stem(key);
+            return new AsyncOperationHandle<TObject>(new AddressableOperation<TObject>(() => Placeholder<TObject>(stem)));
+        }
+
+        // Destroys an object made by InstantiateAsync; false for any other object.
+        public static bool ReleaseInstance(GameObject instance)
+        {
+            lock (instances)
+            {
+                if (instance is null || !instances.Remove(instance))
+                    return false;
+            }
+            Object.Destroy(instance);
+            return true;
+        }
+
+        // Invalidates the handle; an instance it made is destroyed with it.
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            AddressableOperation<TObject> operation = handle.Operation;
+            if (operation == null || operation.released)
+                return;
+            operation.released = true;
+            if (operation.result is GameObject instance)
+                ReleaseInstance(instance);
+        }
+
+        private static string Stem(object key)
+        {
+            string text = key?.ToString() ?? "";
+            return Path.GetFileNameWithoutExtension(text.Replace('\\', '/'));
+        }
+
+        private static TObject Placeholder<TObject>(string stem)
+        {
+            Type type = typeof(TObject);
+            if (type == typeof(GameObject))
+                return (TObject)(object)new GameObject(stem);
+            if (typeof(Component).IsAssignableFrom(type))
+                return (TObject)(object)new GameObject(stem).AddComponent(type);
+            object asset = Activator.CreateInstance(type, true);
+            if (asset is Object unityObject)
+                unityObject.name = stem;
+            return (TObject)asset;
+        }
+
+        // The component class, in any loaded assembly, whose name is the stem; null when there is none.
+        private static Type ComponentType(string stem)
+        {
+            lock (componentTypes)
+            {
+                if (componentTypes.TryGetValue(stem, out Type known))
+                    return known;
+                Type found = null;
+                foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    Type[] types;
+                    try
+                    {
+                        types = assembly.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        types = e.Types;
+                    }
+                    foreach (Type type in types)
+                    {
+                        if (type != null && type.Name == stem && !type.IsAbstract && !type.IsGenericTypeDefinition &&
+                            typeof(Component).IsAssignableFrom(type))
+                        {
+                            found = type;
+                            break;
+                        }
+                    }
+                    if (found != null)
+                        break;
+                }
+                componentTypes[stem] = found;
+                return found;
+            }
+        }
+    }
+}
