@@ -388,7 +388,7 @@ namespace Meldaren.UI
             return RingSliderRangeModel.RingData?.IsAnswersSelected ?? false;
         }
 
-        protected override (bool IsWinner, bool IsTurnTimerRunning) GetRingAnswerResult()
+        protected override (bool, bool) GetRingAnswerResult()
         {
             return (RingSliderRangeModel.RingData?.IsWinner ?? false,RingSliderRangeModel.RingData?.IsTurnTimerRunning ?? false);
         }

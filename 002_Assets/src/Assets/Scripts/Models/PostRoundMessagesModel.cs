@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
 using Meldaren.Data;
-using Meldaren.Data.Game;
+using static Meldaren.Data.Game;
 using Meldaren.Models.Localization;
 using Meldaren.Managers;
 using UnityEngine;

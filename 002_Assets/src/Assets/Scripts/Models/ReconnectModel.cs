@@ -8,7 +8,7 @@ using Meldaren.Data;
 using Meldaren.Models;
 using Meldaren.Controllers;
 using DG.Tweening;
-using States;
+using static Meldaren.States;
 
 namespace Meldaren.Models
 {

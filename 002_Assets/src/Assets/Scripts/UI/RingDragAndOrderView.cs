@@ -436,7 +436,7 @@ namespace Meldaren.UI
             return RingDragAndOrderModel.RingData?.IsAnswersSelected ?? false;
         }
 
-        protected override (bool isWinner, bool isTurnTimerRunning) GetRingAnswerResult()
+        protected override (bool, bool) GetRingAnswerResult()
         {
             return (
                 isWinner: RingDragAndOrderModel.RingData?.IsWinner ?? false,

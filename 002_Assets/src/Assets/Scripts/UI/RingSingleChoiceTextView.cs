@@ -155,7 +155,7 @@ namespace Meldaren.UI
                 Debug.Log($"RemoveOptions :: {removeOptions[i]}");
                     
                var answer = answerButtons.Find(x => x.answer == removeOptions[i]);
-               answer.SetState(global::UIRingAnswerButton.State.Hidden);
+               answer.SetState(UIRingAnswerButton.State.Hidden);
             }
 
             RingQuestionUpdated();
@@ -216,7 +216,7 @@ namespace Meldaren.UI
             
             foreach (var optionButton in answerButtons)
             {
-                if (optionButton.CurrentState == global::UIRingAnswerButton.State.Hidden) continue;
+                if (optionButton.CurrentState == UIRingAnswerButton.State.Hidden) continue;
                 if (RingSingleChoiceTextModel.RingData.SelectedAnswer == optionButton.answer) {
                     optionButton.SetState(UIRingAnswerButton.State.Selected);
                     continue;
@@ -337,8 +337,8 @@ namespace Meldaren.UI
         {
             foreach (var optionButton in answerButtons)
             {
-                if(optionButton.CurrentState == global::UIRingAnswerButton.State.Hidden) continue;
-                optionButton.SetState(global::UIRingAnswerButton.State.NotIntractable);
+                if(optionButton.CurrentState == UIRingAnswerButton.State.Hidden) continue;
+                optionButton.SetState(UIRingAnswerButton.State.NotIntractable);
             }
             
             if (PhotonController.IsHost)
@@ -369,7 +369,7 @@ namespace Meldaren.UI
                 {
                     var answer = answerButtons.Find(x =>
                         x.answer == RingSingleChoiceTextModel.RingData.RemoveFiftyFiftyAssistAnswer[i]);
-                    answer.SetState(global::UIRingAnswerButton.State.Hidden);
+                    answer.SetState(UIRingAnswerButton.State.Hidden);
                 }
             
                 if(GameModel.gameData.CurrentQuestion.Assists[Constants.ASSIST_SKIP])
@@ -448,7 +448,7 @@ namespace Meldaren.UI
             return RingSingleChoiceTextModel.RingData?.IsAnswersSelected ?? false;
         }
         
-        protected override (bool isWinner, bool isRunning) GetRingAnswerResult()
+        protected override (bool, bool) GetRingAnswerResult()
         {
             return (
                 isWinner: RingSingleChoiceTextModel.RingData?.IsWinner ?? false,

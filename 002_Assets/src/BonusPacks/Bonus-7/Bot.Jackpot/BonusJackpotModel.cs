@@ -10,6 +10,7 @@ using Meldaren.Models;
 using Meldaren.Models.Analytics;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.Assertions;
 using VoxelBusters.CoreLibrary;
 
 namespace Meldaren.Bonuses.Jackpot

@@ -507,7 +507,7 @@ namespace Meldaren.UI
             return RingMultipleChoiceTextModel.RingData?.IsAnswersSelected ?? false;
         }
 
-        protected override (bool isWinner, bool isTurnTimerRunning) GetRingAnswerResult()
+        protected override (bool, bool) GetRingAnswerResult()
         {
             return (RingMultipleChoiceTextModel.RingData?.IsWinner ?? false, RingMultipleChoiceTextModel.RingData?.IsTurnTimerRunning ?? false);
         }

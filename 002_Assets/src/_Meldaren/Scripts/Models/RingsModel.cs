@@ -36,7 +36,7 @@ namespace Meldaren.Models
         private const string DRAG_AND_MATCH = "dragAndMatch";
 
         private bool testing;
-        private global::RingSelector ringSelector;
+        private RingSelector ringSelector;
         
         
         private RingConfig RingConfig => JsonConvert
@@ -49,7 +49,7 @@ namespace Meldaren.Models
 
         public void ChooseRings()
         {
-            this.ringSelector = new global::RingSelector();
+            this.ringSelector = new RingSelector();
             ringSelector.SetProbabilities(RingConfig.Probabilities);
             
             if (MultipleChoiceTextRing)

@@ -1,4 +1,4 @@
-using ApiModel;
+using static Meldaren.Models.ApiModel;
 using Meldaren.Data;
 using Meldaren.Models;
 using UnityEngine;

@@ -10,6 +10,7 @@ using Meldaren.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
+using Debug = UnityEngine.Debug;
 
 namespace Meldaren.Models
 {

@@ -6,7 +6,7 @@ using I2.Loc;
 using Meldaren.Controllers;
 using Meldaren.Data;
 using Meldaren.Models;
-using Meldaren.Models.ApiModel;
+using static Meldaren.Models.ApiModel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -5,6 +5,7 @@ using ExitGames.Client.Photon;
 using Newtonsoft.Json;
 using Photon.Pun;
 using Photon.Realtime;
+using Player = Photon.Realtime.Player;
 using UnityEngine;
 using Meldaren.Controllers;
 using Meldaren.Data;

@@ -1,9 +1,10 @@
 using Newtonsoft.Json;
 using Meldaren.Controllers;
 using Meldaren.Data;
-using Meldaren.Data.QuestionData;
+using static Meldaren.Data.QuestionData;
 using Photon.Pun;
 using Photon.Realtime;
+using Player = Photon.Realtime.Player;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,6 +8,7 @@ using Meldaren.Data;
 using Meldaren.Models;
 using Photon.Pun;
 using Photon.Realtime;
+using Player = Meldaren.Data.Player;
 using TMPro;
 using UIToolkit.UI;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Meldaren.Controllers;
 using Meldaren.Data;
 using Meldaren.Models;
-using Meldaren.States;
+using static Meldaren.States;
 using Meldaren.UI;
 using Meldaren.View;
 using System.Collections;

@@ -4,7 +4,7 @@ using DG.Tweening;
 using I2.Loc;
 using UIToolkit.UI;
 using Meldaren.Models;
-using Meldaren.Models.ApiModel;
+using static Meldaren.Models.ApiModel;
 using Meldaren.Controllers;
 using Meldaren.Data;
 using Meldaren.Utilities;

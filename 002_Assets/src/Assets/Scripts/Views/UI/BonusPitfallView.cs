@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
+using Febucci.TextAnimatorForUnity;
 using Febucci.TextAnimatorForUnity.TextMeshPro;
 using I2.Loc;
 using Meldaren.Controllers;

@@ -3,6 +3,7 @@ using Meldaren.Data;
 using Meldaren.Interfaces;
 using Photon.Pun;
 using Photon.Realtime;
+using Player = Photon.Realtime.Player;
 using System;
 using System.Collections;
 using System.Linq;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ApiModel;
+using static Meldaren.Models.ApiModel;
 using Meldaren.Data;
 using Meldaren.Models;
 using Meldaren.UI;

@@ -11,8 +11,6 @@ using I2.Loc;
 using Meldaren.Data;
 using Meldaren.Controllers;
 
-using Constants = global::Constants;
-using UserData = global::UserData;
 
 using UnityEngine;
 

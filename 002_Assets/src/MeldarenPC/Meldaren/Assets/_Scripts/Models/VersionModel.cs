@@ -1,6 +1,5 @@
 using UnityEngine;
 using Utilities;
-using Constants = global::Constants;
 
 using System;
 using Meldaren.Controllers;

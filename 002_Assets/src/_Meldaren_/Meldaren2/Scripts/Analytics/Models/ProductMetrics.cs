@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Events;
 using System;
-using ApiModel;
+using static Meldaren.Models.ApiModel;
 
 namespace Meldaren.Models.Analytics
 {

@@ -1,4 +1,4 @@
-using ApiModel;
+using static Meldaren.Models.ApiModel;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

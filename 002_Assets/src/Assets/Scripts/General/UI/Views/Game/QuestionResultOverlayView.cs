@@ -125,7 +125,7 @@ namespace Meldaren.UI
         {
             AudioController.PlaySound("Button Tap");
             PhotonController.CloseExplanationView(wasCorrectAnswer);
-            AnalyticModel analyticModel = Meldaren.Controllers.AnalyticsController.Instance.AnalyticModel;
+            AnalyticsModel analyticModel = Meldaren.Controllers.AnalyticsController.Instance.AnalyticModel;
             analyticModel.QuestionsMetrics.LogQuestionFeedback(GameModel.GameData.CurrentQuestion, questionFeedback, wasCorrectAnswer, GameModel.GameData.CurrentPlayer);
         }
 

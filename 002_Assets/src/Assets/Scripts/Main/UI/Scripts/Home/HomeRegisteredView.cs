@@ -5,7 +5,7 @@ using DG.Tweening;
 using Meldaren.Controllers;
 using Meldaren.Data;
 using Meldaren.Models;
-using Meldaren.Models.ApiModel;
+using static Meldaren.Models.ApiModel;
 using TMPro;
 using UDVP;
 using UIToolkit.UI;

@@ -484,7 +484,7 @@ namespace Meldaren.UI
             return RingMultipleChoiceImagesModel.RingData?.IsAnswersSelected ?? false;
         }
 
-        protected override (bool isWinner, bool isTurnTimerRunning) GetRingAnswerResult()
+        protected override (bool, bool) GetRingAnswerResult()
         {
             return (RingMultipleChoiceImagesModel.RingData?.IsWinner ?? false, RingMultipleChoiceImagesModel.RingData?.IsTurnTimerRunning ?? false);
         }
