@@ -116,6 +116,7 @@ namespace Meldaren.Models
                         ResponseData,
                         OnError)));
                     break;
+                case CallState.RequestError:
                 case CallState.OtherError:
                     OnError?.Invoke(statusHandler.Status.Message);
                     break;
