@@ -80,7 +80,7 @@ namespace Meldaren.UI
             dismiss.Perform();
         }
 
-        public void ShowTooltip(String title, String tip, Action<String> onLinkTapped)
+        public void ShowTooltip(String title, String tip, Action<String> onLinkTapped = null)
         {
             AudioController.PlaySound("Button Tap");
 
@@ -104,7 +104,7 @@ namespace Meldaren.UI
             AnimateShow();
         }
 
-        public void ShowTooltipWithoutGenius(String title, String tip, Action<String> onLinkTapped)
+        public void ShowTooltipWithoutGenius(String title, String tip, Action<String> onLinkTapped = null)
         {
             AudioController.PlaySound("Button Tap");
 

@@ -49,7 +49,7 @@ namespace Meldaren.UI
                 diceAnim.Kill();
         }
 
-        public void Show(bool animateDice)
+        public void Show(bool animateDice = true)
         {
             Debug.Log("DICE = " + animateDice);
             if (rotAnim != null)

@@ -29,7 +29,7 @@ public class JackpotInitTestView : UIView
 
     private void RoomJoined()
     {
-        BonusModel.InitBonus(Config, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+        BonusModel.InitBonus(Config, isHost: Application.isEditor, playerId: Application.isEditor ? 1000 : 1);
     }
 
     private void Initialized()

@@ -28,7 +28,7 @@ public class PitfallInitTestView : UIView
 
     private void RoomJoined()
     {
-        BonusModel.InitBonus(PitfallConfig, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+        BonusModel.InitBonus(PitfallConfig, isHost: Application.isEditor, playerId: Application.isEditor ? 1000 : 1);
     }
 
     private void Initialized()

@@ -28,7 +28,7 @@ public class QuizBombInitTestView : UIView
 
     private void RoomJoined()
     {
-        BonusModel.InitBonus(QuizBombConfig, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+        BonusModel.InitBonus(QuizBombConfig, isHost: Application.isEditor, playerId: Application.isEditor ? 1000 : 1);
     }
 
     private void Initialized()

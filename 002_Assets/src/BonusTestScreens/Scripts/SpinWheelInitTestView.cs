@@ -28,7 +28,7 @@ public class SpinWheelInitTestView : UIView
 
     private void RoomJoined()
     {
-        BonusModel.InitBonus(SpinWheelConfig, isTest: Application.isEditor, targetScore: Application.isEditor ? 1000 : 1);
+        BonusModel.InitBonus(SpinWheelConfig, isHost: Application.isEditor, playerId: Application.isEditor ? 1000 : 1);
     }
 
     private void Initialized()

@@ -78,7 +78,7 @@ namespace Meldaren.UI
         
         void OnValidateJoinInput(bool isValid)
         {
-            buttonJoin.SetState(isValid ? UIHomeButton.State.Highlighted : UIHomeButton.State.Normal);
+            buttonJoin.SetState(isValid ? UIHomeButton.State.Selected : UIHomeButton.State.Normal);
             ((UIButton)buttonJoin).SetState(isValid ? UIButton.State.Normal : UIButton.State.Disable);
         }
         

@@ -108,7 +108,7 @@ namespace Meldaren.UI
             Hide();
         }
         
-        public void ShowAlert(AlertData alertData, bool localiseMessage, AlertButtonTappedDelegate alertButtonDelegate = null)
+        public void ShowAlert(AlertData alertData, bool localiseMessage = true, AlertButtonTappedDelegate alertButtonDelegate = null)
         {
             //If no current alert, show this one and set as current
             if (currentAlert == null)

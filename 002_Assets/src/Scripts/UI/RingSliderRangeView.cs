@@ -230,7 +230,7 @@ namespace Meldaren.UI
                                footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                                ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
 
-                               if (GameModel.GameData.GameType == Game.Type.POINTS_GAME)
+                               if (GameModel.GameData.GameType == Game.Type.Points)
                                {
                                    PointsEarnedView.Instance.Animate(RingSliderRangeModel.RingData.PointsToEarn, () =>
                                    {
@@ -253,7 +253,7 @@ namespace Meldaren.UI
                        footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                        ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
 
-                       if (GameModel.GameData.GameType == Game.Type.POINTS_GAME)
+                       if (GameModel.GameData.GameType == Game.Type.Points)
                        {
                            PointsEarnedView.Instance.Animate(RingSliderRangeModel.RingData.PointsToEarn, () =>
                            {

@@ -24,10 +24,10 @@ namespace Meldaren.UI
         public void Init(Player player, GameData gameData, bool isWinner)
         {
             PlayerName.text = player.Name;
-            State.enabled = gameData.GameType != Game.Type.Casino;
-            Points.enabled = gameData.GameType == Game.Type.Casino;
+            State.enabled = gameData.GameType != Game.Type.Points;
+            Points.enabled = gameData.GameType == Game.Type.Points;
 
-            if (gameData.GameType == Game.Type.Casino)
+            if (gameData.GameType == Game.Type.Points)
             {
                 Points.text = player.CollectedPoints.ToString();
             }

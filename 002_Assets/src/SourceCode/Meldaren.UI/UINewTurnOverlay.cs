@@ -119,7 +119,7 @@ namespace Meldaren.UI
             playerNameTxt.color = new Color(1f, 1f, 1f, 0f);
             titleTxt.color = new Color(0.9333333f, 0.4784314f, 0.1921569f, 0f);
             
-            if (this.playersType == Players.Type.INDIVIDUAL)
+            if (this.playersType == Players.Type.Individual)
             {
                 titleTxt.text = LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_INDIVIDUAL);
             }
@@ -235,7 +235,7 @@ namespace Meldaren.UI
             {
                 yourTurnCanvasGroup.alpha = 1f;
                 titleTxt.color = new Color(0.9333333f, 0.4784314f, 0.1921569f, 1f);
-                if (playersType == Players.Type.INDIVIDUAL)
+                if (playersType == Players.Type.Individual)
                 {
                     title.ShowText(LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_INDIVIDUAL));
                 }

@@ -445,11 +445,11 @@ namespace Meldaren.UI
         public void GoToHomeView()
         {
             LoadingView.Instance.Show();
-            GameController.SaveGameToServer(onComplete: ()=>
+            GameController.SaveGameToServer(()=>
             {
                 LoadingView.Instance.Hide();
                 PhotonController.LeaveRoom();
-            }, onError: (data) =>
+            }, (data) =>
             {
                 LoadingView.Instance.Hide();
                 ModalView.Instance.ShowAlert(data, false, (buttonTerm) =>

@@ -64,7 +64,7 @@ namespace Meldaren.UI
 		{
 			LoadingView.Instance.Hide();
 			ModalView.Instance.ShowAlert(new AlertData { TitleTerm = Constants.TERM_ERROR, MessageTerm = error,
-			                         	ButtonTerms = new List<string> { Constants.TERM_OK } });
+			                         	ButtonTerms = new List<string> { Constants.TERM_OK } }, false);
 			AnalyticsController.Instance.AnalyticModel.ProductMetrics.LogQuizBucksPurchaseFailed(selectedQuizbucks, error);
 		}
 

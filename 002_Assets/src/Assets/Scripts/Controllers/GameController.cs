@@ -430,7 +430,7 @@ namespace Meldaren.Controllers
 
         public void LoadGameFromSavedFile()
         {
-            GameModel.LoadGameFromSavedFile(giveRandomCategoryOnReload: false);
+            GameModel.LoadGameFromSavedFile();
         }
 
         public void DeleteGameSave()

@@ -388,7 +388,7 @@ namespace Meldaren.Controllers {
             PhotonModel.CloseExplanationView(isCorrectAnswer);
         }
 
-        public void MessagePassing(bool isMessagePassing)
+        public void MessagePassing(bool isMessagePassing = false)
         {
             PhotonModel.MessagePassing(isMessagePassing);
         }

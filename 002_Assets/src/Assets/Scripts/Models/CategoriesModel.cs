@@ -28,7 +28,7 @@ namespace Meldaren.Models
         public Action<bool> OnOverrideMyCategoriesToggle;
 
         [HideInInspector] public string CurrentFilter;
-        [HideInInspector] public CategoriesSort.Type CurrentSorting = CategoriesSort.Type.SuggestedForYou;
+        [HideInInspector] public CategoriesSort.Type CurrentSorting = CategoriesSort.Type.Recommended;
 
         private List<CategoryTag> Tags;
 
@@ -425,7 +425,7 @@ namespace Meldaren.Models
             {
                 SortedCategories = SortByLatestFirst(FilteredCategories);
             }
-            else if (CurrentSorting == CategoriesSort.Type.Price_Low_High)
+            else if (CurrentSorting == CategoriesSort.Type.Price)
             {
                 if (isShop)
                 {
@@ -437,7 +437,7 @@ namespace Meldaren.Models
                 }
 
             }
-            else if (CurrentSorting == CategoriesSort.Type.SuggestedForYou)
+            else if (CurrentSorting == CategoriesSort.Type.Recommended)
             {
                 SortedCategories = SortByRecommended(FilteredCategories);
             }
@@ -595,11 +595,11 @@ namespace Meldaren.Models
             if (sorting == "latest")
                 CurrentSorting = CategoriesSort.Type.Latest;
             else if (sorting == "price_low_high")
-                CurrentSorting = CategoriesSort.Type.Price_Low_High;
+                CurrentSorting = CategoriesSort.Type.Price;
             else if (sorting == "recommended")
-                CurrentSorting = CategoriesSort.Type.SuggestedForYou;
+                CurrentSorting = CategoriesSort.Type.Recommended;
             else
-                CurrentSorting = CategoriesSort.Type.SuggestedForYou;
+                CurrentSorting = CategoriesSort.Type.Recommended;
 
             Debug.Log(string.Format("[CategoriesModel] Sorting set to {0}", CurrentSorting));
         }

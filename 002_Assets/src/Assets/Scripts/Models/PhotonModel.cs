@@ -215,7 +215,8 @@ namespace Meldaren.Models
                 RpcDispatcher = GetComponent<RpcDispatcher>();
             if (RpcDispatcher == null)
                 RpcDispatcher = gameObject.AddComponent<RpcDispatcher>();
-            if (RpcDispatcher.PhotonView == null)
+            // PUN runs an RPC on the components of its PhotonView's GameObject: the view must sit beside the dispatcher.
+            if (RpcDispatcher.PhotonView == null || RpcDispatcher.PhotonView.gameObject != RpcDispatcher.gameObject)
                 RpcDispatcher.PhotonView = RpcDispatcher.GetComponent<PhotonView>();
             if (RpcDispatcher.PhotonView == null)
                 RpcDispatcher.PhotonView = RpcDispatcher.gameObject.AddComponent<PhotonView>();
@@ -698,11 +699,12 @@ namespace Meldaren.Models
                 return;
             wasInRoomWhenPaused = false;
 
-            // Back from the background: a device still in the room leaves it and joins again to catch up;
-            // one that lost the room goes home (the saved game brings it back).
+            // Back from the background: a device still in a started game leaves the room and joins again to catch
+            // up; one that lost the room goes home (the saved game brings it back).
             if (PhotonNetwork.InRoom)
             {
-                OnPlayerDisconnected?.Invoke();
+                if (isGameStart)
+                    OnPlayerDisconnected?.Invoke();
             }
             else
             {

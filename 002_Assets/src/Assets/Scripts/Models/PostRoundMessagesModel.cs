@@ -24,7 +24,7 @@ namespace Meldaren.Models
         public void GetPostRoundMessage(Action<string> OnGetPostRoundMessage)
         {
             string message = "";
-                if (GameModel.GameData.GameType == Type.POINTS)
+                if (GameModel.GameData.GameType == Type.Points)
                 {
                     if (GameModel.GameData.Players.Select(x => x.CollectedPoints).Distinct().Skip(1).Any()) {
                         List<Player> sortedPlayers = GameModel.GameData.Players.OrderByDescending(p => p.CollectedPoints).ToList();

@@ -248,7 +248,7 @@ namespace Meldaren.UI
 			var coinSlot = PointsGrabModel.GameData.Slots.Find(x => x.Id == coinSlotId);
 			if (coinSlot != null && coinSlot.Coin != null)
 			{
-				if (coinSlot.Coin.CoinType == Data.Bonuses.CoinType.Star)
+				if (coinSlot.Coin.CoinType == Data.Bonuses.CoinType.Rare)
 				{
 					AudioController?.PlaySound("GrabBucks rare coin");
 				}

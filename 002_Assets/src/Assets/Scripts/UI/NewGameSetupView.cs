@@ -279,8 +279,8 @@ namespace Meldaren.UI
         {
             gameTypeState.SetActive(state == GameSetup.State.GameType);
             playersTypeState.SetActive(state == GameSetup.State.PlayersType);
-            gameTimerState.SetActive(state == GameSetup.State.GameTimeType);
-            otherState.SetActive(state == GameSetup.State.OtherType);
+            gameTimerState.SetActive(state == GameSetup.State.GameTimer);
+            otherState.SetActive(state == GameSetup.State.Other);
 
             if (GameSetupModel.AllowNextStep)
             {
@@ -363,15 +363,15 @@ namespace Meldaren.UI
             standardGame.SetState(gameData.GameType == Game.Type.Standard);
             pointsGame.SetState(gameData.GameType == Game.Type.Points);
 
-            individualsGame.SetState(gameData.PlayersType == Players.Type.Individuals);
-            teamsGame.SetState(gameData.PlayersType == Players.Type.Teams);
+            individualsGame.SetState(gameData.PlayersType == Players.Type.Individual);
+            teamsGame.SetState(gameData.PlayersType == Players.Type.Team);
 
             gameDurationSlider.UpdateSlider(GetGameDurationSliderValue);
 
             turnTimeSlider.UpdateSlider(gameData.TurnTimeType);
 
             bonusesToggle.SetState(gameData.IsBonusesActive);
-            turnTimerToggle.SetState(gameData.TurnTimeType != TurnTime.Type.NoNoLimit);
+            turnTimerToggle.SetState(gameData.TurnTimeType != TurnTime.Type.NoLimit);
 
             pointsBonuses.SetActive(gameData.GameType == Game.Type.Points);
             standardBonuses.SetActive(gameData.GameType == Game.Type.Standard);
@@ -408,12 +408,12 @@ namespace Meldaren.UI
         public void IndividualsGameSet()
         {
 
-            GameSetupController.SetPlayersType(Players.Type.Individuals);
+            GameSetupController.SetPlayersType(Players.Type.Individual);
         }
 
         public void TeamsGameSet()
         {
-            GameSetupController.SetPlayersType(Players.Type.Teams);
+            GameSetupController.SetPlayersType(Players.Type.Team);
         }
 
         private void SetGameDuration(int value)
@@ -480,7 +480,7 @@ namespace Meldaren.UI
         {
             if (PhotonController.IsConnected)
             {
-                if (GameSetupModel.GameSetupData.PlayersType == Players.Type.Individuals)
+                if (GameSetupModel.GameSetupData.PlayersType == Players.Type.Individual)
                 {
                     nextViewSegue = segueToSelectPlayerView;
                 }

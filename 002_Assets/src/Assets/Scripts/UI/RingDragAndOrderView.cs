@@ -188,14 +188,14 @@ namespace Meldaren.UI
         private void OnUpdateDropedOptions(Dictionary<string, int> dropOptions)
         {
             var containsMinusOne = dropOptions.Values.Contains(-1);
-            SubmitButton.SetState(containsMinusOne ? UIButton.State.Disable : UIButton.State.Active);
+            SubmitButton.SetState(containsMinusOne ? UIButton.State.Disable : UIButton.State.Normal);
             RingDragAndOrderController.UpdateDropOption(dropOptions);
         }
 
         private void OnSetDropedOptions(Dictionary<string, int> dropOptions)
         {
             var containsMinusOne = dropOptions.Values.Contains(-1);
-            SubmitButton.SetState(containsMinusOne ? UIButton.State.Disable : UIButton.State.Active);
+            SubmitButton.SetState(containsMinusOne ? UIButton.State.Disable : UIButton.State.Normal);
         }
 
         public override void RingQuestionUpdated()
@@ -253,7 +253,7 @@ namespace Meldaren.UI
                             {
                                 footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                                 ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                                if (GameModel.GameData.GameType == Game.Type.BONUS_MATCH)
+                                if (GameModel.GameData.GameType == Game.Type.Points)
                                 {
                                     PointsEarnedView.Instance.Animate(RingDragAndOrderModel.RingData.PointsToEarn, () =>
                                     {
@@ -274,7 +274,7 @@ namespace Meldaren.UI
                         {
                             footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                             ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                            if (GameModel.GameData.GameType == Game.Type.BONUS_MATCH)
+                            if (GameModel.GameData.GameType == Game.Type.Points)
                             {
                                 PointsEarnedView.Instance.Animate(RingDragAndOrderModel.RingData.PointsToEarn, () =>
                                 {
@@ -360,7 +360,7 @@ namespace Meldaren.UI
                 {
                     RingQuestionUpdated();
                     bool isNull = RingDragAndOrderModel.RingData.DropOptions.Any(x => string.IsNullOrEmpty(x));
-                    SubmitButton.SetState(isNull ? UIButton.State.Disable : UIButton.State.Active);
+                    SubmitButton.SetState(isNull ? UIButton.State.Disable : UIButton.State.Normal);
                 }
 
                 if (GameModel.gameData.CurrentQuestion.Assists[Constants.ASSIST_SKIP])

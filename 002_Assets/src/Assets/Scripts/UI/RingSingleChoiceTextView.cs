@@ -273,7 +273,7 @@ namespace Meldaren.UI
                             {
                                 footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                                 ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                                if (GameModel.GameData.GameType == Game.Type.Coins)
+                                if (GameModel.GameData.GameType == Game.Type.Points)
                                 {
                                     PointsEarnedView.Instance.Animate(RingSingleChoiceTextModel.RingData.PointsToEarn,
                                         () =>
@@ -295,7 +295,7 @@ namespace Meldaren.UI
                         {
                             footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                             ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                            if (GameModel.GameData.GameType == Game.Type.Coins)
+                            if (GameModel.GameData.GameType == Game.Type.Points)
                             {
                                 PointsEarnedView.Instance.Animate(RingSingleChoiceTextModel.RingData.PointsToEarn, () =>
                                 {

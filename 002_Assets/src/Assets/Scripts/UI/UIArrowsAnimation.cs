@@ -42,7 +42,7 @@ namespace Meldaren.UI
             }
         }
 
-        public void Animate(int loopTimes, AudioController audioController)
+        public void Animate(int loopTimes = -1, AudioController audioController = null)
         {
             if (sequence != null)
             {

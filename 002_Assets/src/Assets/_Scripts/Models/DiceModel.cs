@@ -81,7 +81,7 @@ namespace Meldaren.Models
         {
             if (IsHost)
             {
-                DiceData.State = DiceData.DiceState.Updated;
+                DiceData.State = DiceData.DiceState.Update;
                 RollADiceUpdated(JsonConvert.SerializeObject(DiceData));
             }
             else
@@ -93,7 +93,7 @@ namespace Meldaren.Models
         [PunRPC]
         public void UpdatedRollADice(PhotonMessageInfo info)
         {
-            DiceData.State = DiceData.DiceState.Updated;
+            DiceData.State = DiceData.DiceState.Update;
             photonView.RPC("RollADiceUpdated", info.Sender, JsonConvert.SerializeObject(DiceData));
         }
 
@@ -109,7 +109,7 @@ namespace Meldaren.Models
         {
             if (IsHost)
             {
-                DiceData.State = DiceData.DiceState.Ended;
+                DiceData.State = DiceData.DiceState.End;
                 photonView.RPC("RollADiceEnded", RpcTarget.All, JsonConvert.SerializeObject(DiceData));
             }
         }
@@ -126,7 +126,7 @@ namespace Meldaren.Models
         {
             if (IsHost)
             {
-                DiceData.State = DiceData.DiceState.Completed;
+                DiceData.State = DiceData.DiceState.Complete;
                 photonView.RPC("RollADiceCompleted", RpcTarget.All, JsonConvert.SerializeObject(DiceData));
             }
         }
@@ -143,7 +143,7 @@ namespace Meldaren.Models
         {
             if (IsHost)
             {
-                DiceData.State = DiceData.DiceState.ResetRoll;
+                DiceData.State = DiceData.DiceState.Reset;
                 DiceData.DiceResult = 0;
                 photonView.RPC("RollADiceResultReset", RpcTarget.All, JsonConvert.SerializeObject(DiceData));
             }

@@ -181,7 +181,7 @@ namespace Meldaren.UI
                         }
                         else
                         {
-                            SetState(CategoryCellData.CellState.UnSelected);
+                            SetState(CategoryCellData.CellState.Owned);
                         }
                     }
                 }          
@@ -227,7 +227,7 @@ namespace Meldaren.UI
 
         private void ButtonShortClick()
         {
-            if (CurrentState == CategoryCellData.CellState.Purchase)
+            if (CurrentState == CategoryCellData.CellState.Locked)
             {                           
                 if (itemData is CategoryData)
                 {
@@ -243,7 +243,7 @@ namespace Meldaren.UI
                     multiPacksController.SelectMultiPackToPurchase((MultiPackData) itemData);
                 }
             }
-            else if(CurrentState == CategoryCellData.CellState.Completed || CurrentState == CategoryCellData.CellState.UnSelected)
+            else if(CurrentState == CategoryCellData.CellState.Completed || CurrentState == CategoryCellData.CellState.Owned)
             {
                 if (itemData is CategoryData && !IsShopView())
                 {
@@ -322,7 +322,7 @@ namespace Meldaren.UI
 
             if (!IsOwned)
             {
-                SetState(CategoryCellData.CellState.Purchase);
+                SetState(CategoryCellData.CellState.Locked);
                 PriceBanner.sprite = itemData.IsSaleActivated() ? SalePriceBanner : DefalutPriceBanner;
                 Price.color = itemData.IsSaleActivated() ? SalePriceColour : DefalutPriceColour;
                 return;
@@ -336,11 +336,11 @@ namespace Meldaren.UI
                 {
                     if(!categoryData.AgeList.Contains(2))
                     {
-                        SetState(CategoryCellData.CellState.Disabled);
+                        SetState(CategoryCellData.CellState.DisabledAdultsOnly);
                     }
                     else
                     {
-                        SetState(CategoryCellData.CellState.DisabledAdultOnly);
+                        SetState(CategoryCellData.CellState.DisabledAdultsAndTeenOnly);
                     }
                 }
                 else
@@ -355,13 +355,13 @@ namespace Meldaren.UI
                     }
                     else
                     {
-                        SetState(CategoryCellData.CellState.UnSelected);
+                        SetState(CategoryCellData.CellState.Owned);
                     }
                 }
             }
             else if (itemData is MultiPackData)
             {                
-                SetState(CategoryCellData.CellState.UnSelected);
+                SetState(CategoryCellData.CellState.Owned);
             }
         }
 
@@ -375,11 +375,11 @@ namespace Meldaren.UI
         {
             CurrentState = state;
             SelectedFrame.SetActive(state == CategoryCellData.CellState.Selected);
-            ToPurchaseOverlay.SetActive(state == CategoryCellData.CellState.Purchase);
-            SaleBanner.SetActive(state == CategoryCellData.CellState.Purchase && itemData.IsSaleActivated());
+            ToPurchaseOverlay.SetActive(state == CategoryCellData.CellState.Locked);
+            SaleBanner.SetActive(state == CategoryCellData.CellState.Locked && itemData.IsSaleActivated());
             CompletedOverlay.SetActive(state == CategoryCellData.CellState.Completed);
-            DisabledAdultsOnlyOverlay.SetActive(state == CategoryCellData.CellState.Disabled);
-            DisabledAdultsAndTeenOnlyOverlay.SetActive(state == CategoryCellData.CellState.DisabledAdultOnly);
+            DisabledAdultsOnlyOverlay.SetActive(state == CategoryCellData.CellState.DisabledAdultsOnly);
+            DisabledAdultsAndTeenOnlyOverlay.SetActive(state == CategoryCellData.CellState.DisabledAdultsAndTeenOnly);
         }
 
         private bool IsShopView()

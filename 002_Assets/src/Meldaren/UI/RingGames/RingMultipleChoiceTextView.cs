@@ -295,7 +295,7 @@ namespace Meldaren.UI
                                 footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                                 ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
                                 
-                                if(GameModel.GameData.GameType == Game.Type.STANDARD)
+                                if(GameModel.GameData.GameType == Game.Type.Points)
                                 {
                                     PointsEarnedView.Instance.Animate(RingMultipleChoiceTextModel.RingData.PointsToEarn, () =>
                                 {
@@ -317,7 +317,7 @@ namespace Meldaren.UI
                             footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                             ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
 
-                            if (GameModel.GameData.GameType == Game.Type.STANDARD)
+                            if (GameModel.GameData.GameType == Game.Type.Points)
                             {
                                 PointsEarnedView.Instance.Animate(RingMultipleChoiceTextModel.RingData.PointsToEarn, () =>
                                 {

@@ -31,7 +31,7 @@ namespace Meldaren.UI
             particle.gameObject.SetActive(false);
         }
 
-        public void Animate(System.Action onComplete)
+        public void Animate(System.Action onComplete = null)
         {
             if (presentSequence != null)
                 presentSequence.Kill();

@@ -76,13 +76,13 @@ namespace Meldaren.Models
             {
                 switch (player.Age)
                 {
-                    case AgeLevel.Age.Adult:
+                    case AgeLevel.Age.ADULT:
                         adultPlayers++;
                         break;
-                    case AgeLevel.Age.Teen:
+                    case AgeLevel.Age.TEEN:
                         teenPlayers++;
                         break;
-                    case AgeLevel.Age.Junior:
+                    case AgeLevel.Age.JUNIOR:
                         juniorPlayers++;
                         break;
                 }

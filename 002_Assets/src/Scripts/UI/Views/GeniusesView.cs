@@ -50,7 +50,7 @@ namespace Meldaren.UI
             GeniusesInfoModel.OnGeniusSelected += OnGeniusSelected;
             GeniusesInfoModel.OnGeniusUnselected += OnGeniusUnselected;
             SettingsModel.OnLanguageUpdated += OnLanguageUpdated;
-            GeniusesInfoModel.SelectedGenius = CharacterData.CharacterName.None;
+            GeniusesInfoModel.SelectedGenius = CharacterData.CharacterName.Unselected;
 
             ResetPreloadTexture();
             
@@ -73,7 +73,7 @@ namespace Meldaren.UI
             
             LayoutRebuilder.ForceRebuildLayoutImmediate(geniusesRect);
 
-            selectedGenius = CharacterData.CharacterName.None;
+            selectedGenius = CharacterData.CharacterName.Unselected;
         }
 
         private IEnumerator WaitFinishingInstantiating()
@@ -109,7 +109,7 @@ namespace Meldaren.UI
         private void OnLanguageUpdated(string obj)
         {
             Init();
-            selectedGenius = CharacterData.CharacterName.None;
+            selectedGenius = CharacterData.CharacterName.Unselected;
             
             foreach (UIGeniusSpawner uiGenius in geniuses)
             {
@@ -145,7 +145,7 @@ namespace Meldaren.UI
         {
             if (charactersLoaded >= geniuses.Count)
             {
-                if (selectedGenius != geniusData.Id && selectedGenius != CharacterData.CharacterName.None)
+                if (selectedGenius != geniusData.Id && selectedGenius != CharacterData.CharacterName.Unselected)
                 {
                     UIGeniusSpawner selectedGenius = geniuses.FirstOrDefault(genius => genius.Id == this.selectedGenius);
                     selectedGenius?.SetUnselected();
@@ -181,7 +181,7 @@ namespace Meldaren.UI
 
         private void OnGeniusUnselected(GeniusData geniusData)
         {
-            selectedGenius = CharacterData.CharacterName.None;
+            selectedGenius = CharacterData.CharacterName.Unselected;
             UIGeniusSpawner uiGenius = geniuses.FirstOrDefault(genius => genius.Id == geniusData.Id);
             uiGenius?.SetUnselected();
             foreach (UIGeniusSpawner currentUiGenius in geniuses)

@@ -117,10 +117,10 @@ namespace Meldaren.UI
                 Position.color = PositionLoserColor;
             }
             
-            Points.enabled = gameData.GameType == Game.Type.Bonus;
-            if(gameData.GameType == Game.Type.Bonus)
+            Points.enabled = gameData.GameType == Game.Type.Points;
+            if(gameData.GameType == Game.Type.Points)
                 Points.text = player.CollectedPoints.ToString();
-            Rings.gameObject.SetActive(gameData.GameType == Game.Type.Normal);
+            Rings.gameObject.SetActive(gameData.GameType == Game.Type.Standard);
             
             if (position == 1)
             {

@@ -216,7 +216,7 @@ namespace Meldaren.UI
 
             boardRoot.sizeDelta = new Vector2(boardMask.rect.width, boardMask.rect.height);
 
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Quick);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
 
             PinchController.AllowScroll = true;
@@ -1007,7 +1007,7 @@ namespace Meldaren.UI
         {
             if (PhotonController.IsHostTurn)
             {
-                PhotonController.SelectBoardType(Board.Type.Animal);
+                PhotonController.SelectBoardType(Board.Type.None);
             }
             VirtualBoardCategoryButtons.ForEach(x => {
                 x.Reset();
@@ -1270,7 +1270,7 @@ namespace Meldaren.UI
             }
             if (DiceController.Result != 0 && !GameModel.GameData.CurrentPlayer.IsMomentActiveOnBoard && GameController.GetPlayerSelectBoardType() != Board.Type.None)
             {
-                if(DiceController.State == DiceData.DiceState.Animating)
+                if(DiceController.State == DiceData.DiceState.Update)
                 {
                     int currentIndex = GameModel.GameData.CurrentPlayer.BoardIndex;
                     UISelectVirtualBoardCategoryButton button = VirtualBoardCategoryButtons.Find(x => x.indexId == currentIndex);

@@ -15,6 +15,8 @@ namespace Meldaren.Data
             Assists,
             YouLose,
             QuizBucks,
+            Coins,
+            Diamonds,
         }
 
         public static int GetRewardQuantity(string rewardId)

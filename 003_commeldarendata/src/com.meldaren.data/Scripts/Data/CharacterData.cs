@@ -15,7 +15,14 @@ namespace Meldaren.Data
             DaVinci,
             Curie,
             Joan,
-            Unselected
+            Unselected,
+            CatBoy,
+            CypherX,
+            FlumpFlump,
+            HARPERLEE,
+            Ian,
+            Porcupino,
+            Salt
         }
     }
 }

@@ -7,7 +7,8 @@ namespace Meldaren.Data
             GameType,
             PlayersType,
             GameTimer,
-            Other
+            Other,
+            Count
         }
     }
 }

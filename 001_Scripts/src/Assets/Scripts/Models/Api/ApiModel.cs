@@ -614,7 +614,7 @@ namespace Meldaren.Models
 
         public int GetGameType(GameData gameData)
         {
-            if (gameData.PlayersType == Players.Type.Single)
+            if (gameData.PlayersType == Players.Type.Individual)
             {
                 return 1;
             }

@@ -595,13 +595,13 @@ namespace Meldaren.UI
                         }, (error) =>
                         {
                             ButtonPlay.SetActive(true);
-                            ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetFinalRoundQuestions));
+                            ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetFinalRoundQuestions), false);
                         });
                     }, (error) =>
                     {
                         ButtonPlay.SetActive(true);
                         Debug.LogError(error);
-                        ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetQuestions));
+                        ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetQuestions), false);
                     });
                 });
             }
@@ -758,7 +758,7 @@ namespace Meldaren.UI
 			if (PhotonController.IsHost)
 			{
 				GameController.StartNewRound();
-                if (GameController.TurnTimeType != TurnTime.Type.None)
+                if (GameController.TurnTimeType != TurnTime.Type.Manual)
                 {
                     GameController.SetTurnTimer();
                     ReconnectController.Instance.SetTurnTimer(GameModel.GameData.TurnTimer);

@@ -56,7 +56,7 @@ namespace Meldaren.UI
 
 			switch (GameModel.GameData.PlayersType)
 			{
-				case Data.Players.Type.INDIVIDUAL:
+				case Data.Players.Type.Individual:
 					message.text = I2.Loc.LocalizationManager.GetTranslation(Constants.TERM_WON_RING_INDIVIDUAL);
 					break;
 				default:

@@ -74,7 +74,7 @@ namespace Meldaren.UI
 
             Rewards.Types reward = SpinWheelRewardsCatalog.Rewards.Find(x => spinWheelOptions[index].ToString().Contains(x.key)).rewards;
             
-            content.transform.GetChild(0).GetComponent<TMPro.TMP_Text>().text = reward == Rewards.Types.None ? "LOSS!" : "WIN!";
+            content.transform.GetChild(0).GetComponent<TMPro.TMP_Text>().text = reward == Rewards.Types.YouLose ? "LOSS!" : "WIN!";
 
             content.SetActive(true);
         }

@@ -382,7 +382,7 @@ namespace Meldaren.UI
 
             if (ReconnectController.Instance.IsExitingRemotePlayer)
             {
-                PhotonController.MessagePassing(isTriggerLeaveRoom: false);
+                PhotonController.MessagePassing(false);
                 segueToReconnectView.Perform();
                 return;
             }

@@ -47,7 +47,7 @@ namespace Meldaren.UI
         public UICustomTextFormat RandomCategoryLabel;
 
         public bool IsBoardAssign => PhotonController.IsMyTurn && !GameController.IsBoardAssign();
-        private bool IsPhysicalBoardAssign => PhotonController.IsMyTurn && GameController.GetPlayerSelectBoardType() == Board.Type.PHYSICAL;
+        private bool IsPhysicalBoardAssign => PhotonController.IsMyTurn && GameController.GetPlayerSelectBoardType() == Board.Type.Physical;
 
         public RectTransform TopButtonsRect;
         public Button RingQuestionButton;
@@ -131,7 +131,7 @@ namespace Meldaren.UI
                 mask.enabled = true;
             }
 
-            info = GameModel.GameData.PlayersType == Players.Type.INDIVIDUAL
+            info = GameModel.GameData.PlayersType == Players.Type.Individual
                 ? LocalizationManager.GetTranslation(Constants.TERM_ROLL_THE_DICE_DESCRIPTION_INDIVIDUAL)
                 : LocalizationManager.GetTranslation(Constants.TERM_ROLL_THE_DICE_DESCRIPTION_TEAM);
 
@@ -205,9 +205,9 @@ namespace Meldaren.UI
             MicButton.OnToggleSet += OnMicToggleSet;
 
             AudioController.StopAllSounds();
-            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.VIRTUAL && DiceController.Result != 0));
+            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.Virtual && DiceController.Result != 0));
 
-            if (GameModel.GameData.CurrentPlayer.IsSelectedRingQuestion && GameModel.GameData.CurrentPlayer.BoardType == Board.Type.VIRTUAL)
+            if (GameModel.GameData.CurrentPlayer.IsSelectedRingQuestion && GameModel.GameData.CurrentPlayer.BoardType == Board.Type.Virtual)
             {
                 Dice.SetDisableState();
             }
@@ -217,7 +217,7 @@ namespace Meldaren.UI
 
             BoardButton.gameObject.SetActive(!IsPhysicalBoardAssign);
 
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.LIVE);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
         }
 
@@ -322,7 +322,7 @@ namespace Meldaren.UI
         private void OnHostPlayerUpdatedEvent(bool status, bool isGameStart)
         {
          Debug.Log("OnHostPlayerUpdatedEvent");
-            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.VIRTUAL && DiceController.Result != 0));
+            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.Virtual && DiceController.Result != 0));
             diceAnimations.Reset();
         }
 
@@ -566,7 +566,7 @@ namespace Meldaren.UI
 
         private void RollADiceCompleted()
         {
-            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.VIRTUAL && DiceController.Result != 0));
+            Dice.UpdateState(DiceController.Result, !(GameModel.GameData.CurrentPlayer.BoardType == Board.Type.Virtual && DiceController.Result != 0));
             diceAnimations.HideRollDice();
 
             GameController.SetBoardPlayerMovement(true);
@@ -582,7 +582,7 @@ namespace Meldaren.UI
                 Debug.Log("SelectBoardTypeEvent : " + GameController.GetPlayerSelectBoardType());
                 LoadingView.Instance.Hide();
 
-                if (GameController.GetPlayerSelectBoardType() == Board.Type.PHYSICAL)
+                if (GameController.GetPlayerSelectBoardType() == Board.Type.Physical)
                 {
                     BoardButton.gameObject.SetActive(false);
 
@@ -604,7 +604,7 @@ namespace Meldaren.UI
                         BlockCategoryButtonsInteraction();
                     }
                 }
-                else if (GameController.GetPlayerSelectBoardType() == Board.Type.VIRTUAL)
+                else if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
                 {
                     PhotonController.SelectVitualBoard();
                 }
@@ -640,19 +640,19 @@ namespace Meldaren.UI
             arrowsAnimation.Init();
 
             playerName = player.Name.ToUpper();
-            Title.text = GameModel.GameData.PlayersType == Players.Type.INDIVIDUAL ? playerName + ", " + LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_INDIVIDUAL) : playerName + ", " + LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_TEAM);
+            Title.text = GameModel.GameData.PlayersType == Players.Type.Individual ? playerName + ", " + LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_INDIVIDUAL) : playerName + ", " + LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_TEAM);
             Message.text = info;
 
             if (player.AnsweredCounter == 0 && this.player != player && !player.IsSelectedRingQuestion)
             {
-                if (GameModel.GameData.PlayersType == Players.Type.TEAM)
+                if (GameModel.GameData.PlayersType == Players.Type.Team)
                 {
                     TeamNewTurnOverlay.gameObject.SetActive(true);
                     PlayerTurnOverlay.gameObject.SetActive(false);
 
                     TeamNewTurnOverlay.PlayAnimation(player, AudioController, GameModel.gameData.PlayersType, AnimationTimeScale);
                 }
-                else if (GameModel.GameData.PlayersType == Players.Type.INDIVIDUAL)
+                else if (GameModel.GameData.PlayersType == Players.Type.Individual)
                 {
                     PlayerTurnOverlay.gameObject.SetActive(true);
                     TeamNewTurnOverlay.gameObject.SetActive(false);
@@ -914,7 +914,7 @@ namespace Meldaren.UI
             newTurnAnimation = DOTween.Sequence();
             newTurnAnimation.AppendCallback(() =>
             {
-                if (GameModel.GameData.PlayersType == Players.Type.INDIVIDUAL)
+                if (GameModel.GameData.PlayersType == Players.Type.Individual)
                 {
                     titleTextAnimation.ShowText(playerName + ", " + LocalizationManager.GetTranslation(Constants.TERM_ITS_YOUR_TURN_INDIVIDUAL));
                 }

@@ -166,7 +166,7 @@ namespace Meldaren.UI
 
             waitingIndex = 0;
 
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Public);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
         }
 
@@ -514,7 +514,7 @@ namespace Meldaren.UI
         {
             GameController.SetFinalRound(isFinalRound);
 
-            if (GameController.GetPlayerSelectBoardType() == Board.Type.Remote)
+            if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
             {
                 SegueClose = SegueToSelectRemoteQuestionView;
             }

@@ -119,9 +119,9 @@ namespace Meldaren.Models
             var weightedAge = GameModel.GameData.CurrentPlayer.WeightedAge;
             switch ((AgeLevel.Age)weightedAge)
             {
-                case AgeLevel.Age.Junior:
+                case AgeLevel.Age.JUNIOR:
                     return FinalRoundConfig.Junior;
-                case AgeLevel.Age.Teen:
+                case AgeLevel.Age.TEEN:
                     return FinalRoundConfig.Teen;
                 default:
                     return FinalRoundConfig.Adult;

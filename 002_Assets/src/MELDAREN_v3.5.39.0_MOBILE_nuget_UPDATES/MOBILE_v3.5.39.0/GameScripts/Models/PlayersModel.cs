@@ -328,7 +328,7 @@ namespace Meldaren.Models
             newPlayer = true;
             currentPlayer.FirstName = string.Empty;
             currentPlayer.LastName = string.Empty;
-            currentPlayer.Age = AgeLevel.Age.U6;
+            currentPlayer.Age = AgeLevel.Age.UNKNOWN;
             currentPlayer.ProfilePicturePath = string.Empty;
         }
 

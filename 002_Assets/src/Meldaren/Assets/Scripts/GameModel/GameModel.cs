@@ -537,7 +537,7 @@ namespace Meldaren.Models
             var categoryKey = currentCategory.Category;
 
             var age = gameData.CurrentPlayer.WeightedAge;
-            var filterByType = QuestionFilter.FilterType.None;
+            var filterByType = QuestionFilter.FilterType.NoFilter;
 
             if (Debug.isDebugBuild)
             {
@@ -548,8 +548,8 @@ namespace Meldaren.Models
             _QuestionSelector.SetAlternativeAgeGroups((int)age);
             var bank = FilteredQuestionsBank.CreateForNormalRound(gameData, categoryKey);
             var sorting = currentCategory.CategorySequence == "sequential"
-                ? QuestionSorting.SortingType.Sequential
-                : QuestionSorting.SortingType.Randomized;
+                ? QuestionSorting.SortingType.SEQUENTIAL
+                : QuestionSorting.SortingType.RANDOM;
             var highestPriorityPercentage = (int)(currentCategory.HighestPriorityChance * 100);
             var questionData = _QuestionSelector.GetQuestion(bank, age, null, sorting, filterByType,
                 highestPriorityPercentage, currentCategory.LowerPriorityDepth);
@@ -936,7 +936,7 @@ namespace Meldaren.Models
 
         private void AddPoints()
         {
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 gameData.CurrentPlayer.CollectedPoints += PointsToEarn();
                 Debug.Log("Current points = " + gameData.CurrentPlayer.CollectedPoints);
@@ -945,7 +945,7 @@ namespace Meldaren.Models
 
         private void AddRingPoints()
         {
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 gameData.CurrentPlayer.CollectedPoints += PointsToEarn();
                 Debug.Log("Current points = " + gameData.CurrentPlayer.CollectedPoints);
@@ -954,7 +954,7 @@ namespace Meldaren.Models
 
         public void AddPoints(int amount)
         {
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 gameData.CurrentPlayer.CollectedPoints += amount;
                 Debug.Log("Current points = " + gameData.CurrentPlayer.CollectedPoints);
@@ -970,7 +970,7 @@ namespace Meldaren.Models
 
         public void AddFinalRoundCompletionPoints()
         {
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 gameData.CurrentPlayer.CollectedPoints = gameData.CurrentPlayer.CollectedPoints + PointsGameConfig.RewardPoints["finalRoundCompletePoints"];
                 Debug.Log("Current points = " + gameData.CurrentPlayer.CollectedPoints);
@@ -980,7 +980,7 @@ namespace Meldaren.Models
 
         private void RemovePoints()
         {
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 gameData.CurrentPlayer.CollectedPoints = gameData.CurrentPlayer.CollectedPoints - PointsGameConfig.RewardPoints["wrongAnswerDeductPoints"];
                 Debug.Log("Current points = " + gameData.CurrentPlayer.CollectedPoints);
@@ -1248,7 +1248,7 @@ namespace Meldaren.Models
         {
             List<Data.Player> playerRankings = new List<Data.Player>();
             playerRankings = gameData.Players;
-            if (gameData.GameType == Data.Game.Type.Score)
+            if (gameData.GameType == Data.Game.Type.Points)
             {
                 playerRankings = CalculatePercentage(playerRankings);
                 playerRankings = playerRankings.OrderByDescending(p => p.AnsweredPercentage).ToList();
@@ -1315,7 +1315,7 @@ namespace Meldaren.Models
             int playerIndex = gameData.Players.FindIndex(q => q.UserId == gameData.CurrentPlayer.UserId);
             if (playerIndex != -1)
             {
-                if (gameData.Players[playerIndex].BoardType != Board.Type.NumberHighway)
+                if (gameData.Players[playerIndex].BoardType != Board.Type.None)
                 {
                     return true;
 
@@ -1485,20 +1485,20 @@ namespace Meldaren.Models
             {
                 return gameData.Players[playerIndex].BoardType;
             }
-            return Board.Type.NumberHighway;
+            return Board.Type.None;
         }
 
         public Board.Type GetNextPlayerSelectBoardType()
         {
             if (gameData.Players == null || gameData.Players.Count == 0)
             {
-                return Board.Type.NumberHighway;
+                return Board.Type.None;
             }
 
             int currentPlayerIndex = gameData.Players.FindIndex(q => q.UserId == gameData.CurrentPlayer.UserId);
             if (currentPlayerIndex == -1)
             {
-                return Board.Type.NumberHighway;
+                return Board.Type.None;
             }
 
             int nextPlayerIndex = (currentPlayerIndex + 1) % gameData.Players.Count;
@@ -1516,8 +1516,8 @@ namespace Meldaren.Models
             
             var bank = FilteredQuestionsBank.CreateForNormalRound(gameData, categoryKey);
             var highestPriorityPercentage = (int)(currentCategory.HighestPriorityChance * 100);
-            var questionData = _QuestionSelector.GetQuestion(bank, age, null, QuestionSorting.SortingType.Randomized,
-                    QuestionFilter.FilterType.None, highestPriorityPercentage, currentCategory.LowerPriorityDepth);
+            var questionData = _QuestionSelector.GetQuestion(bank, age, null, QuestionSorting.SortingType.RANDOM,
+                    QuestionFilter.FilterType.NoFilter, highestPriorityPercentage, currentCategory.LowerPriorityDepth);
 
             if (questionData == null)
             {
@@ -1664,10 +1664,10 @@ namespace Meldaren.Models
             var bank = FilteredQuestionsBank.CreateForNormalRound(gameData, categoryKey);
             
             var sorting = currentCategory.CategorySequence == "sequential"
-                ? QuestionSorting.SortingType.Sequential
-                : QuestionSorting.SortingType.Randomized;
+                ? QuestionSorting.SortingType.SEQUENTIAL
+                : QuestionSorting.SortingType.RANDOM;
             var highestPriorityPercentage = (int)(currentCategory.HighestPriorityChance * 100);
-            return _QuestionSelector.GetQuestion(bank, age, ringType, sorting, QuestionFilter.FilterType.None,
+            return _QuestionSelector.GetQuestion(bank, age, ringType, sorting, QuestionFilter.FilterType.NoFilter,
                     highestPriorityPercentage, currentCategory.LowerPriorityDepth);
         }
 
@@ -1722,8 +1722,8 @@ namespace Meldaren.Models
             var age = gameData.CurrentPlayer.WeightedAge;
 
             var bank = FilteredQuestionsBank.CreateForFinalRound(gameData);
-            var questionData = _QuestionSelector.GetQuestion(bank, age, null, QuestionSorting.SortingType.Randomized,
-                    QuestionFilter.FilterType.None, 100, 1);
+            var questionData = _QuestionSelector.GetQuestion(bank, age, null, QuestionSorting.SortingType.RANDOM,
+                    QuestionFilter.FilterType.NoFilter, 100, 1);
 
             // If the questions is none, display alert
             if (questionData == null)

@@ -89,7 +89,7 @@ namespace Meldaren.UI
 
             timer.Init(GameController);
 
-            if (GameModel.gameData.PlayersType == Players.Type.Solo)
+            if (GameModel.gameData.PlayersType == Players.Type.Individual)
                 title.text = LocalizationManager.GetTranslation(Constants.TERM_CHOOSE_YOUR_RING_QUESTION_INDIVIDUAL);
             else
                 title.text = LocalizationManager.GetTranslation(Constants.TERM_CHOOSE_YOUR_RING_QUESTION_TEAM);
@@ -132,7 +132,7 @@ namespace Meldaren.UI
             StartCoroutine(FixTopButtonLayout());
 
             BoardButton.SetActive(!IsPhysicalBoardAssign);
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Two);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
             
             BlockCategoryButtonsInteraction();
@@ -424,7 +424,7 @@ namespace Meldaren.UI
                     TeamNewTurnOverlay.PlayAnimation(player, AudioController,
                         GameModel.gameData.PlayersType); //On Category Selected invoked inside the overlay
                 }
-                else if (GameModel.GameData.PlayersType == Players.Type.Solo)
+                else if (GameModel.GameData.PlayersType == Players.Type.Individual)
                 {
                     PlayerTurnOverlay.gameObject.SetActive(true);
                     TeamNewTurnOverlay.gameObject.SetActive(false);

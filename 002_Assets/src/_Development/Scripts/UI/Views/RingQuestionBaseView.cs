@@ -193,7 +193,7 @@ namespace Meldaren.UI
             footer.Rings.AnimateRings();
             questionRevealAnimation.gameObject.SetActive(true);
             lockInButton.Init();
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Data.Game.Type.SPECIAL);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Data.Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
             AudioController.ResetMusicVolumeScale();
         }
@@ -316,7 +316,7 @@ namespace Meldaren.UI
         {
             Debug.Log("Init View");
             uiAssists.Init(GameModel.GameData.CurrentPlayer);
-            questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.UNLIMITED ? 5 : timeRunningOutColorStart;
+            questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.NoLimit ? 5 : timeRunningOutColorStart;
             questionTimer.Init(GameModel.TotalTurnTime, GameModel.TurnTime);
             this.question.text = global::Utilities.TextUtils.PreventOrphans(question, this.question);
             this.question.alpha = 0;
@@ -388,7 +388,7 @@ namespace Meldaren.UI
             showSequence.AppendCallback(() =>
             {
                 bool isSkipAssistActive = GameModel.GameData.CurrentQuestion.Assists[Constants.ASSIST_SKIP];
-                bool hasTimerStarted = (GameModel.gameData.TurnTimeType == TurnTime.Type.UNLIMITED || GameModel.TurnTime > 0);
+                bool hasTimerStarted = (GameModel.gameData.TurnTimeType == TurnTime.Type.NoLimit || GameModel.TurnTime > 0);
                 if(!isSkipAssistActive && !IsAnswerAlreadySelected() && !hasPlayedTimeRunningOutSFX && hasTimerStarted)
                 { AudioController.PlayMusic("Ring Timer 60 (Louder)"); } 
             });
@@ -410,7 +410,7 @@ namespace Meldaren.UI
             if (PhotonController.IsHost && !shouldEndTurnAfterRingComplete)
             {
                 var (isAnswerCorrect, isTurnTimerRunning) = GetRingAnswerResult();
-                bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.UNLIMITED;
+                bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.NoLimit;
                 
                 if (!isAnswerCorrect || (!isUnlimitedTime && !isTurnTimerRunning))
                 {
@@ -627,7 +627,7 @@ namespace Meldaren.UI
 
         protected void UpdateSubmitButtonState(bool isAvailable)
         {
-            var buttonState = isAvailable ? UIButton.State.Idle : UIButton.State.Disable;
+            var buttonState = isAvailable ? UIButton.State.Normal : UIButton.State.Disable;
             SubmitButton.SetState(buttonState);
         }
 
@@ -679,7 +679,7 @@ namespace Meldaren.UI
                 return false;
             }
             
-            bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.UNLIMITED;
+            bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.NoLimit;
             
             if (!isUnlimitedTime && GameModel.TurnTime <= 0)
             {
@@ -739,7 +739,7 @@ namespace Meldaren.UI
             GameController.SetFinalRound(isFinalRound);
             Debug.Log("GoToSelectQuestionView " + isFinalRound.ToString());
             if (!PhotonController.IsHost) return;
-            if (GameController.GetPlayerSelectBoardType() == Board.Type.VIRTUAL_BOARD)
+            if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
             {
                 Debug.Log("GoToSelectQuestionView :: Virtual Board");
                 SegueClose = SegueToSelectRemoteQuestionView;
@@ -856,7 +856,7 @@ namespace Meldaren.UI
             if (PhotonController.IsHost)
             {
                 GameController.StopTurnTimer();
-                bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.UNLIMITED;
+                bool isUnlimitedTime = GameModel.gameData.TurnTimeType == TurnTime.Type.NoLimit;
                 if (!result.IsCorrectAnswer || (!isUnlimitedTime && !result.IsTurnTimerRunning))
                 {
                     shouldEndTurnAfterRingComplete = true;
@@ -1047,7 +1047,7 @@ namespace Meldaren.UI
                 KillSequences();
                 isCompleted = true;
                 GameController.SetFinalRound(false);
-                if (GameController.GetPlayerSelectBoardType() == Board.Type.VIRTUAL_BOARD)
+                if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
                 {
                     SegueClose = SegueToSelectRemoteQuestionView;
                 }

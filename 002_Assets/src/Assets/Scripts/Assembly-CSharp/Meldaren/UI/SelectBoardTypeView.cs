@@ -27,7 +27,7 @@ namespace Meldaren.UI
     
     [SerializeField] private UISegue segueClose;
 
-    private BoardType Type = BoardType.VirtualBoard;
+    private BoardType Type = BoardType.Virtual;
     
     public override void ViewWillAppear(UIView sourceView = null)
     {
@@ -41,7 +41,7 @@ namespace Meldaren.UI
       physicalBoard.Init(false);
       virtualBoard.Init(true);
       SetConfirmButtonState(true);
-      this.Type = BoardType.VirtualBoard;
+      this.Type = BoardType.Virtual;
 
       physicalBoard.OnToggleSet += OnPhysicalBoardSet;
       virtualBoard.OnToggleSet += OnVirtualBoardSet;
@@ -78,7 +78,7 @@ namespace Meldaren.UI
       if (!physicalBoard.IsOn) AudioController.PlaySound("Button Tap");
       virtualBoard.SetState(false);
       SetConfirmButtonState(true);
-      this.Type = BoardType.PhysicalBoard;
+      this.Type = BoardType.Physical;
     }
 
     private void OnVirtualBoardSet()
@@ -86,7 +86,7 @@ namespace Meldaren.UI
       if (!virtualBoard.IsOn) AudioController.PlaySound("Button Tap");
       physicalBoard.SetState(false);
       SetConfirmButtonState(true);
-      this.Type = BoardType.VirtualBoard;
+      this.Type = BoardType.Virtual;
     }
 
     void SetConfirmButtonState(bool isEnable)

@@ -220,12 +220,12 @@ namespace Meldaren.UI
             uiAssists.Init(GameModel.GameData.CurrentPlayer);
 
             // Load timer settings from game model
-            questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.VeryFast ? timeRunningOutSFXStart : 30;
+            questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.Fast ? timeRunningOutSFXStart : 30;
 
             questionTimer.Init(GameModel.TotalTurnTime, GameModel.TurnTime);
 
             // Set Points
-            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Competition);
+            uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
             uiPointsTab.SetPoints(GameModel.CollectedPoints);
 
             // Button
@@ -571,7 +571,7 @@ namespace Meldaren.UI
             // Update Points after animation
             answerSequence.AppendCallback(() =>
             {
-                if (GameModel.GameData.GameType == Game.Type.Competition)
+                if (GameModel.GameData.GameType == Game.Type.Points)
                     uiPointsTab.UpdatePoints(player.CollectedPoints);
             });
         }
@@ -621,7 +621,7 @@ namespace Meldaren.UI
         void GoToSelectQuestionView(bool isFinalRound)
         {
             GameController.SetFinalRound(isFinalRound);
-            if (GameController.GetPlayerSelectBoardType() == Board.Type.Remote)
+            if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
             {
                 nextViewSegue = segueToSelectRemoteQuestionView;
             }

@@ -278,7 +278,7 @@ namespace Meldaren.UI
 								footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
 								ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
 
-								if (GameModel.GameData.GameType == Data.Game.Type.CLASSIC)
+								if (GameModel.GameData.GameType == Data.Game.Type.Points)
 								{
 									PointsEarnedView.Instance.Animate(RingDragAndMatchModel.RingData.PointsToEarn, () =>
 									{
@@ -300,7 +300,7 @@ namespace Meldaren.UI
 							footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
 							ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
 
-							if (GameModel.GameData.GameType == Data.Game.Type.CLASSIC)
+							if (GameModel.GameData.GameType == Data.Game.Type.Points)
 							{
 								PointsEarnedView.Instance.Animate(RingDragAndMatchModel.RingData.PointsToEarn, () =>
 								{

@@ -219,7 +219,7 @@ namespace Meldaren.UI
         {
             GameController.SetFinalRound(isFinalRound);
 
-            if (GameController.GetPlayerSelectBoardType() == Board.Type.Remote)
+            if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
             {
                 SegueToSelectRemoteQuestionView.Perform();
             }

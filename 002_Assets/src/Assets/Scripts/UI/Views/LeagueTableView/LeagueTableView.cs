@@ -107,7 +107,7 @@ namespace Meldaren.UI
 
         private void ShowErrorGettingPlayersData(AlertData alert)
         {
-            ModalView.Instance.ShowAlert(alert);
+            ModalView.Instance.ShowAlert(alert, false);
         }
 
         public void OnButtonTeamTapped(bool isOn)

@@ -266,7 +266,7 @@ namespace Meldaren.UI
         {
             base.ViewAppeared();
 
-            if (GameModel.GameData.GameType == Data.Game.Type.Boards && !GameModel.GameData.IsFinalRound)
+            if (GameModel.GameData.GameType == Data.Game.Type.Points && !GameModel.GameData.IsFinalRound)
             {
                 ShowPointsWorthOverlay();
             }
@@ -661,7 +661,7 @@ namespace Meldaren.UI
                 TeamNewTurnOverlay.gameObject.SetActive(false);
                 PlayerTurnOverlay.gameObject.SetActive(false);
 
-                if (GameModel.GameData.GameType == Data.Game.Type.Boards && !GameModel.GameData.IsFinalRound)
+                if (GameModel.GameData.GameType == Data.Game.Type.Points && !GameModel.GameData.IsFinalRound)
                 {
                     PointsWorth.text = GameModel.PointsToEarn().ToString("n0") + " " + LocalizationManager.GetTranslation("POINTS!", true, 0, true, false, null, null, true);
                     PointsWorthCanvasGroup.alpha = 0f;
@@ -1366,7 +1366,7 @@ namespace Meldaren.UI
             moveToQuestion = DOTween.Sequence();
             moveToQuestion.AppendInterval(delay);
 
-            if (!GameModel.GameData.IsFinalRound && GameModel.gameData.TurnTimer < 10 && GameModel.gameData.TurnTimeType != Data.TurnTime.Type.Untimed)
+            if (!GameModel.GameData.IsFinalRound && GameModel.gameData.TurnTimer < 10 && GameModel.gameData.TurnTimeType != Data.TurnTime.Type.NoLimit)
             {
                 moveToQuestion.AppendCallback(() =>
                 {

@@ -40,7 +40,7 @@ namespace Meldaren.UI
 			PhotonModel.OnServerDisconnected += OnServerDisconnected;
 
 			CanvasGroup.alpha = 0;
-			if(GameModel.gameData.PlayersType == Data.Players.Type.Individuals)
+			if(GameModel.gameData.PlayersType == Data.Players.Type.Individual)
 			{
 				message.text = LocalizationManager.GetTranslation(Constants.TERM_WON_ASSISTS_INDIVIDUAL);
 			}

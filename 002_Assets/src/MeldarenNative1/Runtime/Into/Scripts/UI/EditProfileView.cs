@@ -239,7 +239,7 @@ namespace Meldaren.UI
 		{
 			AudioController.PlaySound("Button Tap");
 			AlertData confirmAlert = new AlertData { TitleTerm = Constants.TERM_WARNING, MessageTerm = Constants.TERM_ARE_YOU_SURE_YOU_WANT_TO_DISCARD_PLAYER_SETUP, ButtonTerms = new List<string> { Constants.TERM_OK, Constants.TERM_CANCEL } };
-			ModalView.Instance.ShowAlert(confirmAlert, hasTwoButtons: true, buttonTappedDelegate: delegate (string buttonTerm) {
+			ModalView.Instance.ShowAlert(confirmAlert, true, delegate (string buttonTerm) {
 				if (buttonTerm == Constants.TERM_OK)
 				{
 					SegueToHomeView.Perform();
@@ -283,7 +283,7 @@ namespace Meldaren.UI
 		{
 			AudioController.PlaySound("Button Tap");
 			AlertData confirmAlert = new AlertData { TitleTerm = Constants.TERM_DELETE_PLAYER_TITLE, MessageTerm = Constants.TERM_DELETE_PLAYER, ButtonTerms = new List<string> { Constants.TERM_CANCEL, Constants.TERM_DELETE } };
-			ModalView.Instance.ShowAlert(confirmAlert, hasTwoButtons: true, buttonTappedDelegate: delegate (string buttonTerm) {
+			ModalView.Instance.ShowAlert(confirmAlert, true, delegate (string buttonTerm) {
 				if (buttonTerm == Constants.TERM_DELETE)
 				{
 					AudioController.PlaySound("Button Tap");
@@ -353,7 +353,7 @@ namespace Meldaren.UI
             {
                 firstNameHint.SetActive(true);
                 AlertData confirmAlert = new AlertData { TitleTerm = Constants.TERM_ERROR, MessageTerm = Constants.TERM_FIRST_NAME_MIN_CHARACTERS, ButtonTerms = new List<string> { Constants.TERM_OK } };
-                ModalView.Instance.ShowAlert(confirmAlert, hasTwoButtons: true);
+                ModalView.Instance.ShowAlert(confirmAlert, true);
             }
             foreach (GameObject hint in ageHints)
             {

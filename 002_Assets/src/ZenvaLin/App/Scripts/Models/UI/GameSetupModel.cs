@@ -60,11 +60,11 @@ namespace Meldaren.Models
                 bool allowed = true;
                 if (gameSetupState == GameSetup.State.GameType)
                 {
-                    allowed = GameSetupData.GameType != Game.Type.None;
+                    allowed = GameSetupData.GameType != Game.Type.Unknown;
                 }
                 else if (gameSetupState == GameSetup.State.PlayersType)
                 {
-                    allowed = GameSetupData.PlayersType != Players.Type.None;
+                    allowed = GameSetupData.PlayersType != Players.Type.Unknown;
                 }
 
                 return allowed;
@@ -96,7 +96,7 @@ namespace Meldaren.Models
 
         public void SetPlayersType(Players.Type playersType)
         {
-            if (playersType == Players.Type.Singles)
+            if (playersType == Players.Type.Individual)
             {
                 GameSetupData.Teams = null;
                 GameSetupData.Players = new List<PlayerData>();
@@ -146,7 +146,7 @@ namespace Meldaren.Models
 
         public void EnableTurnTimer(bool isOn)
         {
-            SetTurnTimerDuration(isOn ? TurnTime.Type.On : TurnTime.Type.NoLimit);
+            SetTurnTimerDuration(isOn ? TurnTime.Type.Normal : TurnTime.Type.NoLimit);
         }
 
         public void SetRings(int rings)
@@ -165,9 +165,9 @@ namespace Meldaren.Models
         {
             return new GameSetupData
             {
-                PlayersType = Players.Type.None,
-                TurnTimeType = TurnTime.Type.On,
-                GameType = Game.Type.None,
+                PlayersType = Players.Type.Unknown,
+                TurnTimeType = TurnTime.Type.Normal,
+                GameType = Game.Type.Unknown,
                 TargetedRings = StandardGameConfig.RingOptions[0],
                 IsBonusesActive = true,
             };
@@ -219,7 +219,7 @@ namespace Meldaren.Models
         {
             foreach (var t in GameSetupData.Players)
             {
-                if (t.CharacterName == CharacterData.CharacterName.None)
+                if (t.CharacterName == CharacterData.CharacterName.Unselected)
                 {
                     var alertData = new AlertData
                     {
@@ -281,7 +281,7 @@ namespace Meldaren.Models
         {
             foreach (var t in GameSetupData.Teams)
             {
-                if (t.CharacterName == CharacterData.CharacterName.None)
+                if (t.CharacterName == CharacterData.CharacterName.Unselected)
                 {
                     var alertData = new AlertData
                     {
@@ -303,7 +303,7 @@ namespace Meldaren.Models
         {
             GameSetupData.SelectedPlayers = new List<Player>();
 
-            if (GameSetupData.PlayersType == Players.Type.Singles)
+            if (GameSetupData.PlayersType == Players.Type.Individual)
             {
                 foreach (var t in GameSetupData.Players)
                 {

@@ -24,7 +24,7 @@ namespace Meldaren.Models
         {
             if (SelectedGenius == id)
             {
-                SelectedGenius = CharacterData.CharacterName.None;
+                SelectedGenius = CharacterData.CharacterName.Unselected;
                 UnselectGenius(id);
             }
             else

@@ -149,7 +149,7 @@ namespace Meldaren.Models.Analytics
         {
         }
 
-        public void LogUnresponsiveInteractionDetected(string possibleElementName, int tapCount, Vector2 position, Vector2 positionPercentage)
+        public void LogUnresponsiveInteractionDetected(string interactedElement, int sequenceCount, Vector2 tapPosition, Vector2 tapCoordinateWithinScreen)
         {
         }
 

@@ -114,25 +114,25 @@ namespace Meldaren.UI
             if (IsSelected)
             {
                 if (ApiModel.QuickCharacterSelect &&
-                    playerData.CharacterName == CharacterData.CharacterName.Unassigned && Application.isEditor)
+                    playerData.CharacterName == CharacterData.CharacterName.Unselected && Application.isEditor)
                 {
-                    playerData.CharacterName = CharacterData.CharacterName.Albert;
+                    playerData.CharacterName = CharacterData.CharacterName.Einstein;
                 }
 
                 GameSetupController.SelectPlayer(playerData);
             }
             else
             {
-                if (playerData.CharacterName != CharacterData.CharacterName.Unassigned)
+                if (playerData.CharacterName != CharacterData.CharacterName.Unselected)
                 {
                     CharacterBackground.gameObject.SetActive(true);
                     GameSetupController.UnselectCharacter(playerData.CharacterName);
-                    playerData.CharacterName = CharacterData.CharacterName.Unassigned;
+                    playerData.CharacterName = CharacterData.CharacterName.Unselected;
                 }
 
                 DestroyGenius();
                 GameSetupController.DeselectPlayer(playerData);
-                this.playerData.CharacterName = CharacterData.CharacterName.Unassigned;
+                this.playerData.CharacterName = CharacterData.CharacterName.Unselected;
             }
         }
 
@@ -196,7 +196,7 @@ namespace Meldaren.UI
 
             ChooseCharacterView.Instance.Show(characterName =>
             {
-                if (playerData.CharacterName != CharacterData.CharacterName.Unassigned)
+                if (playerData.CharacterName != CharacterData.CharacterName.Unselected)
                 {
                     GameSetupController.UnselectCharacter(playerData.CharacterName);
                 }
@@ -209,7 +209,7 @@ namespace Meldaren.UI
         {
             this.playerData.CharacterName = characterName;
             Debug.Log(this.playerData.CharacterName);
-            if (this.playerData.CharacterName != CharacterData.CharacterName.Unassigned)
+            if (this.playerData.CharacterName != CharacterData.CharacterName.Unselected)
             {
                 SpawnGenius(characterName);
                 this.CharacterBackground.gameObject.SetActive(false);
@@ -333,7 +333,7 @@ namespace Meldaren.UI
 
         public void AnimateCharacterActive()
         {
-            if (IsSelected && playerData.CharacterName == CharacterData.CharacterName.Unassigned)
+            if (IsSelected && playerData.CharacterName == CharacterData.CharacterName.Unselected)
             {
                 if (characterTween != null)
                 {

@@ -368,9 +368,9 @@ namespace Meldaren.UI
 			questionImageRoot.localScale = Vector3.one;
 
 			uiAssists.Init(GameModel.GameData.CurrentPlayer);
-			questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.Sub5 ? 5 : timeRunningOutColorStart;
+			questionTimer.TimeToStartRunningOut = GameModel.gameData.TurnTimeType == TurnTime.Type.Fast ? 5 : timeRunningOutColorStart;
 			questionTimer.Init(GameModel.TotalTurnTime, GameModel.TurnTime);
-			uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Default);
+			uiPointsTab.SetVisibility(GameModel.GameData.GameType == Game.Type.Points);
 			uiPointsTab.SetPoints(GameModel.CollectedPoints);
 			SetState(State.Answering);
 
@@ -656,7 +656,7 @@ namespace Meldaren.UI
 								RingAwardView.Instance.AnimateView(() =>
 								{
 
-									if (GameModel.GameData.GameType == Game.Type.Default)
+									if (GameModel.GameData.GameType == Game.Type.Points)
 									{
 										PointsEarnedView.Instance.Animate(result.EarnedPoints, () =>
 										{
@@ -671,7 +671,7 @@ namespace Meldaren.UI
 							}
 							else
 							{
-								if (GameModel.GameData.GameType == Game.Type.Default)
+								if (GameModel.GameData.GameType == Game.Type.Points)
 								{
 									PointsEarnedView.Instance.Animate(result.EarnedPoints, () =>
 									{
@@ -696,7 +696,7 @@ namespace Meldaren.UI
 						{
 							RingAwardView.Instance.AnimateView(() =>
 							{
-								if (GameModel.GameData.GameType == Game.Type.Default)
+								if (GameModel.GameData.GameType == Game.Type.Points)
 								{
 									PointsEarnedView.Instance.Animate(result.EarnedPoints, () =>
 									{
@@ -712,7 +712,7 @@ namespace Meldaren.UI
 					}
 					else
 					{
-						if (GameModel.GameData.GameType == Game.Type.Default)
+						if (GameModel.GameData.GameType == Game.Type.Points)
 						{
 							answerSequence.AppendCallback(() =>
 							{
@@ -998,7 +998,7 @@ namespace Meldaren.UI
 		private void GoToSelectQuestionView(bool isFinalRound)
 		{
 			GameController.SetFinalRound(isFinalRound);
-			if (GameController.GetPlayerSelectBoardType() == Board.Type.Remote)
+			if (GameController.GetPlayerSelectBoardType() == Board.Type.Virtual)
 			{
 				NextViewSegue = SegueToSelectRemoteQuestionView;
 			}

@@ -223,7 +223,7 @@ public class BonusSelector
 
         foreach (var bonusProbability in bonusConfig.Probabilities) // WeightedSelected bonus taken from config
         {
-            if (bonusProbability.Id == "spinToWin" && gameData.GameType == Game.Type.Spin2Win)
+            if (bonusProbability.Id == "spinToWin" && gameData.GameType == Game.Type.Standard)
             {
                 AvailableBonuses.Add(bonusProbability);
             }
@@ -231,15 +231,15 @@ public class BonusSelector
             {
                 AvailableBonuses.Add(bonusProbability);
             }
-            else if (bonusProbability.Id == "pointsgrab" && gameData.GameType == Game.Type.Card)
+            else if (bonusProbability.Id == "pointsgrab" && gameData.GameType == Game.Type.Points)
             {
                 AvailableBonuses.Add(bonusProbability);
             }
-            else if (bonusProbability.Id == "quizbomb" && gameData.GameType == Game.Type.Spin2Win)
+            else if (bonusProbability.Id == "quizbomb" && gameData.GameType == Game.Type.Standard)
             {
                 AvailableBonuses.Add(bonusProbability);
             }
-            else if (bonusProbability.Id == "jackpot" && gameData.GameType == Game.Type.Card)
+            else if (bonusProbability.Id == "jackpot" && gameData.GameType == Game.Type.Points)
             {
                 AvailableBonuses.Add(bonusProbability);
             }

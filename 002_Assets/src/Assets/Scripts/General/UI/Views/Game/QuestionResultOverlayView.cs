@@ -90,7 +90,7 @@ namespace Meldaren.UI
             if (wasCorrectAnswer)
             {
                 if(r == 2 || r == 3 || r == 4){
-                    if(GameModel.gameData.PlayersType == Players.Type.Teams)
+                    if(GameModel.gameData.PlayersType == Players.Type.Team)
                         message.text = LocalizationManager.GetTranslation(Constants.CORRECT_ANSWER + r + "_TEAM");
                     else
                         message.text = LocalizationManager.GetTranslation(Constants.CORRECT_ANSWER + r);

@@ -286,7 +286,7 @@ namespace Meldaren.UI
 
             ModalView.Instance.ShowAlert(alert, true);
 
-            GameRegistrationController.UpdateUserInventory(sendUpdateInventoryEvent: true);
+            GameRegistrationController.UpdateUserInventory(isUpdateCategory: true);
         }
 
         public void ButtonSettingsTapped()

@@ -268,7 +268,7 @@ namespace Meldaren.UI
                             {
                                 footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                                 ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                                if (GameModel.GameData.GameType == Game.Type.questionPointsEnabled)
+                                if (GameModel.GameData.GameType == Game.Type.Points)
                                 {
                                     PointsEarnedView.Instance.Animate(RingMultipleChoiceImagesModel.RingData.PointsToEarn, () =>
                                     {
@@ -289,7 +289,7 @@ namespace Meldaren.UI
                         {
                             footer.Rings.UpdateEarnedRings(currentPlayer, GameModel.GameData.TargetedRings);
                             ringsWonAnimation.Play(currentPlayer.CollectedRings.Count);
-                            if (GameModel.GameData.GameType == Game.Type.questionPointsEnabled)
+                            if (GameModel.GameData.GameType == Game.Type.Points)
                             {
                                 PointsEarnedView.Instance.Animate(RingMultipleChoiceImagesModel.RingData.PointsToEarn, () =>
                                 {
