@@ -1,6 +1,8 @@
-// The scene, built in code: what Unity's "Main" scene holds for the game, made by reflection over the game assembly.
-// One GameObject named after its class for each model (IModel), controller (…Controller) and view (UIView) of the
-// game and each singleton reached by a static Instance; their serialized fields filled as the scene would fill them.
+// The scene, built in code: what Unity's "Main" scene holds for the game, found by reflection over the game assembly.
+// One GameObject named after its class for each model (IModel), controller (…Controller), view (UIView) and singleton
+// (a static Instance of its own type) of the game, plus ModelsInitializer and the behaviours models and controllers
+// name in their fields; classes marked as tests or developer tools are left out. Fields are filled as the scene
+// fills them (see Fill), the objects activated (Awake, OnEnable), and every view but SplashView hidden.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +35,14 @@ namespace Meldaren.Host
             ["PlayNewGameView"] = "HomeRegisteredView",
         };
 
+        // Components the scene puts beside a class on its object, which the code finds there.
+        static readonly Dictionary<string, Type[]> Beside = new Dictionary<string, Type[]>
+        {
+            ["RpcDispatcher"] = new[] { typeof(PhotonView) },  // PUN runs an RPC on the components of its PhotonView's object
+            ["VoiceModel"] = new[] { typeof(Photon.Voice.Unity.Recorder), typeof(Photon.Voice.Unity.WebRtcAudioDsp) },  // GetComponent<WebRtcAudioDsp>()
+            ["HomeRegisteredView"] = new[] { typeof(UDVP.BuildString) },  // GetComponentInChildren<BuildString>()
+        };
+
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
         public readonly List<UIView> Views = new List<UIView>();
         readonly List<GameObject> roots = new List<GameObject>();
@@ -56,9 +66,9 @@ namespace Meldaren.Host
         {
             var types = Game.GetTypes()
                 .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
-                .Where(t => !DeveloperOnly.IsMatch(t.FullName))
-                .OrderBy(t => Kind(t)).ThenBy(t => t.FullName, StringComparer.Ordinal)
-                .Where(t => Kind(t) < 4).ToList();
+                .Where(t => Kind(t) < 4 && !DeveloperOnly.IsMatch(t.FullName))
+                .OrderBy(t => Kind(t)).ThenBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            types.AddRange(Shared(types));
 
             CallRuntimeInitializers(before: true);
             roots.Add(new GameObject("EventSystem", typeof(EventSystem)));
@@ -68,8 +78,11 @@ namespace Meldaren.Host
             {
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
+                if (typeof(UIView).IsAssignableFrom(type)) go.AddComponent<RectTransform>();
                 roots.Add(go);
                 Objects[type] = Add(go, type);
+                foreach (var beside in Beside.TryGetValue(type.Name, out var extra) ? extra : Type.EmptyTypes)
+                    Add(go, beside);
                 if (Objects[type] is UIView view) Views.Add(view);
             }
             foreach (var component in Objects.Values.ToList())
@@ -91,7 +104,7 @@ namespace Meldaren.Host
         // 0 model, 1 controller, 2 singleton, 3 view, 4 not in the scene.
         static int Kind(Type t)
         {
-            if (typeof(IModel).IsAssignableFrom(t)) return 0;
+            if (typeof(IModel).IsAssignableFrom(t) || t == typeof(ModelsInitializer)) return 0;
             if (t.Name.EndsWith("Controller")) return 1;
             if (typeof(UIView).IsAssignableFrom(t)) return 3;
             var instance = (MemberInfo)t.GetField("Instance", BindingFlags.Public | BindingFlags.Static)
@@ -99,6 +112,15 @@ namespace Meldaren.Host
             if (instance is FieldInfo f && f.FieldType == t || instance is PropertyInfo p && p.PropertyType == t) return 2;
             return 4;
         }
+
+        // The game's other behaviours that models and controllers name in their fields (RpcDispatcher, QuestionsModel …):
+        // objects the scene holds once, beside them.
+        static IEnumerable<Type> Shared(List<Type> types) => types
+            .Where(t => !typeof(UIView).IsAssignableFrom(t))
+            .SelectMany(t => SerializedFields(t).Select(f => f.FieldType))
+            .Where(ft => ft.Assembly == Game && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract && !types.Contains(ft)
+                         && !DeveloperOnly.IsMatch(ft.FullName))
+            .Distinct().OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
 
         // AddComponent with the components a [RequireComponent] asks for.
         static Component Add(GameObject go, Type type)
@@ -109,36 +131,57 @@ namespace Meldaren.Host
             return go.GetComponent(type) ?? go.AddComponent(type);
         }
 
-        // Fills the fields Unity serializes (public or [SerializeField]) that hold objects:
-        // a scene object of that type; else a new child carrying a component of that type; a new empty asset for
-        // ScriptableObjects; a child GameObject for GameObject fields. Lists, arrays, values and strings stay as they are.
+        // Fills the fields Unity serializes (public or [SerializeField]) as a scene would: a component field gets the
+        // one the scene puts beside it (Beside), else the scene object of that type, else a new child carrying a
+        // component of that type; a GameObject field gets a child.
         void Fill(Component component, int depth)
         {
             foreach (var field in SerializedFields(component.GetType()))
             {
                 var type = field.FieldType;
-                if (field.GetValue(component) is Object existing && existing != null) continue;
+                if (IsSet(field.GetValue(component))) continue;
 
-                object value = null;
-                if (type == typeof(GameObject))
+                object value = Empty(type, 0);
+                if (value != null) { }
+                else if (type == typeof(GameObject))
                     value = Child(component, field.Name);
-                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-                    value = ScriptableObject.CreateInstance(type);
-                else if (type == typeof(UnityEngine.Audio.AudioMixer))
-                    value = new UnityEngine.Audio.AudioMixer();
-                else if (type == typeof(PhotonView))  // a scene PhotonView sits on the object whose [PunRPC] methods it calls
-                    value = component.GetComponent<PhotonView>() ?? component.gameObject.AddComponent<PhotonView>();
                 else if (typeof(Component).IsAssignableFrom(type))
-                    value = SceneObject(type, field.Name, out bool inScene) ?? (inScene ? null : NewChild(component, field.Name, type, depth));
+                    value = (Beside.Values.Any(b => b.Contains(type)) ? component.GetComponent(type) : null)
+                            ?? SceneObject(type, field.Name, out bool inScene)
+                            ?? (inScene ? null : NewChild(component, field.Name, type, depth));
 
                 if (value != null) field.SetValue(component, value);
                 if (value is UISegue segue) segue.targetView = SegueTarget(field.Name);
             }
         }
 
+        static bool IsSet(object value) => value is Object o ? o != null : value != null;
+
+        // What Unity's serializer never leaves null: "" for a string, an empty list or array, a new object of the
+        // game's (or Unity's) [Serializable] classes; and the assets the scene names: a new empty ScriptableObject
+        // or AudioMixer. Else null.
+        static object Empty(Type type, int depth)
+        {
+            object value = null;
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type == typeof(UnityEngine.Audio.AudioMixer)) return new UnityEngine.Audio.AudioMixer();
+            if (depth > 4) return null;
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) value = ScriptableObject.CreateInstance(type);
+            else if ((type.Assembly == Game || type.Assembly == typeof(Object).Assembly) && type.IsClass && type.IsSerializable
+                     && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
+                     && type.GetConstructor(Type.EmptyTypes) != null)
+                value = Activator.CreateInstance(type);
+            if (value != null)
+                foreach (var field in SerializedFields(type))
+                    if (!IsSet(field.GetValue(value)) && Empty(field.FieldType, depth + 1) is object inner) field.SetValue(value, inner);
+            return value;
+        }
+
         static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
-            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly)
                         yield return f;
@@ -152,34 +195,44 @@ namespace Meldaren.Host
             var candidates = Objects.Values.Where(type.IsInstanceOfType).ToList();
             found = candidates.Count > 0;
             var names = new[] { fieldName, fieldName + "View" }.Select(n => Wiring.TryGetValue(n, out var wired) ? wired : n);
-            return names.Select(n => candidates.FirstOrDefault(c => string.Equals(c.name, n, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(c => c != null)
+            return names.Select(n => candidates.FirstOrDefault(c => string.Equals(c.name, n, StringComparison.OrdinalIgnoreCase)))
+                        .FirstOrDefault(c => c != null)
                    ?? (Objects.TryGetValue(type, out var exact) ? exact : null)
                    ?? (candidates.Count == 1 ? candidates[0] : null);
         }
 
-        // segueToX / SegueToXView / SeguetoX → the view XView (or X); the others (SegueBack, NextViewSegue …) get their target at run time.
+        // segueToX / SegueToXView / SeguetoX → the view XView (or X), else the one view named X… or …XView
+        // (segueToJoinGameView → JoinGameOverlayView, SegueToQuizBombView → BonusQuizBombView); the others
+        // (SegueBack, NextViewSegue …) get their target at run time.
         UIView SegueTarget(string fieldName)
         {
-            var m = Regex.Match(fieldName, "^segue_?to_?(.+)$", RegexOptions.IgnoreCase);
-            return m.Success ? SceneObject(typeof(UIView), m.Groups[1].Value, out _) as UIView : null;
+            var m = Regex.Match(fieldName, "^segue_?to_?(.+?)(View)?$", RegexOptions.IgnoreCase);
+            if (!m.Success) return null;
+            var x = m.Groups[1].Value;
+            if (SceneObject(typeof(UIView), x, out _) is UIView view) return view;
+            var near = Views.Where(v => v.name.StartsWith(x, StringComparison.OrdinalIgnoreCase)
+                                        || v.name.EndsWith(x + "View", StringComparison.OrdinalIgnoreCase)).ToList();
+            return near.Count == 1 ? near[0] : null;
         }
 
         Component NewChild(Component parent, string name, Type type, int depth)
         {
             if (type.IsAbstract || type.IsGenericTypeDefinition || type == typeof(Component) || depth > 3) return null;
-            if (type == typeof(Transform) || type == typeof(RectTransform))
+            if (typeof(Transform).IsAssignableFrom(type))
             {
-                var t = Child(parent, name).transform;
-                return type == typeof(RectTransform) ? t.gameObject.AddComponent<RectTransform>() : t;
+                var go = Child(parent, name);
+                return type == typeof(RectTransform) ? go.GetComponent<RectTransform>() ?? go.AddComponent<RectTransform>() : go.transform;
             }
             var child = Add(Child(parent, name), type);
             if (type.Assembly == Game) Fill(child, depth + 1);
             return child;
         }
 
+        // Under a view (a RectTransform on a canvas) every object is a RectTransform, as in Unity's UI.
         static GameObject Child(Component parent, string name)
         {
             var go = new GameObject(name);
+            if (parent.transform is RectTransform) go.AddComponent<RectTransform>();
             go.transform.SetParent(parent.transform, false);
             return go;
         }

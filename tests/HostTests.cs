@@ -1,0 +1,97 @@
+using Meldaren.Controllers;
+using Meldaren.Data;
+using Meldaren.Host;
+using Meldaren.Models;
+using Meldaren.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Meldaren.Tests
+{
+    // The start, as the host does it: the scene built from the game assembly, SplashView shown, the player loop run
+    // against the stand-in servers (ServersFixture). Each test is a new device.
+    [Collection("Host")]
+    public class HostTests
+    {
+        static string NewDevice(string kind) => kind + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        [Fact]
+        public void NewDeviceReachesTheRegistrationScreenWithTheLicenceRefused()
+        {
+            var scene = Scene.Build(NewDevice("new"));
+            try
+            {
+                var registration = scene.Get<GameRegistrationModel>();
+                string loginError = null;
+                registration.OnLoginFailed += error => loginError = error;
+
+                // Splash video (3 s), every model initialised against the servers, the global config, login refused.
+                scene.Show(scene.View("SplashView"));
+                var registerView = scene.View("RegisterGameView");
+                Assert.True(PlayerLoop.RunUntil(() => registerView.IsVisible, 60), "shown:\n" + scene.Screen());
+                Assert.False(scene.View("SplashView").IsVisible);
+                Assert.True(scene.Get<ModelsInitializer>().AllModelsInitialized);
+                Assert.NotNull(GlobalConfigModel.GlobalConfig);
+                Assert.NotNull(loginError);
+                Assert.False(registration.IsRegistered);
+
+                // A licence typed in and sent, as on the licence overlay: the licence stand-in refuses it.
+                AlertData refused = null;
+                registration.OnLicenseSetError += alert => refused = alert;
+                Assert.Null(scene.Tap("RegisterGameOverlayView.inputField ABCD-EFGH-1234"));
+                Assert.Null(scene.Tap("RegisterGameOverlayView.ButtonRegisterGameTapped"));
+                Assert.True(PlayerLoop.RunUntil(() => refused != null, 30));
+                Assert.Equal(Constants.TERM_INVALID_LICENCE_KEY, refused.MessageTerm);
+                Assert.Equal("", registration.LicenseKey);
+            }
+            finally { scene.Destroy(); }
+        }
+
+        [Fact]
+        public void BehindRegistrationTheRegisteredHomeShowsTheCatalogFromTheServers()
+        {
+            var scene = Scene.Build(NewDevice("registered"));
+            try
+            {
+                // Start-up as SplashView does it, minus the login the licence stand-in refuses.
+                var initializer = scene.Get<ModelsInitializer>();
+                initializer.InitializeModels();
+                Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
+                bool configured = false;
+                scene.Get<GlobalConfigModel>().OnGlobalConfigUpdated += () => configured = true;
+                scene.Get<SettingsController>().CheckAppLanguage();
+                Assert.True(PlayerLoop.RunUntil(() => configured, 30));
+
+                // The signed-in state a login reply leaves: the user stored on the device (id, licence), the token,
+                // and the success event the game's listeners wait for.
+                PlayerPrefs.SetString(Constants.PERSISTENT_DATA_VERSION, "2.0");
+                PlayerPrefs.SetInt("UserID", 4711);
+                PlayerPrefs.SetString("LicenseKey", "TEST-LICENCE-4711");
+                PlayerPrefs.SetString("FirstName", "Ann");
+                PlayerPrefs.SetString("LastName", "Example");
+                PlayerPrefs.SetString("EmailId", "ann@example.com");
+                var registration = scene.Get<GameRegistrationModel>();
+                registration.GetStoredUserData();
+                registration.AccessToken = "token-4711";
+                Assert.True(registration.IsRegistered);
+                registration.OnSuccessLogin?.Invoke();
+
+                var categories = scene.Get<CategoriesModel>();
+                Assert.True(PlayerLoop.RunUntil(() => categories.Categories != null, 30), "no catalog");
+
+                // SplashView's segue after a successful login.
+                var splash = (SplashView)scene.View("SplashView");
+                splash.NextViewSegue.targetView = splash.PlayNewGameView;
+                splash.NextViewSegue.Perform();
+                PlayerLoop.RunFor(1);
+
+                Assert.True(scene.View("HomeRegisteredView").IsVisible, "shown:\n" + scene.Screen());
+                Assert.False(splash.IsVisible);
+                var names = categories.Categories.Values.SelectMany(list => list).Select(c => c.Category).ToList();
+                Assert.Contains("General Knowledge", names);
+                Assert.Contains("History", names);
+            }
+            finally { scene.Destroy(); }
+        }
+    }
+}
