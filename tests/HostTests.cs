@@ -13,12 +13,10 @@ namespace Meldaren.Tests
     [Collection("Host")]
     public class HostTests
     {
-        static string NewDevice(string kind) => kind + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         [Fact]
         public void NewDeviceReachesTheRegistrationScreenWithTheLicenceRefused()
         {
-            var scene = Scene.Build(NewDevice("new"));
+            var scene = Scene.Build(Devices.NewName("new"));
             try
             {
                 var registration = scene.Get<GameRegistrationModel>();
@@ -50,41 +48,11 @@ namespace Meldaren.Tests
         [Fact]
         public void BehindRegistrationTheRegisteredHomeShowsTheCatalogFromTheServers()
         {
-            var scene = Scene.Build(NewDevice("registered"));
+            var scene = Devices.StartRegistered("registered");
             try
             {
-                // Start-up as SplashView does it, minus the login the licence stand-in refuses.
-                var initializer = scene.Get<ModelsInitializer>();
-                initializer.InitializeModels();
-                Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
-                bool configured = false;
-                scene.Get<GlobalConfigModel>().OnGlobalConfigUpdated += () => configured = true;
-                scene.Get<SettingsController>().CheckAppLanguage();
-                Assert.True(PlayerLoop.RunUntil(() => configured, 30));
-
-                // The signed-in state a login reply leaves: the user stored on the device (id, licence), the token,
-                // and the success event the game's listeners wait for.
-                PlayerPrefs.SetString(Constants.PERSISTENT_DATA_VERSION, "2.0");
-                PlayerPrefs.SetInt("UserID", 4711);
-                PlayerPrefs.SetString("LicenseKey", "TEST-LICENCE-4711");
-                PlayerPrefs.SetString("FirstName", "Ann");
-                PlayerPrefs.SetString("LastName", "Example");
-                PlayerPrefs.SetString("EmailId", "ann@example.com");
-                var registration = scene.Get<GameRegistrationModel>();
-                registration.GetStoredUserData();
-                registration.AccessToken = "token-4711";
-                Assert.True(registration.IsRegistered);
-                registration.OnSuccessLogin?.Invoke();
-
                 var categories = scene.Get<CategoriesModel>();
-                Assert.True(PlayerLoop.RunUntil(() => categories.Categories != null, 30), "no catalog");
-
-                // SplashView's segue after a successful login.
-                var splash = (SplashView)scene.View("SplashView");
-                splash.NextViewSegue.targetView = splash.PlayNewGameView;
-                splash.NextViewSegue.Perform();
-                PlayerLoop.RunFor(1);
-
+                var splash = scene.View("SplashView");
                 Assert.True(scene.View("HomeRegisteredView").IsVisible, "shown:\n" + scene.Screen());
                 Assert.False(splash.IsVisible);
                 var names = categories.Categories.Values.SelectMany(list => list).Select(c => c.Category).ToList();
