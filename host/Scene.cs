@@ -33,7 +33,46 @@ namespace Meldaren.Host
         static readonly Dictionary<string, string> Wiring = new Dictionary<string, string>
         {
             ["PlayNewGameView"] = "HomeRegisteredView",
+            ["VirtualBoardView"] = "SelectRemoteQuestionView",  // SegueToVirtualBoardView: ReconnectView's state "SelectRemoteQuestionView" takes it
+            ["SelectRingCategory"] = "SelectRingQuestionView",  // SegueToSelectRingCategory: the ring categories (J10)
+            ["SelectRingQuestionView.SegueNext"] = "QuestionIntroView",  // a ring category chosen → its intro, which starts the ring game
+            ["HomeView"] = "HomeRegisteredView",  // segueToHomeView: the home of the registered screens (tabs, setup)
+            ["MessagesView"] = "MessageView",     // HomeBaseView.segueToMessagesView: the one message screen
+            ["JoinGameView"] = "SelectRemotePlayerView",  // segueToJoinGameView: after joining a room, J3 (segueToJoinGameOverlay is the code form)
+            ["RegisterGameView.SegueBack"] = "HomeUnregisteredView",  // the registration form closes back to the unregistered home
+            ["IntroQuestionView"] = "QuestionIntroView",  // ReconnectView.SegueToIntroQuestionView, cast to QuestionIntroView there
+            ["AddNewPlayer"] = "EditProfileView",  // SegueToAddNewPlayer: the player form (EditTeamView, PlayersView, SelectPlayersView)
+            ["SelectPlayersView.SegueNext"] = "SelectCategoriesView",  // J4: players chosen → categories
+            ["SelectTeamsView.SegueNext"] = "SelectCategoriesView",
+            ["SelectQuestionView.SegueNext"] = "QuestionIntroView",  // J6: a category chosen → its intro
+            ["Leaderboasrd"] = "LeaderboardView",  // SeguetoLeaderboasrdView (the code's spelling): the round's end, J12
         };
+
+        // Lists a widget's prefab holds, by "Class.field" (wherever the class sits): that many parts, each a child
+        // carrying the component the list names (or a blank sprite).
+        static readonly Dictionary<string, int> Parts = new Dictionary<string, int>
+        {
+            ["UIUserFooter.PlayersPictures"] = 6,  // a picture for each player of a team (up to six)
+            ["UIUserFooter.PlayerPictureMasks"] = 6,
+            ["UIDice.Results"] = 7,  // the die's faces: none yet, then 1 … 6
+            ["UINewTurnOverlay.players"] = 6,  // the turn overlay's pictures of a team's players
+            ["RollADiceView.diceResults"] = 7,
+            ["UIAssists.assists"] = 3,  // extra time, skip, 50/50 (their Type is the prefab's)
+            ["SelectRingQuestionView.CategoryButtons"] = 6,  // a ring button for each of the six categories
+            ["RingSingleChoiceTextView.answerButtons"] = 4,  // a button for each of the four options
+            ["UIRings.Rings"] = 6,  // a slot for each of the six rings
+            ["UIRingsWonAnimation.rings"] = 6,
+            ["GoldenQuestionView.answers"] = 4,  // a button for each of the four answers
+        };
+
+        void AddParts(Component component, string field, System.Collections.IList list, int count)
+        {
+            var type = list.GetType().GetGenericArguments()[0];
+            for (int i = 0; i < count; i++)
+                list.Add(type == typeof(GameObject) ? Child(component, field + i)
+                    : type == typeof(Sprite) ? Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)
+                    : (object)NewChild(component, field + i, type, 0));
+        }
 
         // Components the scene puts beside a class on its object, which the code finds there.
         static readonly Dictionary<string, Type[]> Beside = new Dictionary<string, Type[]>
@@ -41,6 +80,35 @@ namespace Meldaren.Host
             ["RpcDispatcher"] = new[] { typeof(PhotonView) },  // PUN runs an RPC on the components of its PhotonView's object
             ["VoiceModel"] = new[] { typeof(Photon.Voice.Unity.Recorder), typeof(Photon.Voice.Unity.WebRtcAudioDsp) },  // GetComponent<WebRtcAudioDsp>()
             ["HomeRegisteredView"] = new[] { typeof(UDVP.BuildString) },  // GetComponentInChildren<BuildString>()
+            ["UICustomTextFormat"] = new[] { typeof(TextMeshProUGUI) },  // GetComponent<TMP_Text>(): the text it formats
+        };
+
+        // The cell prefabs the scene's lists hold (UIList.Prototypes), by "View.field": each an inactive child of the
+        // list, its fields filled as the scene fills them.
+        static readonly Dictionary<string, Type[]> ListCells = new Dictionary<string, Type[]>
+        {
+            ["SelectRegionView.flags"] = new[] { typeof(Meldaren.UI.UIFlagCell) },
+            ["PlayersView.list"] = new[] { typeof(Meldaren.UI.UIPlayerCard), typeof(Meldaren.UI.UITeamCard) },
+            ["EditTeamView.PlayersList"] = new[] { typeof(Meldaren.UI.UIEditTeamPlayerCard) },
+            ["LeagueTableView.LeagueList"] = new[] { typeof(Meldaren.UI.UILeagueTableCell) },
+            ["PurchaseCategoryView.thumbnailList"] = new[] { typeof(Meldaren.UI.UICategoryThumbnail) },
+            ["PurchaseCategoryView.multiPackThumbnailList"] = new[] { typeof(Meldaren.UI.UIMultiPackThumbnail) },
+            ["PurchaseCategoryView.multiPackCategoriesListLeft"] = new[] { typeof(Meldaren.UI.UIMultiPackCategory) },
+            ["PurchaseCategoryView.multiPackCategoriesListRight"] = new[] { typeof(Meldaren.UI.UIMultiPackCategory) },
+            ["SelectPlayersView.PlayersList"] = new[] { typeof(Meldaren.UI.UIPlayerCardCell) },
+            ["SelectRemotePlayerView.Players"] = new[] { typeof(Meldaren.UI.UIRemotePlayerCell) },
+            ["PlayGameView.Players"] = new[] { typeof(Meldaren.UI.UIReadyPlayerCell) },
+            ["SelectRemoteQuestionView.Players"] = new[] { typeof(Meldaren.UI.UIUserBoard) },  // the players' pieces on the virtual board
+        };
+
+        // Lists of objects the scene holds under a view, by "View.field": that many children (the six podiums of a lobby).
+        static readonly Dictionary<string, int> ObjectLists = new Dictionary<string, int>
+        {
+            ["PlayGameView.EmptyPodiums"] = 6,
+            ["SelectRemotePlayerView.EmptyPodiums"] = 6,
+            ["SelectQuestionView.CategoryButtons"] = 6,  // the six category buttons, in the game's category order
+            ["SelectQuestionView.animatedButtons"] = 6,
+            ["QuestionView.Answers"] = 4,  // the four answer buttons
         };
 
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
@@ -64,6 +132,7 @@ namespace Meldaren.Host
 
         void Create()
         {
+            Assets.Clear();
             var types = Game.GetTypes()
                 .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
                 .Where(t => Kind(t) < 4 && !DeveloperOnly.IsMatch(t.FullName))
@@ -87,6 +156,11 @@ namespace Meldaren.Host
             }
             foreach (var component in Objects.Values.ToList())
                 Fill(component, 0);
+            foreach (var cells in ListCells)
+                AddCells(cells.Key, cells.Value);
+            foreach (var objects in ObjectLists)
+                AddObjects(objects.Key, objects.Value);
+            GiveListsTheirCells();
 
             var initializer = Objects.Values.OfType<ModelsInitializer>().FirstOrDefault();
             if (initializer != null)
@@ -99,6 +173,47 @@ namespace Meldaren.Host
                 if (view.name != "SplashView") view.gameObject.SetActive(false);
 
             CallRuntimeInitializers(before: false);
+        }
+
+        void AddObjects(string viewField, int count)
+        {
+            var parts = viewField.Split('.');
+            var view = View(parts[0]);
+            var list = view == null ? null : SerializedFields(view.GetType()).FirstOrDefault(f => f.Name == parts[1])?.GetValue(view) as System.Collections.IList;
+            var type = list?.GetType().GetGenericArguments().FirstOrDefault();
+            for (int i = 0; type != null && i < count; i++)  // a child each, carrying the component a list of components names
+                list.Add(type == typeof(GameObject) ? Child(view, parts[1] + i) : NewChild(view, parts[1] + i, type, 0));
+        }
+
+        void AddCells(string viewField, Type[] cells)
+        {
+            var parts = viewField.Split('.');
+            var view = View(parts[0]);
+            var list = view == null ? null : SerializedFields(view.GetType()).FirstOrDefault(f => f.Name == parts[1])?.GetValue(view) as UIList;
+            if (list == null) return;
+            foreach (var type in cells)
+            {
+                var cell = NewChild(list, type.Name, type, 0);
+                cell.gameObject.SetActive(false);
+                list.Prototypes.Add((MonoBehaviour)cell);
+            }
+        }
+
+        // The other lists (not in ListCells): their Prototypes are prefabs, one cell of each list-cell class (IListCell)
+        // of the game, made once, inactive; each list takes the first whose data type fits its items (UIList.GetPrototype).
+        void GiveListsTheirCells()
+        {
+            var lists = roots.SelectMany(r => r.GetComponentsInChildren<UIList>(true)).Where(l => l.Prototypes.Count == 0).ToList();
+            if (lists.Count == 0) return;
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            roots.Add(prefabs);
+            var holder = prefabs.AddComponent<RectTransform>();
+            var cells = Game.GetTypes()
+                .Where(t => typeof(IListCell).IsAssignableFrom(t) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !DeveloperOnly.IsMatch(t.FullName))
+                .OrderBy(t => t.FullName, StringComparer.Ordinal)
+                .Select(t => (MonoBehaviour)NewChild(holder, t.Name, t, 0)).ToList();
+            foreach (var list in lists) list.Prototypes.AddRange(cells);
         }
 
         // 0 model, 1 controller, 2 singleton, 3 view, 4 not in the scene.
@@ -151,7 +266,10 @@ namespace Meldaren.Host
                             ?? (inScene ? null : NewChild(component, field.Name, type, depth));
 
                 if (value != null) field.SetValue(component, value);
-                if (value is UISegue segue) segue.targetView = SegueTarget(field.Name);
+                if (value is System.Collections.IList parts && parts.Count == 0 && Parts.TryGetValue(component.GetType().Name + "." + field.Name, out int count))
+                    AddParts(component, field.Name, parts, count);
+                if (value is UISegue segue)
+                    segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired) ? View(wired) : SegueTarget(field.Name);
             }
         }
 
@@ -160,6 +278,8 @@ namespace Meldaren.Host
         // What Unity's serializer never leaves null: "" for a string, an empty list or array, a new object of the
         // game's (or Unity's) [Serializable] classes; and the assets the scene names: a new empty ScriptableObject
         // or AudioMixer. Else null.
+        static readonly Dictionary<Type, ScriptableObject> Assets = new Dictionary<Type, ScriptableObject>();
+
         static object Empty(Type type, int depth)
         {
             object value = null;
@@ -168,7 +288,11 @@ namespace Meldaren.Host
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             if (type == typeof(UnityEngine.Audio.AudioMixer)) return new UnityEngine.Audio.AudioMixer();
             if (depth > 4) return null;
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) value = ScriptableObject.CreateInstance(type);
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                if (Assets.TryGetValue(type, out var asset)) return asset;  // one asset, whichever fields name it
+                value = Assets[type] = ScriptableObject.CreateInstance(type);
+            }
             else if ((type.Assembly == Game || type.Assembly == typeof(Object).Assembly) && type.IsClass && type.IsSerializable
                      && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
                      && type.GetConstructor(Type.EmptyTypes) != null)
@@ -202,7 +326,7 @@ namespace Meldaren.Host
         }
 
         // segueToX / SegueToXView / SeguetoX → the view XView (or X), else the one view named X… or …XView
-        // (segueToJoinGameView → JoinGameOverlayView, SegueToQuizBombView → BonusQuizBombView); the others
+        // (segueToJoinGameOverlay → JoinGameOverlayView, SegueToQuizBombView → BonusQuizBombView); the others
         // (SegueBack, NextViewSegue …) get their target at run time.
         UIView SegueTarget(string fieldName)
         {
@@ -224,6 +348,8 @@ namespace Meldaren.Host
                 return type == typeof(RectTransform) ? go.GetComponent<RectTransform>() ?? go.AddComponent<RectTransform>() : go.transform;
             }
             var child = Add(Child(parent, name), type);
+            foreach (var beside in Beside.TryGetValue(type.Name, out var extra) ? extra : Type.EmptyTypes)
+                Add(child.gameObject, beside);
             if (type.Assembly == Game) Fill(child, depth + 1);
             return child;
         }
@@ -249,22 +375,20 @@ namespace Meldaren.Host
             }
         }
 
-        // Shows a view the way UISegue does: the source hidden, the view activated, ViewWillAppear(source), ViewAppeared.
+        // Shows a view by a UISegue from the source (or from no view): the source hidden, the view activated,
+        // ViewWillAppear(source), ViewAppeared.
         public void Show(UIView view, UIView source = null)
         {
-            if (source != null)
-            {
-                source.ViewWillDissappear();
-                source.gameObject.SetActive(false);
-                source.ViewDisappeared();
-            }
-            view.gameObject.SetActive(true);
-            view.ViewWillAppear(source);
-            view.ViewAppeared();
+            var holder = source != null ? source.gameObject : new GameObject("Segue");
+            var segue = holder.AddComponent<UISegue>();
+            segue.targetView = view;
+            segue.Perform();
+            Object.DestroyImmediate(source != null ? segue : (Object)holder);
         }
 
         // A tap, one line: "View.Method args" calls the view's public method as its button would;
-        // "View.field text" types the text into that input field. Returns what went wrong, or null.
+        // "View.field text" types the text into that input field; "View.field" clicks that widget and "View.list N"
+        // the N-th cell of that list. Returns what went wrong, or null.
         public string Tap(string line)
         {
             var m = Regex.Match(line.Trim(), @"^(\w+)\.(\w+)\s*(.*)$");
@@ -284,8 +408,15 @@ namespace Meldaren.Host
                     case InputField input:
                         input.text = rest; input.onEndEdit.Invoke(rest);
                         return null;
+                    case IPointerClickHandler clickable when rest.Length == 0:  // "View.field": a click on that widget
+                        clickable.OnPointerClick(new PointerEventData(EventSystem.current));
+                        return null;
+                    case UIList list when int.TryParse(rest, out int index) && index >= 0 && index < list.Cells.Count
+                                          && list.Cells[index].GetComponent<IPointerClickHandler>() is IPointerClickHandler cell:  // "View.list N": a click on its N-th cell
+                        cell.OnPointerClick(new PointerEventData(EventSystem.current));
+                        return null;
                 }
-                return member + " is not an input field";
+                return member + " is not an input field, a clickable widget or a list with that cell";
             }
 
             var args = rest.Length == 0 ? new string[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -293,15 +424,22 @@ namespace Meldaren.Host
                          .Where(x => string.Equals(x.Name, member, StringComparison.OrdinalIgnoreCase)))
             {
                 var parameters = method.GetParameters();
-                if (parameters.Length == 1 && parameters[0].ParameterType == typeof(string)) args = new[] { rest };
+                if (parameters.Length == 1 && (parameters[0].ParameterType == typeof(string) || typeof(Component).IsAssignableFrom(parameters[0].ParameterType)))
+                    args = new[] { rest };
                 if (parameters.Length != args.Length) continue;
-                var values = parameters.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+                var values = parameters.Select((p, i) => typeof(Component).IsAssignableFrom(p.ParameterType) ? Shown(view, p.ParameterType, args[i]) : Convert(args[i], p.ParameterType)).ToArray();
+                if (values.Contains(null)) return $"no {parameters[0].ParameterType.Name} showing \"{rest}\" on {view.name}";
                 try { method.Invoke(view, values); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                 return null;
             }
             return $"no public {member} with {args.Length} argument(s) on {view.name}";
         }
+
+        // "ModalView.ButtonTapped Yes": the button passed is the shown one (active, under the view) whose text or name is that.
+        static Component Shown(UIView view, Type type, string text) => view.GetComponentsInChildren<Component>(false)
+            .Where(type.IsInstanceOfType).FirstOrDefault(c => c.name == text || c.GetComponentsInChildren<Component>(false)
+                .Any(t => (t is TMP_Text tmp ? tmp.text : t is Text ui ? ui.text : null) == text));
 
         static object Convert(string text, Type type)
         {
@@ -328,6 +466,12 @@ namespace Meldaren.Host
         // Removes what this scene made (tests build one scene after another in one process).
         public void Destroy()
         {
+            // The device goes away: its Photon connection (static, shared by the scenes of one process) closes first.
+            if (PhotonNetwork.IsConnected)
+            {
+                PhotonNetwork.Disconnect();
+                PlayerLoop.RunUntil(() => PhotonNetwork.NetworkClientState == Photon.Realtime.ClientState.Disconnected, 10);
+            }
             foreach (var go in roots)
                 if (go != null) Object.DestroyImmediate(go);
         }

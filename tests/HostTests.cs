@@ -29,7 +29,7 @@ namespace Meldaren.Tests
                 Assert.True(PlayerLoop.RunUntil(() => registerView.IsVisible, 60), "shown:\n" + scene.Screen());
                 Assert.False(scene.View("SplashView").IsVisible);
                 Assert.True(scene.Get<ModelsInitializer>().AllModelsInitialized);
-                Assert.NotNull(GlobalConfigModel.GlobalConfig);
+                Assert.Equal(6, GlobalConfigModel.GlobalConfig.TurnTimesConfig.NormalTurnTimes.Count);  // the GetConfig reply read
                 Assert.NotNull(loginError);
                 Assert.False(registration.IsRegistered);
 

@@ -10,8 +10,13 @@ namespace UIToolkit.UI
         public Camera camera;
         public RectTransform viewContent;
 
-        // A view is visible while its GameObject is active.
-        public bool IsVisible => gameObject.activeSelf;
+        // A view is visible while its GameObject is active; while it is being shown (ViewWillAppear) it is still
+        // what it was before the show began.
+        public bool IsVisible => appearing ? wasVisible : gameObject.activeSelf;
+        private bool appearing, wasVisible;
+
+        // The view this one was last shown from: where a segue without a target (segueClose, SegueBack) goes back to.
+        internal UIView ShownFrom { get; private set; }
 
         public virtual void Awake()
         {
@@ -41,10 +46,13 @@ namespace UIToolkit.UI
         }
 
         // Shows this view with its callbacks: activated, then ViewWillAppear(source), then ViewAppeared.
-        internal void Show(UIView sourceView)
+        internal void Show(UIView sourceView, bool back = false)
         {
+            if (!back) ShownFrom = sourceView;
+            wasVisible = gameObject.activeSelf;
             SetVisible(true);
-            ViewWillAppear(sourceView);
+            appearing = true;
+            try { ViewWillAppear(sourceView); } finally { appearing = false; }
             ViewAppeared();
         }
 

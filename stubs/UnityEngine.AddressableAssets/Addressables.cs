@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.AddressableAssets.Addressables: no asset bundles. InstantiateAsync(key) makes a
 // new GameObject named after the key's stem ("UI/NextPlayerIcon.prefab" -> "NextPlayerIcon") carrying the game's
-// component of that class name, if one exists, else a bare object; LoadAssetAsync<T> gives a blank T.
+// component of that class name (or "UI" + that name, the game's widget classes), if one exists, else a bare object;
+// LoadAssetAsync<T> gives a blank T.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,7 +102,7 @@ namespace UnityEngine.AddressableAssets
                     }
                     foreach (Type type in types)
                     {
-                        if (type != null && type.Name == stem && !type.IsAbstract && !type.IsGenericTypeDefinition &&
+                        if (type != null && (type.Name == stem || type.Name == "UI" + stem) && !type.IsAbstract && !type.IsGenericTypeDefinition &&
                             typeof(Component).IsAssignableFrom(type))
                         {
                             found = type;

@@ -40,7 +40,7 @@ public class UIList : MonoBehaviour
     {
         foreach ( MonoBehaviour mb in Prototypes )
         {
-            if ( mb.GetComponent<IListCell>().GetDataType() == data.GetType() )
+            if ( mb.GetComponent<IListCell>().GetDataType().IsInstanceOfType( data ) )
             {
                 return mb;
             }

@@ -403,7 +403,7 @@ namespace Meldaren.UI
 
         public Type GetDataType()
         {
-            return typeof(CategoryData);
+            return typeof(ShopItemData);
         }
 
         public void OnSelectedCategoriesUpdated(int categoriesCount)

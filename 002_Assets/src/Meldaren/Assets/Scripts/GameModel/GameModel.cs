@@ -291,6 +291,7 @@ namespace Meldaren.Models
                 }
 
                 gameData.GameId = response.GameId;
+                gameData.SessionToken = response.SessionToken;
 
                 if (OnComplete != null)
                     OnComplete();

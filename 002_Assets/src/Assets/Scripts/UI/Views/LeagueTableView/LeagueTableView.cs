@@ -93,6 +93,7 @@ namespace Meldaren.UI
             LeagueList.Clear();
             PlayersController.GetPlayersDataAndStats(Constants.PLAYER, (playersData) =>
             {
+                PopulateStats(playersData.ConvertAll(p => p.PlayerStatsData).FindAll(s => s != null));
             },
             ShowErrorGettingPlayersData);
 
@@ -117,7 +118,7 @@ namespace Meldaren.UI
             LeagueList.Clear();
             PlayersController.GetPlayersDataAndStats(Constants.TEAM, (playersData) =>
             {
-              
+                PopulateStats(playersData.ConvertAll(p => p.PlayerStatsData).FindAll(s => s != null));
             },
             ShowErrorGettingPlayersData);
 
