@@ -36,6 +36,9 @@ namespace Meldaren.Host
             ["VirtualBoardView"] = "SelectRemoteQuestionView",  // SegueToVirtualBoardView: ReconnectView's state "SelectRemoteQuestionView" takes it
             ["SelectRingCategory"] = "SelectRingQuestionView",  // SegueToSelectRingCategory: the ring categories (J10)
             ["SelectRingQuestionView.SegueNext"] = "QuestionIntroView",  // a ring category chosen → its intro, which starts the ring game
+            ["GoldenQuestionWinView.segueClaimPrizeForm"] = "ClaimPrizeFormOverlay",  // a prize that needs approval: its form
+            ["SpinTheWheelView"] = "BonusSpinWheelView",  // SegueToSpinTheWheelView: the spin-the-wheel bonus (J11)
+            ["GrabBucksView"] = "BonusPointsGrabView",  // SegueToGrabBucksView: the points-grab bonus
             ["HomeView"] = "HomeRegisteredView",  // segueToHomeView: the home of the registered screens (tabs, setup)
             ["MessagesView"] = "MessageView",     // HomeBaseView.segueToMessagesView: the one message screen
             ["JoinGameView"] = "SelectRemotePlayerView",  // segueToJoinGameView: after joining a room, J3 (segueToJoinGameOverlay is the code form)
