@@ -23,21 +23,6 @@ namespace Meldaren.Tests
 
         public AccountJobTests(ServersFixture servers) => this.servers = servers;
 
-        // A registered device; a registration also leaves the user's country (UK) in PlayerPrefs, and a login the
-        // user id and token in ApiModel.
-        static Scene Start(string kind, int userId)
-        {
-            var scene = Devices.StartRegistered(kind, userId);
-            scene.Get<ApiModel>().UserId = userId;
-            scene.Get<ApiModel>().AccessToken = "token-" + userId;
-            PlayerPrefs.SetString("CountryCode", "UK");
-            PlayerPrefs.SetString("CountryID", "1");
-            var user = scene.Get<GameRegistrationModel>().User;
-            user.CountryCode = "UK";
-            user.CountryId = "1";
-            return scene;
-        }
-
         static void Wait(Scene scene, Func<bool> condition, string what) =>
             Assert.True(PlayerLoop.RunUntil(condition, 30), what + "; shown:\n" + scene.Screen());
 
@@ -72,7 +57,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J24_ChoosingARegionUpdatesTheCountryAndReloadsConfigAndCatalogue()
         {
-            var scene = Start("region", 24001);
+            var scene = Devices.StartRegistered("region", 24001);
             var language = LocalizationManager.CurrentLanguage;
             try
             {
@@ -109,7 +94,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J25_EditingMyProfileSavesItOnTheServerAndRefusesABadEmail()
         {
-            var scene = Start("profile", 25001);
+            var scene = Devices.StartRegistered("profile", 25001);
             try
             {
                 Assert.Null(scene.Tap("HomeRegisteredView.ButtonHamburgerTapped"));
@@ -164,7 +149,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J26_PlayersAreAddedEditedAndDeletedOnThePlayersTab()
         {
-            var scene = Start("players", 26001);
+            var scene = Devices.StartRegistered("players", 26001);
             try
             {
                 Assert.Null(scene.Tap("HomeRegisteredView.ButtonTapMenuTapped PlayersTapped"));
@@ -194,7 +179,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J26_ATeamIsAddedOnlyWithANameOfThreeCharacters()
         {
-            var scene = Start("teams", 26002);
+            var scene = Devices.StartRegistered("teams", 26002);
             try
             {
                 foreach (var name in new[] { "Di", "Ed" })
@@ -229,7 +214,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J27_TheLeagueTableShowsThePlayersStats()
         {
-            var scene = Start("league", 27001);
+            var scene = Devices.StartRegistered("league", 27001);
             try
             {
                 foreach (var name in new[] { "Fay", "Gus" })
@@ -253,7 +238,7 @@ namespace Meldaren.Tests
         [Fact]
         public void J28_ASupportRequestReachesTheServer()
         {
-            var scene = Start("support", 28001);
+            var scene = Devices.StartRegistered("support", 28001);
             try
             {
                 // The form's choices come from a Unity asset (SupportFormsData) the code does not carry.

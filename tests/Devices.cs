@@ -13,7 +13,7 @@ namespace Meldaren.Tests
         public static string NewName(string kind) => kind + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         // A device behind registration: the models initialised and the config loaded as SplashView does it, then the
-        // signed-in state a login reply leaves (the licence stand-in refuses every login), the catalog loaded, and
+        // signed-in state a registration and a login reply leave (the stored user and country, the user id and token) (the licence stand-in refuses every login), the catalog loaded, and
         // SplashView's segue to the registered home screen performed.
         public static Scene StartRegistered(string kind, int userId = 4711)
         {
@@ -32,9 +32,13 @@ namespace Meldaren.Tests
             PlayerPrefs.SetString("FirstName", "Ann");
             PlayerPrefs.SetString("LastName", "Example");
             PlayerPrefs.SetString("EmailId", "ann@example.com");
+            PlayerPrefs.SetString("CountryCode", "UK");
+            PlayerPrefs.SetString("CountryID", "1");
             var registration = scene.Get<GameRegistrationModel>();
             registration.GetStoredUserData();
             registration.AccessToken = "token-" + userId;
+            scene.Get<ApiModel>().UserId = userId;
+            scene.Get<ApiModel>().AccessToken = "token-" + userId;
             Assert.True(registration.IsRegistered);
             registration.OnSuccessLogin?.Invoke();
 

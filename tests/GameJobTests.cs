@@ -59,16 +59,13 @@ namespace Meldaren.Tests
             Assert.True(ok, what);
         }
 
-        // J4 up to the lobby: a registered TV (its region stored as registration stores it), New game → the first-game
+        // J4 up to the lobby: a registered TV, New game → the first-game
         // pop-up's "just play" → standard, individuals, default timer and bonuses → two players added, each given a genius →
         // six owned categories → Let's go.
         Scene SetUpGame()
         {
             Disconnect();  // Photon's client is one per process: a new device connects anew
             var scene = Devices.StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));  // a user of its own: no players yet
-            PlayerPrefs.SetString("CountryCode", "UK");
-            PlayerPrefs.SetString("CountryID", "1");
-            scene.Get<GameRegistrationModel>().GetStoredUserData();
             // The category intro videos asset (addressable "CategoryIntroData"): one for any category, and the special ones.
             scene.Get<VideoModel>().CategoryIntroVideoData.CategoryIntro = new[] { "OTHER", "RANDOM", "RING", "FINALROUND" }
                 .Select(tag => new CategoryIntroData { Tag = tag, IntroVideo = "CategoryIntro/" + tag + ".mp4" }).ToList();
