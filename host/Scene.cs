@@ -51,6 +51,35 @@ namespace Meldaren.Host
             ["Leaderboasrd"] = "LeaderboardView",  // SeguetoLeaderboasrdView (the code's spelling): the round's end, J12
         };
 
+        // Segues that open over the view performing them, which stays shown and listening beneath (besides overlays:
+        // …Overlay, …OverlayView, …PopupView), by "View.field" or by target: the bonus and ring games the question intro
+        // waits for (it handles their end; a bonus view hides it by hand), the inbox and message the home opens on its
+        // messages' events, and the pop-ups whose answer the game view beneath handles.
+        static readonly HashSet<string> OpensOver = new HashSet<string>
+        {
+            "QuestionIntroView.SegueToSpinTheWheelView", "QuestionIntroView.SegueToJackpotView", "QuestionIntroView.SegueToQuizBombView",
+            "QuestionIntroView.SegueToPitfallView", "QuestionIntroView.SegueToGrabBucksView",
+            "QuestionIntroView.SegueToRingSingleChoiceTextView", "QuestionIntroView.SegueToRingMultipleChoiceTextView",
+            "QuestionIntroView.SegueToRingMultipleChoiceImagesView", "QuestionIntroView.SegueToRingSliderRangeView",
+            "QuestionIntroView.SegueToRingDragAndOrderView", "QuestionIntroView.SegueToRingDragAndMatchView",
+            "HomeRegisteredView.segueToInboxView", "HomeRegisteredView.segueToMessagesView",
+            "HomeUnregisteredView.segueToInboxView", "HomeUnregisteredView.segueToMessagesView",
+            "SelectBoardTypeView", "TimesUpView",
+        };
+
+        // The homes: the screens opened from a home cover it, and it appears again once they are gone (the game's
+        // screens go back to it by dismissing themselves).
+        static readonly string[] Homes = { "HomeRegisteredView", "HomeUnregisteredView", "HomePlayNewGameView" };
+
+        static UISegue.Presentation Presentation(Component holder, string field, UIView target)
+        {
+            var source = holder.GetComponentInParent<UIView>(true)?.name;
+            if (OpensOver.Contains(source + "." + field)
+                || target != null && (Regex.IsMatch(target.name, "(Overlay|OverlayView|PopupView)$") || OpensOver.Contains(target.name)))
+                return UISegue.Presentation.Over;
+            return Homes.Contains(source) ? UISegue.Presentation.Cover : UISegue.Presentation.Replace;
+        }
+
         // Lists a widget's prefab holds, by "Class.field" (wherever the class sits): that many parts, each a child
         // carrying the component the list names (or a blank sprite).
         static readonly Dictionary<string, int> Parts = new Dictionary<string, int>
@@ -169,11 +198,12 @@ namespace Meldaren.Host
             if (initializer != null)
                 initializer.Models = Objects.Values.Where(c => c is IModel).Select(c => c.gameObject).ToList();
 
-            // Awake/OnEnable of everything, then the views the player does not see yet are hidden.
+            // Awake/OnEnable of everything, then the views the player does not see yet are hidden (their objects stay
+            // active, as the framework keeps them).
             foreach (var component in Objects.Values)
                 component.gameObject.SetActive(true);
             foreach (var view in Views)
-                if (view.name != "SplashView") view.gameObject.SetActive(false);
+                if (view.name != "SplashView") view.SetVisible(false);
 
             CallRuntimeInitializers(before: false);
         }
@@ -272,7 +302,10 @@ namespace Meldaren.Host
                 if (value is System.Collections.IList parts && parts.Count == 0 && Parts.TryGetValue(component.GetType().Name + "." + field.Name, out int count))
                     AddParts(component, field.Name, parts, count);
                 if (value is UISegue segue)
+                {
                     segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired) ? View(wired) : SegueTarget(field.Name);
+                    segue.presentation = Presentation(component, field.Name, segue.targetView);
+                }
             }
         }
 
@@ -389,54 +422,122 @@ namespace Meldaren.Host
             Object.DestroyImmediate(source != null ? segue : (Object)holder);
         }
 
-        // A tap, one line: "View.Method args" calls the view's public method as its button would;
-        // "View.field text" types the text into that input field; "View.field" clicks that widget and "View.list N"
-        // the N-th cell of that list. Returns what went wrong, or null.
+        // A tap on a shown view, one line. "View.Method args" calls the view's public method as its button would.
+        // "View.a.b …" follows fields (public or not) from the view, then acts on what it reaches: "… text" types into
+        // an input field, "… N" picks a dropdown's N-th option and "… 0.5" sets a slider (each raising its change
+        // event), "…" alone presses a widget (pointer down, up, click, as Unity's event system sends them), "… N" on a
+        // list or UIList takes its N-th member or cell and presses it, "… N Method args" calls that method on it, and
+        // a last name that is a public method calls it there. Returns what went wrong, or null.
         public string Tap(string line)
         {
-            var m = Regex.Match(line.Trim(), @"^(\w+)\.(\w+)\s*(.*)$");
+            var m = Regex.Match(line.Trim(), @"^(\w+)((?:\.\w+)+)\s*(.*)$");
             if (!m.Success) return "say View.Method args or View.field text";
             var view = View(m.Groups[1].Value);
             if (view == null) return "no view " + m.Groups[1].Value;
-            string member = m.Groups[2].Value, rest = m.Groups[3].Value;
-
-            var field = SerializedFields(view.GetType()).FirstOrDefault(f => string.Equals(f.Name, member, StringComparison.OrdinalIgnoreCase));
-            if (field != null)
+            if (!view.IsVisible) return view.name + " is not shown";
+            var path = m.Groups[2].Value.Substring(1).Split('.');
+            object target = view;
+            for (int i = 0; i < path.Length; i++)
             {
-                switch (field.GetValue(view))
-                {
-                    case TMP_InputField tmp:
-                        tmp.onSelect.Invoke(tmp.text); tmp.text = rest; tmp.onEndEdit.Invoke(rest); tmp.onDeselect.Invoke(rest);
-                        return null;
-                    case InputField input:
-                        input.text = rest; input.onEndEdit.Invoke(rest);
-                        return null;
-                    case IPointerClickHandler clickable when rest.Length == 0:  // "View.field": a click on that widget
-                        clickable.OnPointerClick(new PointerEventData(EventSystem.current));
-                        return null;
-                    case UIList list when int.TryParse(rest, out int index) && index >= 0 && index < list.Cells.Count
-                                          && list.Cells[index].GetComponent<IPointerClickHandler>() is IPointerClickHandler cell:  // "View.list N": a click on its N-th cell
-                        cell.OnPointerClick(new PointerEventData(EventSystem.current));
-                        return null;
-                }
-                return member + " is not an input field, a clickable widget or a list with that cell";
+                var field = AllFields(target.GetType()).FirstOrDefault(f => string.Equals(f.Name, path[i], StringComparison.OrdinalIgnoreCase));
+                if (field == null)
+                    return i == path.Length - 1 ? Call(view, target, path[i], m.Groups[3].Value) : $"no field {path[i]} on {target.GetType().Name}";
+                target = field.GetValue(target);
+                if (!IsSet(target)) return path[i] + " is not set";
             }
+            return Act(view, target, m.Groups[3].Value);
+        }
 
+        string Act(UIView view, object target, string rest)
+        {
+            var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            int index = words.Length > 0 && int.TryParse(words[0], out int n) ? n : -1;
+            switch (target)
+            {
+                case TMP_InputField tmp:
+                    tmp.onSelect.Invoke(tmp.text); tmp.text = rest; tmp.onEndEdit.Invoke(rest); tmp.onDeselect.Invoke(rest);
+                    return null;
+                case InputField input:
+                    input.text = rest; input.onEndEdit.Invoke(rest);
+                    return null;
+                case TMP_Dropdown dropdown when index >= 0 && index < dropdown.options.Count:
+                    dropdown.value = index;
+                    return null;
+                case Slider slider when float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value):
+                    slider.value = value;
+                    return null;
+                case UIList list when index >= 0 && index < list.Cells.Count:
+                    return Member(view, list.Cells[index], words.Length > 1 ? words[1] : "");
+                case System.Collections.IList list when index >= 0 && index < list.Count:
+                    return Member(view, list[index], words.Length > 1 ? words[1] : "");
+                case Component component when rest.Length == 0:
+                    return Press(component.gameObject);
+                case GameObject go when rest.Length == 0:
+                    return Press(go);
+            }
+            return $"can't do \"{rest}\" on {target.GetType().Name}";
+        }
+
+        // A list's member: pressed, or "Method args" called on the component of its object that has that method.
+        string Member(UIView view, object member, string rest)
+        {
+            if (rest.Length == 0) return Act(view, member, rest);
+            var words = rest.Split(' ', 2);
+            var holders = member is Component c ? c.GetComponents<Component>() : member is GameObject go ? go.GetComponents<Component>() : new[] { member };
+            var holder = holders.FirstOrDefault(h => h.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Any(x => string.Equals(x.Name, words[0], StringComparison.OrdinalIgnoreCase)));
+            return holder == null ? "no public " + words[0] + " there" : Call(view, holder, words[0], words.Length > 1 ? words[1] : "");
+        }
+
+        // A press as Unity's event system sends it: pointer down, up and click, each to the components of the nearest
+        // object (this one or above) that handles it. Only an active object can be pressed.
+        static string Press(GameObject go)
+        {
+            if (!go.activeInHierarchy) return go.name + " is not shown";
+            var data = new PointerEventData(EventSystem.current);
+            int handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data)) + Send<IPointerUpHandler>(go, h => h.OnPointerUp(data))
+                          + Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            return handled > 0 ? null : "nothing on " + go.name + " takes a press";
+        }
+
+        static int Send<T>(GameObject go, Action<T> handle)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<Component>().OfType<T>().ToList();
+                if (handlers.Count == 0) continue;
+                foreach (var h in handlers) handle(h);
+                return handlers.Count;
+            }
+            return 0;
+        }
+
+        static IEnumerable<FieldInfo> AllFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    yield return f;
+        }
+
+        // A public method called as a button calls it: a string parameter takes the rest of the line, a component
+        // parameter the shown one with that text.
+        static string Call(UIView view, object target, string member, string rest)
+        {
             var args = rest.Length == 0 ? new string[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            foreach (var method in view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            foreach (var method in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                          .Where(x => string.Equals(x.Name, member, StringComparison.OrdinalIgnoreCase)))
             {
                 var parameters = method.GetParameters();
-                if (parameters.Length == 1 && (parameters[0].ParameterType == typeof(string) || typeof(Component).IsAssignableFrom(parameters[0].ParameterType)))
-                    args = new[] { rest };
-                if (parameters.Length != args.Length) continue;
-                var values = parameters.Select((p, i) => typeof(Component).IsAssignableFrom(p.ParameterType) ? Shown(view, p.ParameterType, args[i]) : Convert(args[i], p.ParameterType)).ToArray();
-                if (values.Contains(null)) return $"no {parameters[0].ParameterType.Name} showing \"{rest}\" on {view.name}";
-                try { method.Invoke(view, values); }
+                var values = parameters.Length == 1 && (parameters[0].ParameterType == typeof(string) || typeof(Component).IsAssignableFrom(parameters[0].ParameterType))
+                    ? new[] { rest } : args;
+                if (parameters.Length != values.Length) continue;
+                var converted = parameters.Select((p, i) => typeof(Component).IsAssignableFrom(p.ParameterType) ? Shown(view, p.ParameterType, values[i]) : Convert(values[i], p.ParameterType)).ToArray();
+                if (converted.Contains(null)) return $"no {parameters[0].ParameterType.Name} showing \"{rest}\" on {view.name}";
+                try { method.Invoke(target, converted); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                 return null;
             }
-            return $"no public {member} with {args.Length} argument(s) on {view.name}";
+            return $"no public {member} with {args.Length} argument(s) on {target.GetType().Name}";
         }
 
         // "ModalView.ButtonTapped Yes": the button passed is the shown one (active, under the view) whose text or name is that.

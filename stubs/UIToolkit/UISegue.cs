@@ -8,44 +8,55 @@ namespace UIToolkit.UI
     {
         public UIView targetView;
 
-        // Hides the source view (the UIView this segue sits in) and shows the target, passing the source.
-        // Without a target, a close or back segue (segueClose, SegueBack …: its target the scene leaves to run time)
-        // goes back to the view the source was shown from.
+        // How the target opens, as the scene sets it: Replace hides the source; Over leaves the source shown and
+        // listening beneath the target (an overlay, or a screen whose source waits for its end); Cover leaves the
+        // source shown beneath but disappeared, until no view opened over it is left, when it appears again.
+        public enum Presentation { Replace, Over, Cover }
+        public Presentation presentation;
+
+        // Shows the target as the presentation says, passing the source. Without a target, a close or back segue
+        // (segueClose, SegueBack, dismiss …: its target the scene leaves to run time) hides the source and shows again the
+        // view it was opened from, if that one was hidden.
         public void Perform()
         {
             UIView source = FindSourceView();
-            // Closing an overlay (…Overlay, …OverlayView): it goes, the view beneath it stays as it is.
-            if (targetView == null && IsOverlay(source))
-            {
-                source.Hide();
-                return;
-            }
-            bool back = targetView == null && (name.IndexOf("close", System.StringComparison.OrdinalIgnoreCase) >= 0
-                                               || name.IndexOf("back", System.StringComparison.OrdinalIgnoreCase) >= 0);
-            UIView target = targetView != null ? targetView : back && source != null ? source.ShownFrom : null;
-            if (target == null)
+            bool back = targetView == null && System.Text.RegularExpressions.Regex.IsMatch(name, "close|back|dismiss",
+                                                                                              System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (targetView == null && (!back || source == null))
             {
                 Debug.LogWarning($"UISegue {name}: no target view");
                 return;
             }
-
-            if (source != null && !IsOverlay(target))  // an overlay opens over its source, which stays shown beneath it
+            if (back)
             {
                 source.Hide();
-                // From an overlay to another screen: the view beneath the overlay goes too.
-                if (IsOverlay(source) && source.ShownFrom != null && source.ShownFrom != target && source.ShownFrom.IsVisible)
-                    source.ShownFrom.Hide();
+                UIView previous = source.ShownFrom;
+                if (previous != null && !previous.IsVisible)
+                    previous.Show(source, previous.ShownFrom, previous.Beneath, previous.OpenedOver);
+                return;
             }
-            target.Show(source, back);
+
+            UIView beneath = source != null ? source.Beneath : null;
+            UIView openedFrom = source;
+            bool over = presentation == Presentation.Over;
+            if (presentation == Presentation.Cover && source != null)
+            {
+                source.Cover();
+                beneath = source;
+            }
+            else if (presentation == Presentation.Replace && source != null)
+            {
+                source.Hide();
+                if (source.OpenedOver)  // in place of an overlay: over the view beneath it, as the overlay was
+                {
+                    openedFrom = source.ShownFrom;
+                    over = true;
+                }
+            }
+            targetView.Show(source, openedFrom, beneath, over);
         }
 
-        // An overlay by its name (…Overlay, …OverlayView, …PopupView), or a pop-up the scene opens over a game view
-        // that handles its answer itself (SelectBoardTypeView, TimesUpView): the view beneath stays shown and listening.
-        private static bool IsOverlay(UIView view) =>
-            view != null && (view.GetType().Name.EndsWith("Overlay") || view.GetType().Name.EndsWith("OverlayView")
-                             || view.GetType().Name.EndsWith("PopupView") || view.GetType().Name == "SelectBoardTypeView" || view.GetType().Name == "TimesUpView");
-
-        // The nearest UIView on this object or above it, active or not.
+        // The nearest UIView on this object or above it.
         private UIView FindSourceView()
         {
             for (Transform t = transform; t != null; t = t.parent)

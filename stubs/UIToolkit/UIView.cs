@@ -1,5 +1,8 @@
-// Stand-in for the maker's view framework UIToolkit.UI (UIView): a screen that is shown and hidden by
-// activating its GameObject, with the appear/disappear callbacks the screens override.
+// Stand-in for the maker's view framework UIToolkit.UI (UIView): a screen whose content is shown and hidden while its
+// GameObject stays active (a hidden view still runs coroutines and receives events), with the appear/disappear
+// callbacks the screens override.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace UIToolkit.UI
@@ -10,13 +13,22 @@ namespace UIToolkit.UI
         public Camera camera;
         public RectTransform viewContent;
 
-        // A view is visible while its GameObject is active; while it is being shown (ViewWillAppear) it is still
-        // what it was before the show began.
-        public bool IsVisible => appearing ? wasVisible : gameObject.activeSelf;
-        private bool appearing, wasVisible;
+        // Whether the content shows (SetVisible); the GameObject stays active either way.
+        public bool IsVisible => visible;
+        private bool visible = true;
 
-        // The view this one was last shown from: where a segue without a target (segueClose, SegueBack) goes back to.
+        // The view this one was opened from: where a segue without a target (segueClose, SegueBack) goes back to.
         internal UIView ShownFrom { get; private set; }
+
+        // The view that stays shown beneath this one (a segue that covers its source), passed on to the views that
+        // replace this one; and whether this one opened over its source (an overlay).
+        internal UIView Beneath { get; private set; }
+        internal bool OpenedOver { get; private set; }
+
+        // Views between ViewAppeared and ViewDisappeared, and the views covered by them (shown, but disappeared).
+        private static readonly HashSet<UIView> appeared = new HashSet<UIView>();
+        private static readonly HashSet<UIView> covered = new HashSet<UIView>();
+        private static bool revealPosted;
 
         public virtual void Awake()
         {
@@ -29,39 +41,68 @@ namespace UIToolkit.UI
 
         public virtual void ViewAppeared()
         {
+            appeared.Add(this);
         }
 
         public virtual void ViewWillDissappear()
         {
         }
 
+        // A view gone from the screen: a covered view that no appeared view stands on any more appears again
+        // (checked at the next frame, once the views that replace this one are shown).
         public virtual void ViewDisappeared()
         {
+            appeared.Remove(this);
+            if (revealPosted) return;
+            revealPosted = true;
+            PlayerLoop.Post(RevealUncovered);
         }
 
         public void SetVisible(bool visible)
         {
-            if (gameObject.activeSelf != visible)
-                gameObject.SetActive(visible);
+            this.visible = visible;
         }
 
-        // Shows this view with its callbacks: activated, then ViewWillAppear(source), then ViewAppeared.
-        internal void Show(UIView sourceView, bool back = false)
+        // Shows this view with its callbacks: ViewWillAppear(source), shown, then ViewAppeared. A view shown again
+        // from a view it opened itself keeps where it was opened from.
+        internal void Show(UIView sourceView, UIView openedFrom, UIView beneath, bool over)
         {
-            if (!back) ShownFrom = sourceView;
-            wasVisible = gameObject.activeSelf;
+            if (openedFrom == null || openedFrom.ShownFrom != this) ShownFrom = openedFrom;
+            Beneath = beneath;
+            OpenedOver = over;
+            covered.Remove(this);
+            ViewWillAppear(sourceView);
             SetVisible(true);
-            appearing = true;
-            try { ViewWillAppear(sourceView); } finally { appearing = false; }
             ViewAppeared();
         }
 
-        // Hides this view with its callbacks: ViewWillDissappear, deactivated, then ViewDisappeared.
+        // Hides this view with its callbacks: ViewWillDissappear, hidden, then ViewDisappeared.
         internal void Hide()
         {
             ViewWillDissappear();
             SetVisible(false);
             ViewDisappeared();
+        }
+
+        // Covered by a view opened from it: it disappears (its events stop) but stays shown beneath.
+        internal void Cover()
+        {
+            ViewWillDissappear();
+            ViewDisappeared();
+            covered.Add(this);
+        }
+
+        private static void RevealUncovered()
+        {
+            revealPosted = false;
+            foreach (var view in covered.ToList())
+            {
+                if (view == null || !view.IsVisible) { covered.Remove(view); continue; }
+                if (appeared.Any(v => v != null && v.Beneath == view)) continue;
+                covered.Remove(view);
+                view.ViewWillAppear();
+                view.ViewAppeared();
+            }
         }
     }
 }
