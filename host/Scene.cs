@@ -143,6 +143,10 @@ namespace Meldaren.Host
             ["QuestionView.Answers"] = 4,  // the four answer buttons
         };
 
+        // The player build's version (Unity's bundle version): these sources are the game's 3.5.39 (the messages and
+        // upgrades of a version-3 game depend on it).
+        const string Version = "3.5.39";
+
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
         public readonly List<UIView> Views = new List<UIView>();
         readonly List<GameObject> roots = new List<GameObject>();
@@ -151,6 +155,7 @@ namespace Meldaren.Host
         public static Scene Build(string device = "tv")
         {
             Environment.SetEnvironmentVariable("MELDAREN_DEVICE", device);
+            Application.version = Version;
             var scene = new Scene();
             scene.Create();
             return scene;
