@@ -28,7 +28,6 @@ namespace Meldaren.UI
         public void Init(string text)
         {
             deformationPrefixses = new List<string>();
-            if (tmpText == null) tmpText = GetComponent<TMP_Text>();
 
             var iterationCount = Mathf.CeilToInt(((float)text.Length / (float)deformationPattern.Count));
 

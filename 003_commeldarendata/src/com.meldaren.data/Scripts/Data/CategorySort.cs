@@ -6,6 +6,7 @@ namespace Meldaren.Data
         {
             Latest,
             Price,
+            random,
             Recommended = 4
         }
     }

@@ -133,7 +133,7 @@ namespace Meldaren.UI {
             // Sortcategories
             sortingOptions = ((CategoriesSort.Type[]) Enum.GetValues(typeof(CategoriesSort.Type))).Cast<CategoriesSort.Type>().ToList();
             // remove random sort option
-            sortingOptions = sortingOptions.Where(sortType => sortType != CategoriesSort.Type.Price).ToList();
+            sortingOptions = sortingOptions.Where(sortType => sortType != CategoriesSort.Type.random).ToList();
             InitDropdowns();
             CategoriesController.FilterCategories(LocalizationManager.GetTranslation(Constants.TERM_ALL_CATEGORIES));
             scrollContent.anchoredPosition = new Vector2(scrollContent.anchoredPosition.x, 0f);
@@ -643,7 +643,7 @@ namespace Meldaren.UI {
                 currentShopItems.RemoveAll(item => item is MultiPackData);
             }
 
-            if (CategoriesModel.CurrentSorting == CategoriesSort.Type.Price)
+            if (CategoriesModel.CurrentSorting == CategoriesSort.Type.random)
             {
                 currentShopItems = currentShopItems.OrderBy(itemData =>
                 {

@@ -1,3 +1,4 @@
+// Stand-in for the game's native utilities plug-in (NativeUtilsWrapper), which asks the phone's OS.
 using System.IO;
 using UnityEngine;
 
