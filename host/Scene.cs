@@ -6,10 +6,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using Meldaren.Data;
 using Meldaren.Models;
 using Photon.Pun;
 using TMPro;
@@ -279,9 +281,29 @@ namespace Meldaren.Host
         static bool IsSet(object value) => value is Object o ? o != null : value != null;
 
         // What Unity's serializer never leaves null: "" for a string, an empty list or array, a new object of the
-        // game's (or Unity's) [Serializable] classes; and the assets the scene names: a new empty ScriptableObject
-        // or AudioMixer. Else null.
+        // game's (or Unity's) [Serializable] classes; and the assets the scene names: a ScriptableObject (see Load)
+        // or a new AudioMixer. Else null.
         static readonly Dictionary<Type, ScriptableObject> Assets = new Dictionary<Type, ScriptableObject>();
+
+        // An asset: a new instance, filled from its data file when the game ships one (Assets/<name>.asset.json in the
+        // build output, named as CreateAssetMenu names the asset) as Unity reads a serialized asset.
+        static ScriptableObject Load(Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            var file = Path.Combine(AppContext.BaseDirectory, "Assets", (type.GetCustomAttribute<CreateAssetMenuAttribute>()?.fileName ?? type.Name) + ".asset.json");
+            if (File.Exists(file)) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            if (asset is BoardData board) Join(board);
+            return asset;
+        }
+
+        // The board's spaces are assets that reference each other; its file writes a reference to a space as
+        // {"Index": n}, here the board's space of that Index.
+        static void Join(BoardData board)
+        {
+            BoardSpace Space(BoardSpace reference) => reference == null ? null : board.BoardSpaces.Find(s => s.Index == reference.Index);
+            board.DefaultSpace = Space(board.DefaultSpace);
+            foreach (var space in board.BoardSpaces) space.Connections = space.Connections.ConvertAll(Space);
+        }
 
         static object Empty(Type type, int depth)
         {
@@ -294,7 +316,7 @@ namespace Meldaren.Host
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 if (Assets.TryGetValue(type, out var asset)) return asset;  // one asset, whichever fields name it
-                value = Assets[type] = ScriptableObject.CreateInstance(type);
+                value = Assets[type] = Load(type);
             }
             else if ((type.Assembly == Game || type.Assembly == typeof(Object).Assembly) && type.IsClass && type.IsSerializable
                      && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)

@@ -241,10 +241,8 @@ namespace Meldaren.Tests
             var scene = Devices.StartRegistered("support", 28001);
             try
             {
-                // The form's choices come from a Unity asset (SupportFormsData) the code does not carry.
+                // The form's choices come from the SupportFormsData asset.
                 var support = (SupportView)scene.View("SupportView");
-                support.SupportFormsData.PlaceOfPurchase.Add("Online shop");
-                support.SupportFormsData.Category.Add("Missing pieces");
 
                 Assert.Null(scene.Tap("HomeRegisteredView.ButtonSupportTapped"));
                 Wait(scene, () => support.IsVisible, "no support form");
@@ -262,8 +260,8 @@ namespace Meldaren.Tests
                 Wait(scene, () => Shown(scene, "HomeRegisteredView"), "not back home");
                 var form = ((JArray)Post("/test/records", new JObject())["supportForms"]).Last(f => (int)f["user_id"] == 28001);
                 Assert.Equal("ann@example.com", (string)form["emailNo"]);
-                Assert.Equal("Online shop", (string)form["purchaseFrom"]);
-                Assert.Equal("Missing pieces", (string)form["category"]);
+                Assert.Equal("Amazon", (string)form["purchaseFrom"]);
+                Assert.Equal("Registration", (string)form["category"]);
                 Assert.StartsWith("The dice are missing", (string)form["description"]);
                 Assert.Contains("LicenseKey:TEST-LICENCE-28001", (string)form["description"]);
             }

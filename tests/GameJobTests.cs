@@ -66,9 +66,6 @@ namespace Meldaren.Tests
         {
             Disconnect();  // Photon's client is one per process: a new device connects anew
             var scene = Devices.StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));  // a user of its own: no players yet
-            // The category intro videos asset (addressable "CategoryIntroData"): one for any category, and the special ones.
-            scene.Get<VideoModel>().CategoryIntroVideoData.CategoryIntro = new[] { "OTHER", "RANDOM", "RING", "FINALROUND" }
-                .Select(tag => new CategoryIntroData { Tag = tag, IntroVideo = "CategoryIntro/" + tag + ".mp4" }).ToList();
 
             // The question view's answer buttons (A … D) and assist badges, as its prefab names them.
             var question = (QuestionView)scene.View("QuestionView");
@@ -100,11 +97,8 @@ namespace Meldaren.Tests
             }
             Until(scene, () => players.PlayersList.Cells.Count == 2, "two player cards");
 
-            // The genius picker: its geniuses come from the GeniusesCatalogue asset (two of them here); a genius tapped.
+            // The genius picker: its geniuses come from the GeniusesCatalogue asset; a genius tapped.
             var setupModel = scene.Get<GameSetupModel>();
-            setupModel.GeniusesCatalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Einstein, ScaleFactor = 1 });
-            setupModel.GeniusesCatalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Curie, ScaleFactor = 1 });
-            setupModel.ResetAvailableCharacters();
             var chooser = scene.View("ChooseCharacterView");
             foreach (var cell in players.PlayersList.Cells)
             {

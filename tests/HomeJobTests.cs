@@ -274,17 +274,12 @@ namespace Meldaren.Tests
                 var geniuses = scene.View("GeniusesView");
                 Assert.True(geniuses.IsVisible, "shown:\n" + scene.Screen());
 
-                // The geniuses' data is an asset (GeniusesCatalogue), given here one genius; the 3D genius on the
-                // screen (UIGeniusSpawner, a prefab) hands its tap to GeniusesInfoController.GeniusTapped.
-                scene.Get<GeniusesInfoModel>().GeniusesCatalogue.Geniuses = new List<GeniusData>
-                {
-                    new GeniusData { Id = CharacterData.CharacterName.CatBoy, NameTerm = "Cat Boy", Lifespan = "1900-1990", BioTerm = "A curious cat.",
-                                     Strengths = new List<string> { "Agility" }, Weaknesses = new List<string> { "Water" } },
-                };
+                // The geniuses' data is the GeniusesCatalogue asset; the 3D genius on the screen (UIGeniusSpawner,
+                // a prefab) hands its tap to GeniusesInfoController.GeniusTapped.
                 var info = scene.Get<GeniusesInfoController>();
                 info.GeniusTapped(CharacterData.CharacterName.CatBoy);
                 Assert.Contains("Cat Boy", scene.Screen());
-                Assert.Equal(new[] { "Agility", "Water" }, geniuses.GetComponentsInChildren<UIAttribute>(false).Select(a => a.GetComponentInChildren<TMPro.TMP_Text>().text));
+                Assert.Equal(new[] { "Animals", "Nature", "Music" }, geniuses.GetComponentsInChildren<UIAttribute>(false).Select(a => a.GetComponentInChildren<TMPro.TMP_Text>().text));
                 info.GeniusTapped(CharacterData.CharacterName.CatBoy);
                 Assert.Equal(CharacterData.CharacterName.Unselected, scene.Get<GeniusesInfoModel>().SelectedGenius);
 

@@ -256,8 +256,7 @@ namespace Meldaren.Tests
             }
         }
 
-        // J14 as far as it goes here: the phone plays its players' turn through the host. (Its answer cannot be reached:
-        // the host program's scene has no genius data asset, so the phone's SelectQuestionView stops at its footer.)
+        // J14 as far as it goes here: the phone plays its players' turn through the host.
         [Fact]
         public void J14_ThePhonePlaysItsTurnAndTheHostAppliesItsChoice()
         {
@@ -266,10 +265,6 @@ namespace Meldaren.Tests
             try
             {
                 tv = HostLobby(5402);
-                // The TV's genius data (an asset the repo does not hold): the two geniuses played.
-                var geniuses = tv.Get<GameSetupModel>().GeniusesCatalogue.Geniuses;
-                geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Einstein, ScaleFactor = 1 });
-                geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Carver, ScaleFactor = 1 });
                 var photon = tv.Get<PhotonModel>();
                 var game = tv.Get<GameController>();
                 phone = JoinedPhone(tv);

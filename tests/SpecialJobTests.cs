@@ -23,13 +23,6 @@ namespace Meldaren.Tests
         static Scene StartGame(int userId = 4711, bool bonuses = false)
         {
             var scene = Devices.StartRegistered("special", userId);
-            // The geniuses come from the GeniusesCatalogue asset, which the repo does not hold: the two played here.
-            var catalogue = scene.Get<GameSetupModel>().GeniusesCatalogue;
-            catalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Einstein, ScaleFactor = 1 });
-            catalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Carver, ScaleFactor = 1 });
-            // The category intro videos asset (addressable "CategoryIntroData"): one for any category, and the special ones.
-            scene.Get<VideoModel>().CategoryIntroVideoData.CategoryIntro = new[] { "OTHER", "RANDOM", "RING", "FINALROUND" }
-                .Select(tag => new CategoryIntroData { Tag = tag, IntroVideo = "CategoryIntro/" + tag + ".mp4" }).ToList();
             var setup = scene.Get<GameSetupController>();
             setup.BeginGameSetup();
             setup.SetGameType(Game.Type.Standard);
@@ -62,8 +55,7 @@ namespace Meldaren.Tests
             Assert.True(PlayerLoop.RunUntil(condition, seconds), what + "; shown:\n" + scene.Screen());
 
         // J7: the first roll asks the board type (SelectBoardTypeView, virtual as it opens) → the virtual board
-        // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled. (The spaces a roll
-        // reaches come from the BoardData asset, which the repo does not hold: BoardController.PossibleSpaces finds none.)
+        // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled.
         [Fact]
         public void J7_BoardTypeThenDiceOnTheVirtualBoard()
         {

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.AddressableAssets.Addressables: no asset bundles. InstantiateAsync(key) makes a
 // new GameObject named after the key's stem ("UI/NextPlayerIcon.prefab" -> "NextPlayerIcon") carrying the game's
 // component of that class name (or "UI" + that name, the game's widget classes), if one exists, else a bare object;
-// LoadAssetAsync<T> gives a blank T.
+// LoadAssetAsync<T> gives a blank T, a ScriptableObject filled from its data file when the game ships one
+// (Assets/<key>.asset.json in the build output).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,6 +79,9 @@ namespace UnityEngine.AddressableAssets
             object asset = Activator.CreateInstance(type, true);
             if (asset is Object unityObject)
                 unityObject.name = stem;
+            string file = Path.Combine(AppContext.BaseDirectory, "Assets", stem + ".asset.json");
+            if (asset is ScriptableObject && File.Exists(file))
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
             return (TObject)asset;
         }
 

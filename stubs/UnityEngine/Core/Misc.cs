@@ -66,6 +66,14 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             return JsonConvert.DeserializeObject(json, type, Settings);
         }
+
+        // Writes the JSON's fields into an existing object (a ScriptableObject or MonoBehaviour too); fields the JSON
+        // leaves out keep their values.
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (string.IsNullOrEmpty(json)) return;
+            JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
+        }
     }
 }
 
