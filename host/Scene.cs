@@ -114,7 +114,37 @@ namespace Meldaren.Host
             ["SelectQuestionView.CategoryButtons"] = 6,  // the six category buttons, in the game's category order
             ["SelectQuestionView.animatedButtons"] = 6,
             ["QuestionView.Answers"] = 4,  // the four answer buttons
+            ["SelectRemoteQuestionView.VirtualBoardCategoryButtons"] = 30,  // a button for each space of BoardData (see BoardButtons)
+            ["SelectRemoteQuestionView.BoardStartsPos"] = 6,  // where each of six players' pieces waits before its first move
+            ["SelectRemoteQuestionView.CategoryButtons"] = 6,  // the board's six category buttons, in the game's category order
         };
+
+        // The virtual board's buttons, in the order of BoardData's spaces: the space's kind (VirtualBoardData.BoardType)
+        // and its colour, which picks the game's category of that colour (Constants.COLOR_*, as the game colours its six
+        // categories); a ring space's ring colour is that colour's name (Constants.RING_*). Each button's Rect is its own.
+        static readonly string[] BoardButtons =
+        {
+            "pink Green", "pink Orange", "RINGGREEN Green", "pink Blue", "RANDOM",
+            "red_white Purple", "red_white Red", "RINGORANGE Orange", "red_white Yellow", "RESETPOSITIONBONUS",
+            "rainbow Green", "rainbow Orange", "RINGBLUE Blue", "rainbow Blue", "RANDOM",
+            "orange_black Purple", "orange_black Red", "RINGPURPLE Purple", "orange_black Yellow", "RESETPOSITIONBONUS",
+            "yellow_purple_green Green", "yellow_purple_green Orange", "RINGRED Red", "yellow_purple_green Blue", "RANDOM",
+            "blue_red_black Purple", "blue_red_black Red", "RINGYELLOW Yellow", "blue_red_black Yellow", "RESETPOSITIONBONUS",
+        };
+
+        void PaintBoard()
+        {
+            var buttons = (View("SelectRemoteQuestionView") as Meldaren.UI.SelectRemoteQuestionView)?.VirtualBoardCategoryButtons;
+            for (int i = 0; buttons != null && i < buttons.Count; i++)
+            {
+                var space = BoardButtons[i].Split(' ');
+                buttons[i].Rect = buttons[i].GetComponent<RectTransform>();
+                buttons[i].Type = Enum.Parse<VirtualBoardData.BoardType>(space[0]);
+                if (space.Length == 1) continue;
+                buttons[i].color = (Color32)typeof(Constants).GetField("COLOR_" + space[1].ToUpperInvariant()).GetValue(null);
+                if (space[0].StartsWith("RING")) buttons[i].ringColor = space[1];
+            }
+        }
 
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
         public readonly List<UIView> Views = new List<UIView>();
@@ -165,6 +195,7 @@ namespace Meldaren.Host
                 AddCells(cells.Key, cells.Value);
             foreach (var objects in ObjectLists)
                 AddObjects(objects.Key, objects.Value);
+            PaintBoard();
             GiveListsTheirCells();
 
             var initializer = Objects.Values.OfType<ModelsInitializer>().FirstOrDefault();

@@ -55,7 +55,8 @@ namespace Meldaren.Tests
             Assert.True(PlayerLoop.RunUntil(condition, seconds), what + "; shown:\n" + scene.Screen());
 
         // J7: the first roll asks the board type (SelectBoardTypeView, virtual as it opens) → the virtual board
-        // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled.
+        // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled → a space the roll
+        // reaches (BoardController.PossibleSpaces, the BoardData asset) tapped: the player's piece goes there.
         [Fact]
         public void J7_BoardTypeThenDiceOnTheVirtualBoard()
         {
@@ -75,6 +76,11 @@ namespace Meldaren.Tests
                 Until(scene, () => scene.View("RollADiceView").IsVisible, "dice");
                 Until(scene, () => board.IsVisible && !scene.View("RollADiceView").IsVisible, "back on the board");
                 Assert.InRange(dice.Result, 1, 6);
+
+                var offered = scene.Get<BoardController>().PossibleSpaces(game.GameData.CurrentPlayer.BoardIndex, dice.Result);
+                Assert.NotEmpty(offered);
+                ((SelectRemoteQuestionView)board).VirtualBoardCategoryButtons[offered[0].Index].OnPointerClick(null);
+                Until(scene, () => game.GameData.CurrentPlayer.BoardIndex == offered[0].Index, "the piece on the space");
             }
             finally { scene.Destroy(); }
         }
