@@ -6,10 +6,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using Meldaren.Data;
 using Meldaren.Models;
 using Photon.Pun;
 using TMPro;
@@ -141,11 +143,41 @@ namespace Meldaren.Host
             ["SelectQuestionView.CategoryButtons"] = 6,  // the six category buttons, in the game's category order
             ["SelectQuestionView.animatedButtons"] = 6,
             ["QuestionView.Answers"] = 4,  // the four answer buttons
+            ["SelectRemoteQuestionView.VirtualBoardCategoryButtons"] = 30,  // a button for each space of BoardData (see BoardButtons)
+            ["SelectRemoteQuestionView.BoardStartsPos"] = 6,  // where each of six players' pieces waits before its first move
+            ["SelectRemoteQuestionView.CategoryButtons"] = 6,  // the board's six category buttons, in the game's category order
         };
 
         // The player build's version (Unity's bundle version): these sources are the game's 3.5.39 (the messages and
         // upgrades of a version-3 game depend on it).
         const string Version = "3.5.39";
+
+        // The virtual board's buttons, in the order of BoardData's spaces: the space's kind (VirtualBoardData.BoardType)
+        // and its colour, which picks the game's category of that colour (Constants.COLOR_*, as the game colours its six
+        // categories); a ring space's ring colour is that colour's name (Constants.RING_*). Each button's Rect is its own.
+        static readonly string[] BoardButtons =
+        {
+            "pink Green", "pink Orange", "RINGGREEN Green", "pink Blue", "RANDOM",
+            "red_white Purple", "red_white Red", "RINGORANGE Orange", "red_white Yellow", "RESETPOSITIONBONUS",
+            "rainbow Green", "rainbow Orange", "RINGBLUE Blue", "rainbow Blue", "RANDOM",
+            "orange_black Purple", "orange_black Red", "RINGPURPLE Purple", "orange_black Yellow", "RESETPOSITIONBONUS",
+            "yellow_purple_green Green", "yellow_purple_green Orange", "RINGRED Red", "yellow_purple_green Blue", "RANDOM",
+            "blue_red_black Purple", "blue_red_black Red", "RINGYELLOW Yellow", "blue_red_black Yellow", "RESETPOSITIONBONUS",
+        };
+
+        void PaintBoard()
+        {
+            var buttons = (View("SelectRemoteQuestionView") as Meldaren.UI.SelectRemoteQuestionView)?.VirtualBoardCategoryButtons;
+            for (int i = 0; buttons != null && i < buttons.Count; i++)
+            {
+                var space = BoardButtons[i].Split(' ');
+                buttons[i].Rect = buttons[i].GetComponent<RectTransform>();
+                buttons[i].Type = Enum.Parse<VirtualBoardData.BoardType>(space[0]);
+                if (space.Length == 1) continue;
+                buttons[i].color = (Color32)typeof(Constants).GetField("COLOR_" + space[1].ToUpperInvariant()).GetValue(null);
+                if (space[0].StartsWith("RING")) buttons[i].ringColor = space[1];
+            }
+        }
 
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
         public readonly List<UIView> Views = new List<UIView>();
@@ -197,6 +229,7 @@ namespace Meldaren.Host
                 AddCells(cells.Key, cells.Value);
             foreach (var objects in ObjectLists)
                 AddObjects(objects.Key, objects.Value);
+            PaintBoard();
             GiveListsTheirCells();
 
             var initializer = Objects.Values.OfType<ModelsInitializer>().FirstOrDefault();
@@ -317,9 +350,29 @@ namespace Meldaren.Host
         static bool IsSet(object value) => value is Object o ? o != null : value != null;
 
         // What Unity's serializer never leaves null: "" for a string, an empty list or array, a new object of the
-        // game's (or Unity's) [Serializable] classes; and the assets the scene names: a new empty ScriptableObject
-        // or AudioMixer. Else null.
+        // game's (or Unity's) [Serializable] classes; and the assets the scene names: a ScriptableObject (see Load)
+        // or a new AudioMixer. Else null.
         static readonly Dictionary<Type, ScriptableObject> Assets = new Dictionary<Type, ScriptableObject>();
+
+        // An asset: a new instance, filled from its data file when the game ships one (Assets/<name>.asset.json in the
+        // build output, named as CreateAssetMenu names the asset) as Unity reads a serialized asset.
+        static ScriptableObject Load(Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            var file = Path.Combine(AppContext.BaseDirectory, "Assets", (type.GetCustomAttribute<CreateAssetMenuAttribute>()?.fileName ?? type.Name) + ".asset.json");
+            if (File.Exists(file)) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            if (asset is BoardData board) Join(board);
+            return asset;
+        }
+
+        // The board's spaces are assets that reference each other; its file writes a reference to a space as
+        // {"Index": n}, here the board's space of that Index.
+        static void Join(BoardData board)
+        {
+            BoardSpace Space(BoardSpace reference) => reference == null ? null : board.BoardSpaces.Find(s => s.Index == reference.Index);
+            board.DefaultSpace = Space(board.DefaultSpace);
+            foreach (var space in board.BoardSpaces) space.Connections = space.Connections.ConvertAll(Space);
+        }
 
         static object Empty(Type type, int depth)
         {
@@ -332,7 +385,7 @@ namespace Meldaren.Host
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 if (Assets.TryGetValue(type, out var asset)) return asset;  // one asset, whichever fields name it
-                value = Assets[type] = ScriptableObject.CreateInstance(type);
+                value = Assets[type] = Load(type);
             }
             else if ((type.Assembly == Game || type.Assembly == typeof(Object).Assembly) && type.IsClass && type.IsSerializable
                      && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
