@@ -295,6 +295,7 @@ namespace Meldaren.Host
             {
                 if (Assets.TryGetValue(type, out var asset)) return asset;  // one asset, whichever fields name it
                 value = Assets[type] = ScriptableObject.CreateInstance(type);
+                Load((ScriptableObject)value);
             }
             else if ((type.Assembly == Game || type.Assembly == typeof(Object).Assembly) && type.IsClass && type.IsSerializable
                      && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
@@ -304,6 +305,30 @@ namespace Meldaren.Host
                 foreach (var field in SerializedFields(type))
                     if (!IsSet(field.GetValue(value)) && Empty(field.FieldType, depth + 1) is object inner) field.SetValue(value, inner);
             return value;
+        }
+
+        // An asset's data file (<Type>.asset.json beside its class, in the game assembly), read into it as Unity loads a
+        // serialized asset; the art it names (a sprite) is a blank placeholder.
+        static void Load(ScriptableObject asset)
+        {
+            using var data = Game.GetManifestResourceStream(asset.GetType().Name + ".asset.json");
+            if (data != null)
+                Newtonsoft.Json.JsonConvert.PopulateObject(new System.IO.StreamReader(data).ReadToEnd(), asset,
+                    new Newtonsoft.Json.JsonSerializerSettings { Converters = { new BlankArt() } });
+        }
+
+        class BlankArt : Newtonsoft.Json.JsonConverter<Sprite>
+        {
+            public override bool CanWrite => false;
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, Sprite value, Newtonsoft.Json.JsonSerializer serializer) => throw new NotSupportedException();
+            public override Sprite ReadJson(Newtonsoft.Json.JsonReader reader, Type type, Sprite existing, bool hasExisting, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                var art = Newtonsoft.Json.Linq.JToken.Load(reader);
+                if (art.Type == Newtonsoft.Json.Linq.JTokenType.Null) return null;
+                var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                sprite.name = (string)art["name"];
+                return sprite;
+            }
         }
 
         static IEnumerable<FieldInfo> SerializedFields(Type type)
