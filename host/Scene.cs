@@ -66,6 +66,8 @@ namespace Meldaren.Host
             ["UIRings.Rings"] = 6,  // a slot for each of the six rings
             ["UIRingsWonAnimation.rings"] = 6,
             ["GoldenQuestionView.answers"] = 4,  // a button for each of the four answers
+            ["BonusJackpotView.reels"] = 3,  // the jackpot's three reels
+            ["UIJackpotSymbolReward.symbols"] = 3,  // a jackpot reward: its symbol three times, as on the reels
         };
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
@@ -102,6 +104,7 @@ namespace Meldaren.Host
             ["SelectRemotePlayerView.Players"] = new[] { typeof(Meldaren.UI.UIRemotePlayerCell) },
             ["PlayGameView.Players"] = new[] { typeof(Meldaren.UI.UIReadyPlayerCell) },
             ["SelectRemoteQuestionView.Players"] = new[] { typeof(Meldaren.UI.UIUserBoard) },  // the players' pieces on the virtual board
+            ["BonusJackpotView.rewardSymbols"] = new[] { typeof(Meldaren.UI.UIJackpotSymbolReward) },  // the jackpot's rewards (a reel's symbols take UIReelSymbol)
         };
 
         // Lists of objects the scene holds under a view, by "View.field": that many children (the six podiums of a lobby).

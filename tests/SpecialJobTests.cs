@@ -20,7 +20,7 @@ namespace Meldaren.Tests
 
         // A registered device hosting a started game of two local players and six categories: the setup steps'
         // model calls, the lobby (PlayGameView: Photon room, addGameV4), its play button, up to SelectQuestionView.
-        static Scene StartGame(int userId = 4711, bool bonuses = false)
+        static Scene StartGame(int userId = 4711, bool bonuses = false, Game.Type type = Game.Type.Standard)
         {
             var scene = Devices.StartRegistered("special", userId);
             // The geniuses come from the GeniusesCatalogue asset, which the repo does not hold: the two played here.
@@ -32,7 +32,7 @@ namespace Meldaren.Tests
                 .Select(tag => new CategoryIntroData { Tag = tag, IntroVideo = "CategoryIntro/" + tag + ".mp4" }).ToList();
             var setup = scene.Get<GameSetupController>();
             setup.BeginGameSetup();
-            setup.SetGameType(Game.Type.Standard);
+            setup.SetGameType(type);
             setup.SetPlayersType(Players.Type.Individual);
             setup.SetBonuses(bonuses);
             setup.SelectPlayer(new PlayerData { PlayerId = "101", DisplayName = "Ann", Age = AgeLevel.Age.ADULT, CharacterName = CharacterData.CharacterName.Einstein });
@@ -230,6 +230,46 @@ namespace Meldaren.Tests
                 wheel.UIHandle.OnSwipe();  // the lever pulled down
                 Until(scene, () => !wheel.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
                 Assert.Equal(before.Select(a => a + 1), player.Assists.Select(a => a.Amount));
+            }
+            finally { scene.Destroy(); }
+        }
+
+        // J11, the jackpot (a points game): a category chosen → QuestionIntroView → the BonusSelector (the config: bonuses
+        // from the first round, the jackpot only, always won) → BonusJackpotModel.InitBonus → BonusJackpotView, its three
+        // reels → its spin button → the reels stop on the result symbol → its reward added to the player's points → back
+        // to the question.
+        [Fact]
+        public void J11_JackpotBonusSpinsToItsReward()
+        {
+            var scene = StartGame(bonuses: true, type: Game.Type.Points);
+            try
+            {
+                var config = GlobalConfigModel.GlobalConfig;
+                config.BonusesConfig.BonusFreeRounds = 0;
+                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "jackpot");
+                config.JackpotConfig.WinProbability = 100;
+                var player = scene.Get<GameModel>().GameData.CurrentPlayer;
+                int before = player.CollectedPoints;
+
+                var select = (SelectQuestionView)scene.View("SelectQuestionView");
+                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
+                select.CategoryButtons[1].OnPointerClick(null);
+                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
+                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
+                var jackpot = scene.View("BonusJackpotView");
+                Until(scene, () => jackpot.IsVisible, "jackpot");
+                var reels = jackpot.GetComponentsInChildren<Meldaren.Bonuses.Jackpot.UIReel>();
+                Assert.Equal(3, reels.Length);
+
+                var model = scene.Get<Meldaren.Bonuses.Jackpot.BonusJackpotModel>();
+                Assert.Null(scene.Tap("BonusJackpotView.ButtonSpinTapped"));
+                Until(scene, () => model.GameData.IsResultRevealed, "the reels stopped");
+                var result = model.GameData.Result;
+                Assert.NotNull(result);
+                foreach (var reel in reels)  // each reel's last symbol, where it stops, is the result
+                    Assert.Equal(result.Reward.ToString(), reel.SymbolsList.Cells.Last().GetComponent<Meldaren.Bonuses.Jackpot.UIReelSymbol>().Reward.text);
+                Until(scene, () => !jackpot.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
+                Assert.Equal(before + result.Reward, player.CollectedPoints);
             }
             finally { scene.Destroy(); }
         }
