@@ -37,7 +37,7 @@ namespace Meldaren.Data.Bonuses
     [Serializable]
     public class PointsGrabData : BonusGameData
     {
-        public int GameTime;
+        public float GameTime;
         public float SpinSpeed;
         public int CoinsCount;
         public float RareCoinProbability;
