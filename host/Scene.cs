@@ -97,6 +97,8 @@ namespace Meldaren.Host
             ["UIRings.Rings"] = 6,  // a slot for each of the six rings
             ["UIRingsWonAnimation.rings"] = 6,
             ["GoldenQuestionView.answers"] = 4,  // a button for each of the four answers
+            ["BonusJackpotView.reels"] = 3,  // the jackpot's three reels
+            ["UIJackpotSymbolReward.symbols"] = 3,  // a jackpot reward: its symbol three times, as on the reels
         };
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
@@ -133,6 +135,7 @@ namespace Meldaren.Host
             ["SelectRemotePlayerView.Players"] = new[] { typeof(Meldaren.UI.UIRemotePlayerCell) },
             ["PlayGameView.Players"] = new[] { typeof(Meldaren.UI.UIReadyPlayerCell) },
             ["SelectRemoteQuestionView.Players"] = new[] { typeof(Meldaren.UI.UIUserBoard) },  // the players' pieces on the virtual board
+            ["BonusJackpotView.rewardSymbols"] = new[] { typeof(Meldaren.UI.UIJackpotSymbolReward) },  // the jackpot's rewards (a reel's symbols take UIReelSymbol)
         };
 
         // Lists of objects the scene holds under a view, by "View.field": that many children (the six podiums of a lobby).
@@ -360,9 +363,29 @@ namespace Meldaren.Host
         {
             var asset = ScriptableObject.CreateInstance(type);
             var file = Path.Combine(AppContext.BaseDirectory, "Assets", (type.GetCustomAttribute<CreateAssetMenuAttribute>()?.fileName ?? type.Name) + ".asset.json");
-            if (File.Exists(file)) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            if (File.Exists(file)) Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(file), asset, AssetSettings);
             if (asset is BoardData board) Join(board);
             return asset;
+        }
+
+        // A sprite the asset names ({"name": …}) is a blank placeholder; the other fields are read as Unity reads them.
+        static readonly Newtonsoft.Json.JsonSerializerSettings AssetSettings = new Newtonsoft.Json.JsonSerializerSettings
+        {
+            Converters = { new BlankArt() }, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace
+        };
+
+        class BlankArt : Newtonsoft.Json.JsonConverter<Sprite>
+        {
+            public override bool CanWrite => false;
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, Sprite value, Newtonsoft.Json.JsonSerializer serializer) => throw new NotSupportedException();
+            public override Sprite ReadJson(Newtonsoft.Json.JsonReader reader, Type type, Sprite existing, bool hasExisting, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                var art = Newtonsoft.Json.Linq.JToken.Load(reader);
+                if (art.Type == Newtonsoft.Json.Linq.JTokenType.Null) return null;
+                var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                sprite.name = (string)art["name"];
+                return sprite;
+            }
         }
 
         // The board's spaces are assets that reference each other; its file writes a reference to a space as
@@ -397,6 +420,8 @@ namespace Meldaren.Host
             return value;
         }
 
+        // An asset's data file (<Type>.asset.json beside its class, in the game assembly), read into it as Unity loads a
+        // serialized asset; the art it names (a sprite) is a blank placeholder.
         static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
