@@ -86,6 +86,18 @@ namespace Meldaren.Host
             ["UICustomTextFormat"] = new[] { typeof(TextMeshProUGUI) },  // GetComponent<TMP_Text>(): the text it formats
         };
 
+        // The ends the views' animations hold, by "View.field" (an Animator, whose default state plays when it is
+        // enabled, or a PlayableDirector's timeline): the clip's or timeline's length in seconds, and the view's method
+        // that the animation event or signal at its end calls.
+        static readonly Dictionary<string, (float length, string method)> AnimationEnds = new Dictionary<string, (float, string)>
+        {
+            ["HomeUnregisteredView.animator"] = (4f, "OnAnimationCompleted"),  // the lights come on: buttons set, then the saved game rejoined
+            ["BonusQuizBombView.winTimeline"] = (3f, "OnEndAnimationCompleted"),  // the bomb's reward or loss shown, then the bonus completes
+            ["BonusQuizBombView.loseTimeline"] = (3f, "OnEndAnimationCompleted"),
+            ["BonusPitfallView.winTimeline"] = (3f, "OnAnimationCompleted"),  // the fall or the reward shown, then the bonus completes
+            ["BonusPitfallView.loseTimeline"] = (3f, "OnAnimationCompleted"),
+        };
+
         // The cell prefabs the scene's lists hold (UIList.Prototypes), by "View.field": each an inactive child of the
         // list, its fields filled as the scene fills them.
         static readonly Dictionary<string, Type[]> ListCells = new Dictionary<string, Type[]>
@@ -164,6 +176,8 @@ namespace Meldaren.Host
             foreach (var objects in ObjectLists)
                 AddObjects(objects.Key, objects.Value);
             GiveListsTheirCells();
+            foreach (var end in AnimationEnds)
+                HookAnimationEnd(end.Key, end.Value.length, end.Value.method);
 
             var initializer = Objects.Values.OfType<ModelsInitializer>().FirstOrDefault();
             if (initializer != null)
@@ -186,6 +200,18 @@ namespace Meldaren.Host
             var type = list?.GetType().GetGenericArguments().FirstOrDefault();
             for (int i = 0; type != null && i < count; i++)  // a child each, carrying the component a list of components names
                 list.Add(type == typeof(GameObject) ? Child(view, parts[1] + i) : NewChild(view, parts[1] + i, type, 0));
+        }
+
+        void HookAnimationEnd(string viewField, float length, string method)
+        {
+            var parts = viewField.Split('.');
+            var view = View(parts[0]);
+            var end = (Action)Delegate.CreateDelegate(typeof(Action), view, method);
+            switch (SerializedFields(view.GetType()).First(f => f.Name == parts[1]).GetValue(view))
+            {
+                case Animator animator: animator.defaultClipLength = length; animator.defaultClipEnd += end; break;
+                case UnityEngine.Playables.PlayableDirector timeline: timeline.duration = length; timeline.endSignal += end; break;
+            }
         }
 
         void AddCells(string viewField, Type[] cells)

@@ -235,13 +235,12 @@ namespace Meldaren.Tests
                 Assert.True(PlayerLoop.RunUntil(() => left.Contains(mine), 20));
                 Assert.Equal(1, photon.PlayerCounter);
 
-                // Started again, past the refused registration to the home screen, which offers the saved game: rejoin
-                // loads it, joins the room and shows the game where it is.
+                // Started again, past the refused registration to the home screen: at the end of its opening animation
+                // it finds the saved game and rejoins by itself, loads the game, joins the room and shows it where it is.
                 phone = new Phone(servers.DataFolder, device);
                 phone.WaitFor("RegisterGameView");
                 phone.Tap("RegisterGameView.ButtonCloseTapped");
                 phone.WaitFor("HomeUnregisteredView");
-                phone.Tap("HomeUnregisteredView.ButtonRejoinTapped");
                 phone.WaitFor("SelectQuestionView");
                 Assert.True(PlayerLoop.RunUntil(() => entered.Contains(mine) && photon.PlayerCounter == 2, 20));
                 Assert.Contains("CategoryName: History", phone.Screen);

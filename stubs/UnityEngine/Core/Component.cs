@@ -72,6 +72,7 @@ namespace UnityEngine
                 {
                     if (value) mb.CallEnable(); else mb.CallDisable();
                 }
+                if (value && this is Animator animator) animator.PlayDefaultState();  // enabled, it plays its default state
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's scene rendering components as plain state: Camera (with a real projection for
 // WorldToScreenPoint), Canvas, CanvasGroup, Animator (current state, parameters, triggers), AnimationCurve
 // (Hermite evaluation as Unity does) and RectTransformUtility. Nothing is drawn.
+// An Animator's default state plays for the clip length the scene gives it, then sends the clip's end events.
 using System;
 using System.Collections.Generic;
 
@@ -92,6 +93,29 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         internal string currentStateName = "";
         internal float stateTime;
+        int generation;
+
+        // The default state's clip, as the scene's controller has it (no clips here): its length in seconds and the
+        // animation events at its end, each wired by the scene to a method of its receiver. The default state plays
+        // from its start when the Animator is enabled, on the player loop's clock while it is active and enabled.
+        public float defaultClipLength { get; set; }
+        public event Action defaultClipEnd;
+
+        internal void PlayDefaultState()
+        {
+            currentStateName = ""; stateTime = 0f;
+            int started = ++generation;
+            if (defaultClipLength > 0) PlayerLoop.Post(() => AdvanceDefaultState(started));
+        }
+
+        // One frame of the default state, until another state plays or the Animator is enabled again.
+        void AdvanceDefaultState(int started)
+        {
+            if (started != generation || this == null || currentStateName != "") return;
+            if (isActiveAndEnabled) stateTime += Time.deltaTime * speed;
+            if (stateTime >= defaultClipLength) { defaultClipEnd?.Invoke(); return; }
+            PlayerLoop.Post(() => AdvanceDefaultState(started));
+        }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
