@@ -151,6 +151,40 @@ namespace Meldaren.Tests
             finally { scene.Destroy(); }
         }
 
+        // The quiz bomb, reached as J11 reaches its bonus (the config: the quiz bomb only, won always or never, its
+        // reward one more of each assist): the bomb tapped → the countdown → the win or loss timeline, whose end
+        // completes the bonus → back to the question, with the reward or without any assist.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void QuizBombWonOrLostGoesOnToTheQuestion(bool won)
+        {
+            var scene = StartGame(bonuses: true);
+            try
+            {
+                var config = GlobalConfigModel.GlobalConfig;
+                config.BonusesConfig.BonusFreeRounds = 0;
+                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "quizbomb");
+                config.QuizBombConfig.WinProbability = won ? 100 : -1;
+                config.QuizBombConfig.Rewards = new List<string> { Rewards.REWARD_ASSISTS + 3 };
+                var player = scene.Get<GameModel>().GameData.CurrentPlayer;
+                var before = player.Assists.Select(a => a.Amount).ToList();
+
+                var select = (SelectQuestionView)scene.View("SelectQuestionView");
+                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
+                select.CategoryButtons[1].OnPointerClick(null);
+                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
+                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
+                var bomb = scene.View("BonusQuizBombView");
+                Until(scene, () => bomb.IsVisible, "quiz bomb");
+                Assert.Null(scene.Tap("BonusQuizBombView.ButtonBombTapped"));
+                Until(scene, () => !bomb.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
+                Assert.Equal(won, scene.Get<QuizBombModel>().GameData.IsWinner);
+                Assert.Equal(won ? before.Select(a => a + 1) : before.Select(a => 0), player.Assists.Select(a => a.Amount));
+            }
+            finally { scene.Destroy(); }
+        }
+
         // J17: the game over (the host completes it) → WinningView saves the game and plays the golden question with
         // the game's session token → its button → GoldenQuestionIntroView → GoldenSpinView (spun) → GoldenQuestionView →
         // the right answer validated → GoldenQuestionWinView → the prize needs approval: ClaimPrizeFormOverlay, filled
@@ -230,40 +264,6 @@ namespace Meldaren.Tests
                 wheel.UIHandle.OnSwipe();  // the lever pulled down
                 Until(scene, () => !wheel.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
                 Assert.Equal(before.Select(a => a + 1), player.Assists.Select(a => a.Amount));
-            }
-            finally { scene.Destroy(); }
-        }
-
-        // The quiz bomb, reached as J11 reaches its bonus (the config: the quiz bomb only, won always or never, its
-        // reward one more of each assist): the bomb tapped → the countdown → the win or loss timeline, whose end
-        // completes the bonus → back to the question, with the reward or without any assist.
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void QuizBombWonOrLostGoesOnToTheQuestion(bool won)
-        {
-            var scene = StartGame(bonuses: true);
-            try
-            {
-                var config = GlobalConfigModel.GlobalConfig;
-                config.BonusesConfig.BonusFreeRounds = 0;
-                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "quizbomb");
-                config.QuizBombConfig.WinProbability = won ? 100 : -1;
-                config.QuizBombConfig.Rewards = new List<string> { Rewards.REWARD_ASSISTS + 3 };
-                var player = scene.Get<GameModel>().GameData.CurrentPlayer;
-                var before = player.Assists.Select(a => a.Amount).ToList();
-
-                var select = (SelectQuestionView)scene.View("SelectQuestionView");
-                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
-                select.CategoryButtons[1].OnPointerClick(null);
-                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
-                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-                var bomb = scene.View("BonusQuizBombView");
-                Until(scene, () => bomb.IsVisible, "quiz bomb");
-                Assert.Null(scene.Tap("BonusQuizBombView.ButtonBombTapped"));
-                Until(scene, () => !bomb.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
-                Assert.Equal(won, scene.Get<QuizBombModel>().GameData.IsWinner);
-                Assert.Equal(won ? before.Select(a => a + 1) : before.Select(a => 0), player.Assists.Select(a => a.Amount));
             }
             finally { scene.Destroy(); }
         }
