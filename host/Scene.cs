@@ -535,8 +535,9 @@ namespace Meldaren.Host
         // "View.a.b …" follows fields (public or not) from the view, then acts on what it reaches: "… text" types into
         // an input field, "… N" picks a dropdown's N-th option and "… 0.5" sets a slider (each raising its change
         // event), "…" alone presses a widget (pointer down, up, click, as Unity's event system sends them), "… N" on a
-        // list or UIList takes its N-th member or cell and presses it, "… N Method args" calls that method on it, and
-        // a last name that is a public method calls it there. Returns what went wrong, or null.
+        // list or UIList takes its N-th member or cell, and after it "field …" follows a field of that member's
+        // components and "Method args" calls that method on it; a last name that is a public method calls it there.
+        // Returns what went wrong, or null.
         public string Tap(string line)
         {
             var m = Regex.Match(line.Trim(), @"^(\w+)((?:\.\w+)+)\s*(.*)$");
@@ -560,6 +561,7 @@ namespace Meldaren.Host
         string Act(UIView view, object target, string rest)
         {
             var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string next = words.Length > 1 ? words[1] : "";
             int index = words.Length > 0 && int.TryParse(words[0], out int n) ? n : -1;
             switch (target)
             {
@@ -576,26 +578,25 @@ namespace Meldaren.Host
                     slider.value = value;
                     return null;
                 case UIList list when index >= 0 && index < list.Cells.Count:
-                    return Member(view, list.Cells[index], words.Length > 1 ? words[1] : "");
+                    return Act(view, list.Cells[index], next);
                 case System.Collections.IList list when index >= 0 && index < list.Count:
-                    return Member(view, list[index], words.Length > 1 ? words[1] : "");
+                    return Act(view, list[index], next);
                 case Component component when rest.Length == 0:
                     return Press(component.gameObject);
                 case GameObject go when rest.Length == 0:
                     return Press(go);
             }
+            if (words.Length == 0) return "can't press a " + target.GetType().Name;
+            // A member's field (of one of its object's components) to follow, or its public method to call.
+            var holders = target is Component c ? c.GetComponents<Component>() : target is GameObject g ? g.GetComponents<Component>() : new[] { target };
+            foreach (var holder in holders)
+            {
+                var field = AllFields(holder.GetType()).FirstOrDefault(f => string.Equals(f.Name, words[0], StringComparison.OrdinalIgnoreCase));
+                if (field != null) return IsSet(field.GetValue(holder)) ? Act(view, field.GetValue(holder), next) : words[0] + " is not set";
+                if (holder.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Any(x => string.Equals(x.Name, words[0], StringComparison.OrdinalIgnoreCase)))
+                    return Call(view, holder, words[0], next);
+            }
             return $"can't do \"{rest}\" on {target.GetType().Name}";
-        }
-
-        // A list's member: pressed, or "Method args" called on the component of its object that has that method.
-        string Member(UIView view, object member, string rest)
-        {
-            if (rest.Length == 0) return Act(view, member, rest);
-            var words = rest.Split(' ', 2);
-            var holders = member is Component c ? c.GetComponents<Component>() : member is GameObject go ? go.GetComponents<Component>() : new[] { member };
-            var holder = holders.FirstOrDefault(h => h.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .Any(x => string.Equals(x.Name, words[0], StringComparison.OrdinalIgnoreCase)));
-            return holder == null ? "no public " + words[0] + " there" : Call(view, holder, words[0], words.Length > 1 ? words[1] : "");
         }
 
         // A press as Unity's event system sends it: pointer down, up and click, each to the components of the nearest
