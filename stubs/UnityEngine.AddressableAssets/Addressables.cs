@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.AddressableAssets.Addressables: no asset bundles. InstantiateAsync(key) makes a
 // new GameObject named after the key's stem ("UI/NextPlayerIcon.prefab" -> "NextPlayerIcon") carrying the game's
-// component of that class name (or "UI" + that name, the game's widget classes), if one exists, else a bare object;
+// component of that class name (or "UI" + that name, the game's widget classes), else the one its folder names
+// ("Genius/Einstein.prefab" -> UIGenius), if one exists, else a bare object;
 // LoadAssetAsync<T> gives a blank T.
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,8 @@ namespace UnityEngine.AddressableAssets
                 var instance = new GameObject(stem);
                 if (parent != null)
                     instance.transform.SetParent(parent, instantiateInWorldSpace);
-                Type type = ComponentType(stem);
+                string folder = Path.GetFileName(Path.GetDirectoryName(key?.ToString().Replace('\\', '/')) ?? "");
+                Type type = ComponentType(stem) ?? (folder.Length > 0 ? ComponentType(folder) : null);
                 if (type != null)
                     instance.AddComponent(type);
                 lock (instances)
