@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using Meldaren.Data;
 using Meldaren.Models;
 using Photon.Pun;
 using TMPro;
@@ -45,9 +46,11 @@ namespace Meldaren.Host
             ["RegisterGameView.SegueBack"] = "HomeUnregisteredView",  // the registration form closes back to the unregistered home
             ["IntroQuestionView"] = "QuestionIntroView",  // ReconnectView.SegueToIntroQuestionView, cast to QuestionIntroView there
             ["AddNewPlayer"] = "EditProfileView",  // SegueToAddNewPlayer: the player form (EditTeamView, PlayersView, SelectPlayersView)
+            ["AddNewTeam"] = "EditTeamView",  // SelectTeamsView.SegueToAddNewTeam: the team form
             ["SelectPlayersView.SegueNext"] = "SelectCategoriesView",  // J4: players chosen → categories
             ["SelectTeamsView.SegueNext"] = "SelectCategoriesView",
             ["SelectQuestionView.SegueNext"] = "QuestionIntroView",  // J6: a category chosen → its intro
+            ["SelectRemoteQuestionView.SegueNext"] = "QuestionIntroView",  // J7: the virtual board's category chosen → its intro
             ["Leaderboasrd"] = "LeaderboardView",  // SeguetoLeaderboasrdView (the code's spelling): the round's end, J12
         };
 
@@ -64,7 +67,7 @@ namespace Meldaren.Host
             "QuestionIntroView.SegueToRingDragAndOrderView", "QuestionIntroView.SegueToRingDragAndMatchView",
             "HomeRegisteredView.segueToInboxView", "HomeRegisteredView.segueToMessagesView",
             "HomeUnregisteredView.segueToInboxView", "HomeUnregisteredView.segueToMessagesView",
-            "SelectBoardTypeView", "TimesUpView",
+            "SelectBoardTypeView", "TimesUpView", "RollADiceView",
         };
 
         // The homes: the screens opened from a home cover it, and it appears again once they are gone (the game's
@@ -89,13 +92,70 @@ namespace Meldaren.Host
             ["UIDice.Results"] = 7,  // the die's faces: none yet, then 1 … 6
             ["UINewTurnOverlay.players"] = 6,  // the turn overlay's pictures of a team's players
             ["RollADiceView.diceResults"] = 7,
-            ["UIAssists.assists"] = 3,  // extra time, skip, 50/50 (their Type is the prefab's)
-            ["SelectRingQuestionView.CategoryButtons"] = 6,  // a ring button for each of the six categories
-            ["RingSingleChoiceTextView.answerButtons"] = 4,  // a button for each of the four options
+            ["UIAssists.separators"] = 2,  // between the three badges
+            ["RingMultipleChoiceTextView.answerButtons"] = 6,  // a button for each option (the ring questions give six)
+            ["RingMultipleChoiceImagesView.answerButtons"] = 8,  // eight pictures (the view reveals buttons 0 … 7)
+            ["UIDragAndOrder.DragOptions"] = 4,  // four options to put in order
+            ["UIDragAndMatch.DragOptions"] = 4,  // four options, each matched to one of four places
+            ["UIDragAndMatch.DropArea"] = 4,
+            ["UIDragAndMatchAnswersAnimation.roots"] = 4,  // the four matches the view reveals
+            ["UIDragAndMatchAnswersAnimation.items"] = 4,
+            ["UIDragAndMatchAnswersAnimation.labels"] = 4,
             ["UIRings.Rings"] = 6,  // a slot for each of the six rings
             ["UIRingsWonAnimation.rings"] = 6,
-            ["GoldenQuestionView.answers"] = 4,  // a button for each of the four answers
+            ["LeaderboardView.PlayerPodiums"] = 6,  // a podium for each player (up to six)
+            ["WinningView.Podiums"] = 3,  // the first three
+            ["NewGameSetupView.statesLayouts"] = 4,  // a layout for each setup step (GameSetup.State)
+            ["FinalRoundQuestionView.answerButtons"] = 2,  // the final round's two answers
+            ["FinalRoundQuestionView.correctAnswers"] = 10,  // a mark for each question of a final round (ten at most)
+            ["SelectRemoteQuestionView.BoardStartsPos"] = 6,  // where each player's piece waits before its first move
         };
+
+        static readonly object[] AnswerNames = { "A", "B", "C", "D" };  // the answers' letters the questions name
+        static readonly object[] Geniuses = Enum.GetValues(typeof(CharacterData.CharacterName)).Cast<object>()
+            .Where(id => (CharacterData.CharacterName)id != CharacterData.CharacterName.Unselected).ToArray();
+        static readonly string[] RingColours = { Constants.RING_GREEN, Constants.RING_ORANGE, Constants.RING_BLUE,
+            Constants.RING_PURPLE, Constants.RING_RED, Constants.RING_YELLOW };  // the colours of categories 0 … 5 (GameModel)
+
+        // The virtual board's spaces, by the index of the BoardData asset's spaces: six stretches, one per category
+        // colour k, of [a space of category k, k's ring, a space of category k+3, a random category or the reset bonus].
+        // A category space's button has its pattern and the category colour it finds its category by; a ring space the
+        // colour of its ring and of the category that asks it.
+        static readonly (VirtualBoardData.BoardType Type, Color32 Colour, string Ring)[] Board = Enumerable.Range(0, 6).SelectMany(k => new[]
+        {
+            CategorySpace(k), (Enum.Parse<VirtualBoardData.BoardType>("RING" + RingColours[k].ToUpper()), CategoryColour(k), RingColours[k]),
+            CategorySpace((k + 3) % 6), (k % 2 == 0 ? VirtualBoardData.BoardType.RANDOM : VirtualBoardData.BoardType.RESETPOSITIONBONUS, default(Color32), ""),
+        }).ToArray();
+
+        static (VirtualBoardData.BoardType, Color32, string) CategorySpace(int k) => (new[] { VirtualBoardData.BoardType.rainbow,
+            VirtualBoardData.BoardType.orange_black, VirtualBoardData.BoardType.blue_red_black, VirtualBoardData.BoardType.pink,
+            VirtualBoardData.BoardType.red_white, VirtualBoardData.BoardType.yellow_purple_green }[k], CategoryColour(k), "");
+
+        static Color32 CategoryColour(int k) => (Color32)typeof(Constants).GetField("COLOR_" + RingColours[k].ToUpper()).GetValue(null);
+
+        // The values a prefab gives its parts, by "Class.field" (a list of Parts or ObjectLists, or one listed only
+        // here: as many parts as values) and the member each sets ("a.b" through a field; none: the value is the part).
+        static readonly (string List, string Member, object[] Values)[] PartValues =
+        {
+            ("QuestionView.Answers", "ButtonName", AnswerNames),
+            ("ControllerView.answerButtons", "ButtonName", AnswerNames),
+            ("GoldenQuestionView.answers", "ButtonName", AnswerNames),
+            ("FinalRoundQuestionView.answerButtons", "ButtonName", new object[] { "A", "B" }),
+            ("BonusPitfallView.answerButtons", "Answer", new object[] { "A", "B" }),
+            ("RingSingleChoiceTextView.answerButtons", "ButtonName", new object[] { "0", "1", "2", "3" }),  // the option's index
+            ("UIDragAndOrder.DropArea", "dragAndDrop.Id", new object[] { 0, 1, 2, 3 }),  // the place in the order
+            ("UIAssists.assists", "Type", new object[] { Constants.ASSIST_EXTRA_TIME, Constants.ASSIST_SKIP, Constants.ASSIST_HALFHALF }),
+            ("SelectRingQuestionView.CategoryButtons", "Color", RingColours),
+            ("SelectQuestionView.CategoryButtons", "isActive", Enumerable.Repeat((object)true, 6).ToArray()),  // the six category buttons, in the game's category order, saved active
+            ("SelectRemoteQuestionView.CategoryButtons", "IsVirtualBoardButton", Enumerable.Repeat((object)true, 6).ToArray()),  // the board's six, in that order
+            ("ChooseCharacterView.geniusButtons", "Id", Geniuses),
+            ("UISpinWheel.PieceColorCodes", null, Enumerable.Range(0, 6).Select(k => (object)(Color)CategoryColour(k)).ToArray()),  // the slices' colours
+            ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "Type", Board.Select(s => (object)s.Type).ToArray()),
+            ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "color", Board.Select(s => (object)s.Colour).ToArray()),
+            ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "ringColor", Board.Select(s => (object)s.Ring).ToArray()),
+        };
+
+        static int PartCount(string list) => Parts.TryGetValue(list, out int count) ? count : PartValues.FirstOrDefault(v => v.List == list).Values?.Length ?? 0;
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
         {
@@ -103,7 +163,23 @@ namespace Meldaren.Host
             for (int i = 0; i < count; i++)
                 list.Add(type == typeof(GameObject) ? Child(component, field + i)
                     : type == typeof(Sprite) ? Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)
-                    : (object)NewChild(component, field + i, type, 0));
+                    : typeof(Component).IsAssignableFrom(type) ? NewChild(component, field + i, type, 0)
+                    : Activator.CreateInstance(type));  // a value, set below
+            SetPartValues(component.GetType().Name + "." + field, list);
+        }
+
+        static void SetPartValues(string listName, System.Collections.IList list)
+        {
+            foreach (var (_, member, values) in PartValues.Where(v => v.List == listName))
+                for (int i = 0; i < list.Count && i < values.Length; i++)
+                {
+                    if (member == null) { list[i] = values[i]; continue; }
+                    object target = list[i];
+                    var path = member.Split('.');
+                    foreach (var name in path.Take(path.Length - 1))
+                        target = AllFields(target.GetType()).First(f => f.Name == name).GetValue(target);
+                    AllFields(target.GetType()).First(f => f.Name == path[^1]).SetValue(target, values[i]);
+                }
         }
 
         // Components the scene puts beside a class on its object, which the code finds there.
@@ -113,10 +189,18 @@ namespace Meldaren.Host
             ["VoiceModel"] = new[] { typeof(Photon.Voice.Unity.Recorder), typeof(Photon.Voice.Unity.WebRtcAudioDsp) },  // GetComponent<WebRtcAudioDsp>()
             ["HomeRegisteredView"] = new[] { typeof(UDVP.BuildString) },  // GetComponentInChildren<BuildString>()
             ["UICustomTextFormat"] = new[] { typeof(TextMeshProUGUI) },  // GetComponent<TMP_Text>(): the text it formats
+            ["TextParticle"] = new[] { typeof(TextMeshProUGUI) },  // GetComponent<TMP_Text>(): the text its letters fly from
+            ["UIGenius"] = new[] { typeof(SkinnedMeshRenderer) },  // GetComponentInChildren<SkinnedMeshRenderer>(): the genius's model
         };
 
-        // The cell prefabs the scene's lists hold (UIList.Prototypes), by "View.field": each an inactive child of the
-        // list, its fields filled as the scene fills them.
+        // Fields that hold a component of the object itself (its own RectTransform), by "Class.field".
+        static readonly HashSet<string> OwnComponents = new HashSet<string>
+        {
+            "UISelectVirtualBoardCategoryButton.Rect",  // a space's cell, whose button the board finds on it
+        };
+
+        // The cell prefabs the scene's lists hold (UIList.Prototypes), by "View.field" (or "Class.field" of a part): each
+        // an inactive child of the list, its fields filled as the scene fills them.
         static readonly Dictionary<string, Type[]> ListCells = new Dictionary<string, Type[]>
         {
             ["SelectRegionView.flags"] = new[] { typeof(Meldaren.UI.UIFlagCell) },
@@ -128,9 +212,21 @@ namespace Meldaren.Host
             ["PurchaseCategoryView.multiPackCategoriesListLeft"] = new[] { typeof(Meldaren.UI.UIMultiPackCategory) },
             ["PurchaseCategoryView.multiPackCategoriesListRight"] = new[] { typeof(Meldaren.UI.UIMultiPackCategory) },
             ["SelectPlayersView.PlayersList"] = new[] { typeof(Meldaren.UI.UIPlayerCardCell) },
+            ["SelectTeamsView.TeamsList"] = new[] { typeof(Meldaren.UI.UITeamCardCell) },
             ["SelectRemotePlayerView.Players"] = new[] { typeof(Meldaren.UI.UIRemotePlayerCell) },
             ["PlayGameView.Players"] = new[] { typeof(Meldaren.UI.UIReadyPlayerCell) },
             ["SelectRemoteQuestionView.Players"] = new[] { typeof(Meldaren.UI.UIUserBoard) },  // the players' pieces on the virtual board
+            ["UISliderRange.ScaleMeterList"] = new[] { typeof(Meldaren.UI.UIScaleMeter) },  // the slider ring's scale marks
+        };
+
+        // Prefabs a GameObject field names, by "Class.field", which the code clones with Instantiate: an object carrying
+        // the first component (its fields filled as the scene fills them) and a child for each further one, kept under
+        // the inactive "Prefabs" object.
+        static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>
+        {
+            ["BonusPointsGrabView.UISlot"] = new[] { typeof(Meldaren.UI.UISlot) },  // a coin slot of points grab
+            ["UISpinWheel.Piece"] = new[] { typeof(Image) },  // a slice of the wheel, filled and coloured per option
+            ["UISpinWheel.Content"] = new[] { typeof(RectTransform), typeof(TextMeshProUGUI) },  // an option's label: its first child's text
         };
 
         // Lists of objects the scene holds under a view, by "View.field": that many children (the six podiums of a lobby).
@@ -138,9 +234,7 @@ namespace Meldaren.Host
         {
             ["PlayGameView.EmptyPodiums"] = 6,
             ["SelectRemotePlayerView.EmptyPodiums"] = 6,
-            ["SelectQuestionView.CategoryButtons"] = 6,  // the six category buttons, in the game's category order
             ["SelectQuestionView.animatedButtons"] = 6,
-            ["QuestionView.Answers"] = 4,  // the four answer buttons
         };
 
         public readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
@@ -216,13 +310,14 @@ namespace Meldaren.Host
             var type = list?.GetType().GetGenericArguments().FirstOrDefault();
             for (int i = 0; type != null && i < count; i++)  // a child each, carrying the component a list of components names
                 list.Add(type == typeof(GameObject) ? Child(view, parts[1] + i) : NewChild(view, parts[1] + i, type, 0));
+            if (list != null) SetPartValues(viewField, list);
         }
 
         void AddCells(string viewField, Type[] cells)
         {
             var parts = viewField.Split('.');
-            var view = View(parts[0]);
-            var list = view == null ? null : SerializedFields(view.GetType()).FirstOrDefault(f => f.Name == parts[1])?.GetValue(view) as UIList;
+            var holder = (Component)View(parts[0]) ?? roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(c => c.GetType().Name == parts[0]);
+            var list = holder == null ? null : SerializedFields(holder.GetType()).FirstOrDefault(f => f.Name == parts[1])?.GetValue(holder) as UIList;
             if (list == null) return;
             foreach (var type in cells)
             {
@@ -238,15 +333,34 @@ namespace Meldaren.Host
         {
             var lists = roots.SelectMany(r => r.GetComponentsInChildren<UIList>(true)).Where(l => l.Prototypes.Count == 0).ToList();
             if (lists.Count == 0) return;
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            roots.Add(prefabs);
-            var holder = prefabs.AddComponent<RectTransform>();
+            var holder = PrefabHolder;
             var cells = Game.GetTypes()
                 .Where(t => typeof(IListCell).IsAssignableFrom(t) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !DeveloperOnly.IsMatch(t.FullName))
                 .OrderBy(t => t.FullName, StringComparer.Ordinal)
                 .Select(t => (MonoBehaviour)NewChild(holder, t.Name, t, 0)).ToList();
             foreach (var list in lists) list.Prototypes.AddRange(cells);
+        }
+
+        GameObject Prefab(string name, Type[] components)
+        {
+            var prefab = NewChild(PrefabHolder, name, components[0], 0).gameObject;
+            foreach (var type in components.Skip(1))
+                NewChild(prefab.transform, type.Name, type, 0);
+            return prefab;
+        }
+
+        RectTransform prefabHolder;
+
+        RectTransform PrefabHolder
+        {
+            get
+            {
+                if (prefabHolder != null) return prefabHolder;
+                var prefabs = new GameObject("Prefabs");
+                prefabs.SetActive(false);
+                roots.Add(prefabs);
+                return prefabHolder = prefabs.AddComponent<RectTransform>();
+            }
         }
 
         // 0 model, 1 controller, 2 singleton, 3 view, 4 not in the scene.
@@ -287,19 +401,21 @@ namespace Meldaren.Host
             foreach (var field in SerializedFields(component.GetType()))
             {
                 var type = field.FieldType;
-                if (IsSet(field.GetValue(component))) continue;
-
-                object value = Empty(type, 0);
-                if (value != null) { }
+                bool set = IsSet(field.GetValue(component));  // by the class itself: then only its list's parts are added
+                object value = set ? field.GetValue(component) as System.Collections.IList : Empty(type, 0);
+                if (set || value != null) { }
                 else if (type == typeof(GameObject))
-                    value = Child(component, field.Name);
+                    value = Prefabs.TryGetValue(component.GetType().Name + "." + field.Name, out var prefab)
+                        ? Prefab(field.Name, prefab) : Child(component, field.Name);
+                else if (OwnComponents.Contains(component.GetType().Name + "." + field.Name))
+                    value = component.GetComponent(type) ?? component.gameObject.AddComponent(type);
                 else if (typeof(Component).IsAssignableFrom(type))
                     value = (Beside.Values.Any(b => b.Contains(type)) ? component.GetComponent(type) : null)
                             ?? SceneObject(type, field.Name, out bool inScene)
                             ?? (inScene ? null : NewChild(component, field.Name, type, depth));
 
-                if (value != null) field.SetValue(component, value);
-                if (value is System.Collections.IList parts && parts.Count == 0 && Parts.TryGetValue(component.GetType().Name + "." + field.Name, out int count))
+                if (value != null && !set) field.SetValue(component, value);
+                if (value is System.Collections.IList parts && parts.Count == 0 && PartCount(component.GetType().Name + "." + field.Name) is int count && count > 0)
                     AddParts(component, field.Name, parts, count);
                 if (value is UISegue segue)
                 {

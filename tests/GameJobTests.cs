@@ -22,9 +22,6 @@ namespace Meldaren.Tests
         static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
-        static void Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
-
         // A finger on a component: down, up, click (the handlers it has).
         static void Press(object target)
         {
@@ -70,11 +67,6 @@ namespace Meldaren.Tests
             scene.Get<VideoModel>().CategoryIntroVideoData.CategoryIntro = new[] { "OTHER", "RANDOM", "RING", "FINALROUND" }
                 .Select(tag => new CategoryIntroData { Tag = tag, IntroVideo = "CategoryIntro/" + tag + ".mp4" }).ToList();
 
-            // The question view's answer buttons (A … D) and assist badges, as its prefab names them.
-            var question = (QuestionView)scene.View("QuestionView");
-            for (int i = 0; i < 4; i++) question.Answers[i].ButtonName = "ABCD"[i].ToString();
-            var badges = Field<List<UIAssist>>(Field<UIAssists>(question, "uiAssists"), "assists");
-            badges[0].Type = Constants.ASSIST_EXTRA_TIME; badges[1].Type = Constants.ASSIST_SKIP; badges[2].Type = Constants.ASSIST_HALFHALF;
 
             Assert.Null(scene.Tap("HomeRegisteredView.ButtonNewGameTapped"));
             Assert.True(scene.View("FirstGameInfoPopupView").IsVisible);  // a first game: the pop-up, then "just play"
@@ -100,17 +92,20 @@ namespace Meldaren.Tests
             }
             Until(scene, () => players.PlayersList.Cells.Count == 2, "two player cards");
 
-            // The genius picker: its geniuses come from the GeniusesCatalogue asset (two of them here); a genius tapped.
+            // The genius picker: a button for each genius, whose data comes from the GeniusesCatalogue asset (given
+            // here); once its geniuses show, the first free one tapped.
             var setupModel = scene.Get<GameSetupModel>();
-            setupModel.GeniusesCatalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Einstein, ScaleFactor = 1 });
-            setupModel.GeniusesCatalogue.Geniuses.Add(new GeniusData { Id = CharacterData.CharacterName.Curie, ScaleFactor = 1 });
-            setupModel.ResetAvailableCharacters();
             var chooser = scene.View("ChooseCharacterView");
+            var buttons = Field<List<UIGeniusButton>>(chooser, "geniusButtons");
+            setupModel.GeniusesCatalogue.Geniuses.AddRange(buttons.Select(b => new GeniusData { Id = b.Id, ScaleFactor = 1 }));
+            setupModel.ResetAvailableCharacters();
             foreach (var cell in players.PlayersList.Cells)
             {
                 cell.GetComponent<UIPlayerCardCell>().ButtonSelectCharacterTapped();
                 Assert.True(chooser.IsVisible);
-                Call(chooser, "OnGeniusTapped", setupModel.AvailableCharacters[0].Id);
+                Until(scene, () => chooser.GetComponentsInChildren<UIGenius>().Length == buttons.Count, "the geniuses shown");
+                var genius = buttons.FindIndex(b => b.Id == setupModel.AvailableCharacters[0].Id);
+                Assert.Null(scene.Tap("ChooseCharacterView.geniusButtons " + genius));
             }
             Assert.Null(scene.Tap("SelectPlayersView.ButtonNextTapped"));
 
@@ -173,7 +168,6 @@ namespace Meldaren.Tests
         UIView ChooseCategory(Scene scene, int index)
         {
             var select = (SelectQuestionView)scene.View("SelectQuestionView");
-            select.CategoryButtons[index].isActive = true;  // as the scene saves the view's six buttons (SelectRemoteQuestionView sets its own)
             Press(select.CategoryButtons[index]);
             var board = scene.View("SelectBoardTypeView");
             if (board.IsVisible)  // the player's first choice asks the board first (J7): the physical board

@@ -100,7 +100,6 @@ namespace Meldaren.Tests
             Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
             var rings = (SelectRingQuestionView)scene.View("SelectRingQuestionView");
             Until(scene, () => rings.IsVisible && rings.ButtonBack.enabled, "ring categories");
-            rings.CategoryButtons[0].Color = Constants.RING_GREEN;  // the ring colour each button has in the scene
             rings.CategoryButtons[0].OnPointerClick(null);
 
             var question = scene.View("RingSingleChoiceTextView");
@@ -175,7 +174,6 @@ namespace Meldaren.Tests
                 var question = scene.View("GoldenQuestionView");
                 Until(scene, () => question.IsVisible && question.GetComponentsInChildren<UIGoldenQuestionAnswerButton>().Any(), "golden question");
                 var answers = question.GetComponentsInChildren<UIGoldenQuestionAnswerButton>();
-                for (int i = 0; i < 4; i++) answers[i].ButtonName = "ABCD"[i].ToString();  // the buttons' names in the scene
                 Assert.EndsWith("1B", answers[1].Answer.text);
                 answers[1].OnPointerClick(null);  // the right one
                 Until(scene, () => scene.View("GoldenQuestionWinView").IsVisible, "golden win");
@@ -220,7 +218,6 @@ namespace Meldaren.Tests
                 var before = player.Assists.Select(a => a.Amount).ToList();
 
                 var select = (SelectQuestionView)scene.View("SelectQuestionView");
-                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
                 select.CategoryButtons[1].OnPointerClick(null);
                 Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
                 Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
