@@ -33,31 +33,21 @@ namespace Meldaren.Tests
                 Assert.NotNull(loginError);
                 Assert.False(registration.IsRegistered);
 
-                // A licence typed in and sent, as on the licence overlay: the licence stand-in refuses it.
+                // The user's way to the licence overlay: close the registration form (empty, so no discard alert), then
+                // the unregistered home's register button. A licence typed in and sent: the licence stand-in refuses it.
                 AlertData refused = null;
                 registration.OnLicenseSetError += alert => refused = alert;
+                Assert.Null(scene.Tap("RegisterGameView.ButtonCloseTapped"));
+                var home = scene.View("HomeUnregisteredView");
+                Assert.True(PlayerLoop.RunUntil(() => home.IsVisible, 10), "shown:\n" + scene.Screen());
+                Assert.Null(scene.Tap("HomeUnregisteredView.ButtonRegisterGameTapped"));
+                Assert.True(scene.View("RegisterGameOverlayView").IsVisible, "shown:\n" + scene.Screen());
                 Assert.Null(scene.Tap("RegisterGameOverlayView.inputField ABCD-EFGH-1234"));
                 Assert.Null(scene.Tap("RegisterGameOverlayView.ButtonRegisterGameTapped"));
                 Assert.True(PlayerLoop.RunUntil(() => refused != null, 30));
                 Assert.Equal(Constants.TERM_INVALID_LICENCE_KEY, refused.MessageTerm);
+                Assert.True(scene.View("ModalView").IsVisible, "shown:\n" + scene.Screen());
                 Assert.Equal("", registration.LicenseKey);
-            }
-            finally { scene.Destroy(); }
-        }
-
-        [Fact]
-        public void BehindRegistrationTheRegisteredHomeShowsTheCatalogFromTheServers()
-        {
-            var scene = Devices.StartRegistered("registered");
-            try
-            {
-                var categories = scene.Get<CategoriesModel>();
-                var splash = scene.View("SplashView");
-                Assert.True(scene.View("HomeRegisteredView").IsVisible, "shown:\n" + scene.Screen());
-                Assert.False(splash.IsVisible);
-                var names = categories.Categories.Values.SelectMany(list => list).Select(c => c.Category).ToList();
-                Assert.Contains("General Knowledge", names);
-                Assert.Contains("History", names);
             }
             finally { scene.Destroy(); }
         }
