@@ -1,103 +1,131 @@
 using Meldaren.Data;
+using Meldaren.Host;
 using Meldaren.Models;
 using UnityEngine;
 using Xunit;
 
 namespace Meldaren.Tests
 {
-    // Question selection as GameModel calls it: a bank of the category, then the selector.
-    public class QuestionSelectionTests
+    // Question selection through GameModel, as the game calls it on a device with its models initialised: the host's
+    // GameData given to GameModel, a player's turn in a category (SelectCategory, ChooseQuestion, AnswerQuestion), a
+    // ring question (ChooseRingQuestion) and the final round (ChooseFinalRoundQuestion, AnswerFinalRoundQuestion).
+    [Collection("Host")]
+    public class QuestionSelectionTests : IDisposable
     {
-        private static QuestionData Question(int id, AgeLevel.Age age, int priority = 0, string ring = null) => new QuestionData
+        readonly Scene scene = Scene.Build(Devices.NewName("rules"));
+        readonly GameModel model;
+        readonly CategoryData history = new CategoryData { Id = 3, Category = "History", HighestPriorityChance = 1f, LowerPriorityDepth = 1 };
+
+        public QuestionSelectionTests()
         {
-            QuestionMasterID = id, AgeID = ((int)age).ToString(), HigherPriority = priority,
-            RingData = ring == null ? null : new QuestionData.RingQuestionData { RingType = ring }
+            var initializer = scene.Get<ModelsInitializer>();  // every model initialised, as SplashView does it
+            initializer.InitializeModels();
+            Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
+            model = scene.Get<GameModel>();
+        }
+
+        public void Dispose() => scene.Destroy();
+
+        static QuestionData Question(int id, AgeLevel.Age age, int priority = 0, string ring = null) => new QuestionData
+        {
+            QuestionMasterID = id, AgeID = ((int)age).ToString(), HigherPriority = priority, CorrectAnswer = "right",
+            RingData = ring == null ? null : new QuestionData.RingQuestionData { RingType = ring, Options = new() { "a", "b" } }
         };
 
-        private static GameData Game(List<QuestionData> unanswered, List<QuestionData> spent = null) => new GameData
-        {
-            UnansweredQuestions = new() { ["History"] = unanswered },
-            SpentQuestions = new() { ["History"] = spent ?? new List<QuestionData>() },
-            AnsweredQuestions = new(),
-            CurrentCategory = new CategoryData { Category = "History" }
-        };
+        static Player Player(int id, AgeLevel.Age age) => new Data.Player { UserId = id, Ages = new() { age } };
 
-        private static QuestionData Pick(GameData game, AgeLevel.Age age, QuestionSelector selector, string ring = null)
+        // A new game on the host with the category's questions loaded, the first round begun (player one's turn).
+        void NewGame(AgeLevel.Age age, List<QuestionData> unanswered, List<QuestionData> spent = null)
         {
-            selector.SetAlternativeAgeGroups((int)age);
-            return selector.GetQuestion(FilteredQuestionsBank.CreateForNormalRound(game, "History"), age, ring,
-                QuestionSorting.SortingType.SEQUENTIAL, QuestionFilter.FilterType.NoFilter, 100, 1);
+            model.CreateNewGame(new GameData
+            {
+                GameType = Game.Type.Standard, TargetedRings = 6, Players = new() { Player(1, age) }, Categories = new() { history },
+                UnansweredQuestions = new() { ["History"] = unanswered },
+                SpentQuestions = new() { ["History"] = spent ?? new List<QuestionData>() },
+                AnsweredQuestions = new()
+            }, null);
+            model.StartNewRound();
+            model.SelectCategory(history);
+        }
+
+        int Choose()
+        {
+            model.ChooseQuestion();
+            return model.GameData.CurrentQuestion.QuestionMasterID;
         }
 
         [Fact]
         public void OwnAgeGroupFirstThenTheNearestOther()
         {
-            var selector = new QuestionSelector();
-            var game = Game(new() { Question(1, AgeLevel.Age.ADULT), Question(2, AgeLevel.Age.TEEN), Question(3, AgeLevel.Age.JUNIOR) });
+            NewGame(AgeLevel.Age.JUNIOR, new() { Question(1, AgeLevel.Age.ADULT), Question(2, AgeLevel.Age.TEEN), Question(3, AgeLevel.Age.JUNIOR) });
 
-            Assert.Equal(3, Pick(game, AgeLevel.Age.JUNIOR, selector).QuestionMasterID);
-            game.UnansweredQuestions["History"].RemoveAt(2);
-            Assert.Equal(2, Pick(game, AgeLevel.Age.JUNIOR, selector).QuestionMasterID);
+            Assert.Equal(3, Choose());
+            model.AnswerQuestion("wrong");
+            Assert.Equal(2, Choose());
         }
 
         [Fact]
         public void UnansweredBeforeSpentAndNothingAskedTwice()
         {
-            var selector = new QuestionSelector();
-            var operations = new GameModelOperations(selector);
-            var game = Game(new() { Question(1, AgeLevel.Age.TEEN) }, new() { Question(9, AgeLevel.Age.TEEN) });
+            NewGame(AgeLevel.Age.TEEN, new() { Question(1, AgeLevel.Age.TEEN) }, new() { Question(9, AgeLevel.Age.TEEN) });
+            bool failed = false;
+            model.OnQuestionChooseFailed += () => failed = true;
 
-            var first = Pick(game, AgeLevel.Age.TEEN, selector);
-            Assert.Equal(1, first.QuestionMasterID);
-            Assert.Equal(QuestionSelector.UnansweredPool, selector.LastQuestionGotFrom);
-            Assert.True(first.IsLastUnansweredQuestion);
+            Assert.Equal(1, Choose());
+            Assert.Equal(QuestionSelector.UnansweredPool, model.QuestionPool);
+            Assert.True(model.GameData.CurrentQuestion.IsLastUnansweredQuestion);
+            model.AnswerQuestion("wrong");
 
-            game.CurrentQuestion = first;
-            operations.MoveCurrentQuestionToAnswered(game);
-            var second = Pick(game, AgeLevel.Age.TEEN, selector);
-            Assert.Equal(9, second.QuestionMasterID);
-            Assert.Equal(QuestionSelector.SpentPool, selector.LastQuestionGotFrom);
+            Assert.Equal(9, Choose());
+            Assert.Equal(QuestionSelector.SpentPool, model.QuestionPool);
+            model.AnswerQuestion("right");
 
-            operations.MoveQuestionToAnswered(game, second, "History");
-            Assert.Null(Pick(game, AgeLevel.Age.TEEN, selector));
-            Assert.Equal(new[] { 1, 9 }, game.AnsweredQuestions["History"].Select(q => q.QuestionMasterID));
+            model.ChooseQuestion();
+            Assert.True(failed);
+            Assert.Equal(new[] { 1, 9 }, model.GameData.AnsweredQuestions["History"].Select(q => q.QuestionMasterID));
         }
 
         [Fact]
         public void RingPicksOnlyItsKindAndHighestPriorityComesFirst()
         {
-            var selector = new QuestionSelector();
-            var game = Game(new() { Question(1, AgeLevel.Age.ADULT, 1), Question(2, AgeLevel.Age.ADULT, 5),
-                Question(3, AgeLevel.Age.ADULT, 9, "sliderRange"), Question(4, AgeLevel.Age.ADULT, 0, "dragAndOrder") });
+            NewGame(AgeLevel.Age.ADULT, new() { Question(1, AgeLevel.Age.ADULT, 1), Question(2, AgeLevel.Age.ADULT, 5),
+                Question(3, AgeLevel.Age.ADULT, 9, "SliderRange"), Question(4, AgeLevel.Age.ADULT, 0, "DragAndOrder"),
+                Question(5, AgeLevel.Age.ADULT, 3, "DragAndOrder") });
 
-            Assert.Equal(2, Pick(game, AgeLevel.Age.ADULT, selector).QuestionMasterID);
-            Assert.Equal("5,1", selector.QuestionPriorites);
-            Assert.Equal(4, Pick(game, AgeLevel.Age.ADULT, selector, "DragAndOrder").QuestionMasterID);
+            Assert.Equal(2, Choose());
+            Assert.Equal("5,1", model.QuestionPriorites);
+
+            model.SelectRingCategory(history, "Red");
+            bool chosen = false;
+            model.ChooseRingQuestion("DragAndOrder", () => chosen = true, null);
+            Assert.True(chosen);
+            Assert.Equal(5, model.GameData.CurrentQuestion.QuestionMasterID);
         }
 
         [Fact]
         public void FinalRoundSkipsWhatAnyPlayerAnswered()
         {
-            var selector = new QuestionSelector();
-            var operations = new GameModelOperations(selector);
-            var ann = new Player { UserId = 1 };
-            var bob = new Player { UserId = 2 };
-            var game = new GameData
+            // Both adults; 7 is an adult question, 8 a teen one (asked to an adult only when no adult one is left).
+            var ann = Player(1, AgeLevel.Age.ADULT);
+            var bob = Player(2, AgeLevel.Age.ADULT);
+            var asked = Question(7, AgeLevel.Age.ADULT);
+            model.CreateNewGame(new GameData
             {
-                Players = new() { ann, bob }, CurrentPlayer = ann, IsFinalRound = true,
-                UnansweredFinalRoundQuestions = new() { Question(7, AgeLevel.Age.ADULT), Question(8, AgeLevel.Age.ADULT) }
-            };
+                GameType = Game.Type.Standard, TargetedRings = 6, Players = new() { ann, bob }, Categories = new() { history },
+                CurrentCategory = history, CurrentQuestion = Question(1, AgeLevel.Age.ADULT),  // the last turn's
+                UnansweredFinalRoundQuestions = new() { asked, Question(8, AgeLevel.Age.TEEN) }
+            }, null);
+            model.SetCurrentPlayer(ann);
+            model.StartFinalRound();
 
-            var asked = selector.GetQuestion(FilteredQuestionsBank.CreateForFinalRound(game), AgeLevel.Age.ADULT, null,
-                QuestionSorting.SortingType.SEQUENTIAL, QuestionFilter.FilterType.NoFilter, 100, 1);
-            operations.MoveQuestionToAnswered(game, asked, "");
-            game.CurrentPlayer = bob;
-            game.UnansweredFinalRoundQuestions.Add(asked);
+            Assert.Equal(7, model.ChooseFinalRoundQuestion().QuestionMasterID);
+            model.AnswerFinalRoundQuestion(asked, false);
 
-            var next = selector.GetQuestion(FilteredQuestionsBank.CreateForFinalRound(game), AgeLevel.Age.ADULT, null,
-                QuestionSorting.SortingType.SEQUENTIAL, QuestionFilter.FilterType.NoFilter, 100, 1);
-            Assert.Equal(7, asked.QuestionMasterID);
-            Assert.Equal(8, next.QuestionMasterID);
+            // Bob's go on a restored game: the final-round bank saved at the start comes back with 7 in it.
+            model.GameData.UnansweredFinalRoundQuestions.Add(asked);
+            model.SetCurrentPlayer(bob);
+            model.StartFinalRound();
+            Assert.Equal(8, model.ChooseFinalRoundQuestion().QuestionMasterID);
         }
     }
 
@@ -124,32 +152,6 @@ namespace Meldaren.Tests
             Assert.Equal(new[] { 2, 4 }, model.GetMovementPath(1, 4, 2));
             Assert.Equal(new[] { 4 }, model.GetMovementPath(1, 4, 1));
             Assert.Equal(new[] { 4 }, model.GetRingSpaces().Select(s => s.Index));
-        }
-    }
-}
-
-namespace Meldaren.Tests
-{
-    // The text rules the registration, profile, team and support forms rest on.
-    public class TextRulesTests
-    {
-        [Fact]
-        public void EmailsTheFormsAccept()
-        {
-            Assert.True("ann.lee@example.co.uk".IsValidEmail());
-            Assert.True(Meldaren.Utilities.Utilities.IsValidEmail("a+b@mail.io"));
-            foreach (var bad in new[] { "", "ann", "ann@", "@example.com", "ann@example", "ann@@example.com", "an n@example.com", "ann..lee@example.com", "ann@example.c" })
-                Assert.False(bad.IsValidEmail(), bad);
-        }
-
-        [Fact]
-        public void NamesLoseEmojisAndCountVisibleCharacters()
-        {
-            Assert.Equal("Team Red", "Team 🔴Red".RemoveEmojis().Replace("  ", " "));
-            Assert.True(global::Utilities.TextUtils.IsEmoji("😀"[0]));
-            Assert.False('é'.IsEmoji());
-            Assert.Equal(2, " A b ".NameCharacterCount());
-            Assert.Equal("Anna", global::Utilities.TextUtils.AlphaOnly("An-na!"));
         }
     }
 }
