@@ -151,6 +151,7 @@ namespace Meldaren.Host
             ("SelectQuestionView.CategoryButtons", "isActive", Enumerable.Repeat((object)true, 6).ToArray()),  // the six category buttons, in the game's category order, saved active
             ("SelectRemoteQuestionView.CategoryButtons", "IsVirtualBoardButton", Enumerable.Repeat((object)true, 6).ToArray()),  // the board's six, in that order
             ("ChooseCharacterView.geniusButtons", "Id", Geniuses),
+            ("GeniusesView.geniuses", "Id", Geniuses),
             ("UISpinWheel.PieceColorCodes", null, RingColours.Select(colour => (object)(Color)CategoryColour(colour)).ToArray()),  // the slices' colours
             ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "Type", BoardButtons.Select(s => (object)Enum.Parse<VirtualBoardData.BoardType>(s[0])).ToArray()),
             ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "color", BoardButtons.Select(s => (object)CategoryColour(s.ElementAtOrDefault(1))).ToArray()),
@@ -205,6 +206,18 @@ namespace Meldaren.Host
             ["BonusQuizBombView.loseTimeline"] = (3f, "OnEndAnimationCompleted"),
             ["BonusPitfallView.winTimeline"] = (3f, "OnAnimationCompleted"),  // the fall or the reward shown, then the bonus completes
             ["BonusPitfallView.loseTimeline"] = (3f, "OnAnimationCompleted"),
+        };
+
+        // What the addressable prefabs hold besides their class, by the key's folder or stem.
+        static readonly Dictionary<string, Action<GameObject>> AddressablePrefabs = new Dictionary<string, Action<GameObject>>
+        {
+            ["Genius"] = genius =>  // Genius/<Id>.prefab: the genius's model, its material (UIGenius tints it) and animator
+            {
+                var model = new GameObject("Model");
+                model.transform.SetParent(genius.transform, false);
+                model.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
+                genius.GetComponent<Meldaren.UI.UIGenius>().Animator = model.AddComponent<Animator>();
+            },
         };
 
         // Fields that hold a component of the object itself (its own RectTransform), by "Class.field".
@@ -286,6 +299,8 @@ namespace Meldaren.Host
             types.AddRange(Shared(types));
 
             CallRuntimeInitializers(before: true);
+            foreach (var prefab in AddressablePrefabs)
+                UnityEngine.AddressableAssets.Addressables.Register(prefab.Key, prefab.Value);
             roots.Add(new GameObject("EventSystem", typeof(EventSystem)));
 
             // Objects first, inactive, so that every field can point at any of them before Awake runs.
@@ -293,7 +308,7 @@ namespace Meldaren.Host
             {
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
-                if (typeof(UIView).IsAssignableFrom(type)) go.AddComponent<RectTransform>();
+                if (typeof(UIView).IsAssignableFrom(type)) { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); }  // a view is a canvas of the screen
                 roots.Add(go);
                 Objects[type] = Add(go, type);
                 foreach (var beside in Beside.TryGetValue(type.Name, out var extra) ? extra : Type.EmptyTypes)

@@ -15,6 +15,11 @@ namespace UnityEngine.AddressableAssets
     {
         private static readonly HashSet<GameObject> instances = new HashSet<GameObject>();
         private static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>>();
+
+        // Registers what the project's prefab holds besides its class, by the key's folder or stem (the host does this
+        // from its scene tables): it completes each new instance.
+        public static void Register(string name, Action<GameObject> prefab) { lock (prefabs) prefabs[name] = prefab; }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null,
             bool instantiateInWorldSpace = false, bool trackHandle = true)
@@ -27,8 +32,14 @@ namespace UnityEngine.AddressableAssets
                     instance.transform.SetParent(parent, instantiateInWorldSpace);
                 string folder = Path.GetFileName(Path.GetDirectoryName(key?.ToString().Replace('\\', '/')) ?? "");
                 Type type = ComponentType(stem) ?? (folder.Length > 0 ? ComponentType(folder) : null);
+                Action<GameObject> prefab;
+                lock (prefabs)
+                    prefabs.TryGetValue(folder.Length > 0 && prefabs.ContainsKey(folder) ? folder : stem, out prefab);
+                instance.SetActive(false);  // whole before it wakes, as an instantiated prefab
                 if (type != null)
                     instance.AddComponent(type);
+                prefab?.Invoke(instance);
+                instance.SetActive(true);
                 lock (instances)
                     instances.Add(instance);
                 return instance;
