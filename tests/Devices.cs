@@ -1,22 +1,27 @@
 using Meldaren.Controllers;
+using Meldaren.Data;
 using Meldaren.Host;
 using Meldaren.Models;
 using Meldaren.UI;
+using Photon.Pun;
 using UnityEngine;
 using Xunit;
 
 namespace Meldaren.Tests
 {
-    // Devices for the job tests: each a new device name, its scene built by the host's Scene.
+    // Devices for the job tests: each a new device name, its scene built by the host's Scene, then driven by the
+    // host's taps.
     public static class Devices
     {
         public static string NewName(string kind) => kind + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         // A device behind registration: the models initialised and the config loaded as SplashView does it, then the
-        // signed-in state a registration and a login reply leave (the stored user and country, the user id and token) (the licence stand-in refuses every login), the catalog loaded, and
-        // SplashView's segue to the registered home screen performed.
+        // signed-in state a registration and a login reply leave (the stored user and country, the user id and token)
+        // (the licence stand-in refuses every login), the catalog loaded, and SplashView's segue to the registered home.
         public static Scene StartRegistered(string kind, int userId = 4711)
         {
+            if (PhotonNetwork.IsConnected) PhotonNetwork.Disconnect();  // Photon's client is one per process
+            PlayerLoop.RunUntil(() => !PhotonNetwork.IsConnected, 10);
             var scene = Scene.Build(NewName(kind));
             var initializer = scene.Get<ModelsInitializer>();
             initializer.InitializeModels();
@@ -50,6 +55,101 @@ namespace Meldaren.Tests
             splash.NextViewSegue.Perform();
             PlayerLoop.RunFor(1);
             return scene;
+        }
+
+        // The walk to a running game, by taps alone (J4, J5): a registered TV of a user of its own (no players yet),
+        // New game → the first-game pop-up's "just play" → standard or points, individuals, the default duration and
+        // turn timer, bonuses on or off → two players added, each given a genius → six owned categories → Let's go →
+        // the lobby's Play → the first turn on SelectQuestionView.
+        public static Scene StartGame(bool points = false, bool bonuses = false, params string[] players)
+        {
+            var scene = StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));
+            Tap(scene, "HomeRegisteredView.ButtonNewGameTapped");
+            Tap(scene, "FirstGameInfoPopupView.ButtonJustPlayTapped");
+            Shown(scene, "NewGameSetupView");
+            Tap(scene, points ? "NewGameSetupView.pointsGame" : "NewGameSetupView.standardGame");
+            Tap(scene, "NewGameSetupView.ButtonNextTapped");
+            Tap(scene, "NewGameSetupView.individualsGame");
+            Tap(scene, "NewGameSetupView.ButtonNextTapped");
+            Tap(scene, "NewGameSetupView.ButtonNextTapped");
+            if (scene.Get<GameSetupModel>().GameSetupData.IsBonusesActive != bonuses) Tap(scene, "NewGameSetupView.bonusesToggle");
+            Tap(scene, "NewGameSetupView.ButtonNextTapped");
+            var select = (SelectPlayersView)Shown(scene, "SelectPlayersView");
+            foreach (var name in players.Length > 0 ? players : new[] { "Bea", "Carl" })
+            {
+                int count = select.PlayersList.Cells.Count;
+                Tap(scene, "SelectPlayersView.ButtonAddNewPlayerTapped");
+                Shown(scene, "EditProfileView");
+                Tap(scene, "EditProfileView.FirstNameInputField " + name);
+                Tap(scene, "EditProfileView.ButtonAdult");
+                Tap(scene, "EditProfileView.ButtonSaveTapped");
+                Until(scene, () => select.IsVisible && select.PlayersList.Cells.Count == count + 1, "player " + name + " added");
+            }
+            for (int i = 0; i < select.PlayersList.Cells.Count; i++)
+            {
+                Tap(scene, $"SelectPlayersView.PlayersList {i} ButtonSelectCharacterTapped");
+                Shown(scene, "ChooseCharacterView");
+                Tap(scene, $"ChooseCharacterView.geniusButtons {i}");
+                Until(scene, () => !scene.View("ChooseCharacterView").IsVisible, "genius given");
+            }
+            Tap(scene, "SelectPlayersView.ButtonNextTapped");
+            var categories = Shown(scene, "SelectCategoriesView");
+            foreach (var cell in OwnedCategories(scene).Take(6).ToList()) Tap(scene, cell);
+            Tap(scene, "SelectCategoriesView.ButtonLetsGoTapped");
+            var lobby = (PlayGameView)Shown(scene, "PlayGameView");
+            Until(scene, () => lobby.ButtonPlay.activeInHierarchy && scene.Get<GameModel>().GameData?.GameId > 0, "the lobby's room and game");
+            Tap(scene, "PlayGameView.ButtonPlayTapped");
+            Shown(scene, "SelectQuestionView", 60);
+            return scene;
+        }
+
+        // The taps on SelectCategoriesView's owned category cells (core categories first).
+        static IEnumerable<string> OwnedCategories(Scene scene)
+        {
+            foreach (var list in new[] { "coreCategories", "categoriesList" })
+            {
+                var cells = Field<UIList>(scene.View("SelectCategoriesView"), list).Cells;
+                for (int i = 0; i < cells.Count; i++)
+                    if (cells[i].GetComponent<UICategoryCell>()?.CurrentState == CategoryCellData.CellState.Owned)
+                        yield return $"SelectCategoriesView.{list} {i}";
+            }
+        }
+
+        public static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        // One host tap, which must be taken.
+        public static void Tap(Scene scene, string line)
+        {
+            var error = scene.Tap(line);
+            Assert.True(error == null, line + ": " + error + "\n" + scene.Screen());
+        }
+
+        public static void Until(Scene scene, Func<bool> condition, string what, float seconds = 30) =>
+            Assert.True(PlayerLoop.RunUntil(condition, seconds), what + "; shown:\n" + scene.Screen());
+
+        public static UIToolkit.UI.UIView Shown(Scene scene, string view, float seconds = 30)
+        {
+            var shown = scene.View(view);
+            Until(scene, () => shown.IsVisible, view, seconds);
+            return shown;
+        }
+
+        // The button of the alert on screen that carries the term.
+        public static void Answer(Scene scene, string term)
+        {
+            Shown(scene, "ModalView");
+            Tap(scene, "ModalView.ButtonTapped " + term);
+        }
+
+        // The device put away: out of its room, its scene destroyed, its tweens killed, then out of Photon.
+        public static void End(Scene scene)
+        {
+            if (PhotonNetwork.InRoom) scene.Get<PhotonModel>().LeaveRoom();
+            PlayerLoop.RunUntil(() => !PhotonNetwork.InRoom, 10);
+            scene.Destroy();
+            DG.Tweening.DOTween.KillAll();
+            Time.timeScale = 1;
         }
     }
 }

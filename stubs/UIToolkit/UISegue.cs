@@ -15,8 +15,8 @@ namespace UIToolkit.UI
         public Presentation presentation;
 
         // Shows the target as the presentation says, passing the source. Without a target, a close or back segue
-        // (segueClose, SegueBack, dismiss …: its target the scene leaves to run time) hides the source and shows again the
-        // view it was opened from, if that one was hidden.
+        // (segueClose, SegueBack, dismiss …: its target the scene leaves to run time) hides the source and, if the source
+        // replaced the view it was opened from, shows that one again.
         public void Perform()
         {
             UIView source = FindSourceView();
@@ -31,7 +31,7 @@ namespace UIToolkit.UI
             {
                 source.Hide();
                 UIView previous = source.ShownFrom;
-                if (previous != null && !previous.IsVisible)
+                if (!source.OpenedOver && previous != null && !previous.IsVisible)
                     previous.Show(source, previous.ShownFrom, previous.Beneath, previous.OpenedOver);
                 return;
             }
