@@ -7,52 +7,34 @@ using Meldaren.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Meldaren.Tests.Devices;
 
 namespace Meldaren.Tests
 {
     // The special parts of a game (board, rings, bonuses, final round, golden question), each on one device hosting a
-    // local game that is set up through the game's own setup model and lobby, as NewGameSetupView … PlayGameView do.
+    // local game set up by taps (Devices.StartGame).
     [Collection("Host")]
     public class SpecialJobTests
     {
         readonly ServersFixture servers;
         public SpecialJobTests(ServersFixture servers) { this.servers = servers; }
 
-        // A registered device hosting a started game of two local players and six categories: the setup steps'
-        // model calls, the lobby (PlayGameView: Photon room, addGameV4), its play button, up to SelectQuestionView.
-        static Scene StartGame(int userId = 4711, bool bonuses = false, Game.Type type = Game.Type.Standard)
+        // The config the servers would give for a bonus test: bonuses from the first round, only that bonus.
+        static void OnlyBonus(string id)
         {
-            var scene = Devices.StartRegistered("special", userId);
-            var setup = scene.Get<GameSetupController>();
-            setup.BeginGameSetup();
-            setup.SetGameType(type);
-            setup.SetPlayersType(Players.Type.Individual);
-            setup.SetBonuses(bonuses);
-            setup.SelectPlayer(new PlayerData { PlayerId = "101", DisplayName = "Ann", Age = AgeLevel.Age.ADULT, CharacterName = CharacterData.CharacterName.Einstein });
-            setup.SelectPlayer(new PlayerData { PlayerId = "102", DisplayName = "Bob", Age = AgeLevel.Age.ADULT, CharacterName = CharacterData.CharacterName.Carver });
-            bool players = false;
-            setup.VerifyPlayersCharacters(() => players = true, alert => Assert.Fail(alert.MessageTerm));
-            Assert.True(players);
-            setup.CompletePlayersGameSetup();
-            var categories = scene.Get<CategoriesModel>().Categories.Values.SelectMany(list => list)
-                .GroupBy(c => c.Category).Select(g => g.First()).Take(6).ToList();
-            setup.CompleteCategoriesGameSetup(categories);
-
-            // SelectCategoriesView's end: connected to Photon, its segue to the lobby, then the room.
-            var photon = scene.Get<PhotonController>();
-            photon.Connect();
-            Assert.True(PlayerLoop.RunUntil(() => photon.IsConnected, 30));
-            var play = (PlayGameView)scene.View("PlayGameView");
-            scene.Show(play, scene.View("HomeRegisteredView"));
-            photon.CreateRoom("");
-            Assert.True(PlayerLoop.RunUntil(() => play.ButtonPlay.activeSelf && scene.Get<GameModel>().GameData?.GameId > 0, 30), "lobby:\n" + scene.Screen());
-            Assert.Null(scene.Tap("PlayGameView.ButtonPlayTapped"));
-            Assert.True(PlayerLoop.RunUntil(() => scene.View("SelectQuestionView").IsVisible, 60), "shown:\n" + scene.Screen());
-            return scene;
+            var config = GlobalConfigModel.GlobalConfig.BonusesConfig;
+            config.BonusFreeRounds = 0;
+            config.Probabilities.RemoveAll(p => p.Id != id);
         }
 
-        static void Until(Scene scene, Func<bool> condition, string what, float seconds = 30) =>
-            Assert.True(PlayerLoop.RunUntil(condition, seconds), what + "; shown:\n" + scene.Screen());
+        // The turn player's category tapped (its first choice asks the board: the physical one) → the intro → the bonus.
+        static UIToolkit.UI.UIView Bonus(Scene scene, string view)
+        {
+            Tap(scene, "SelectQuestionView.CategoryButtons 1");
+            Tap(scene, "SelectBoardTypeView.physicalBoard");
+            Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
+            return Shown(scene, view, 60);
+        }
 
         // J7: the first roll asks the board type (SelectBoardTypeView, virtual as it opens) → the virtual board
         // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled → a space the roll
@@ -64,25 +46,24 @@ namespace Meldaren.Tests
             try
             {
                 var game = scene.Get<GameModel>();
-                Assert.Null(scene.Tap("SelectQuestionView.ButtonRollDiceTapped"));
-                Assert.True(scene.View("SelectBoardTypeView").IsVisible, scene.Screen());
-                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-                var board = scene.View("SelectRemoteQuestionView");
-                Until(scene, () => board.IsVisible, "virtual board");
+                Tap(scene, "SelectQuestionView.ButtonRollDiceTapped");
+                Shown(scene, "SelectBoardTypeView");
+                Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
+                var board = Shown(scene, "SelectRemoteQuestionView");
                 Assert.Equal(Board.Type.Virtual, game.GameData.CurrentPlayer.BoardType);
 
                 var dice = scene.Get<DiceController>();
-                Assert.Null(scene.Tap("SelectRemoteQuestionView.ButtonRollDiceTapped"));
-                Until(scene, () => scene.View("RollADiceView").IsVisible, "dice");
+                Tap(scene, "SelectRemoteQuestionView.ButtonRollDiceTapped");
+                Shown(scene, "RollADiceView");
                 Until(scene, () => board.IsVisible && !scene.View("RollADiceView").IsVisible, "back on the board");
                 Assert.InRange(dice.Result, 1, 6);
 
                 var offered = scene.Get<BoardController>().PossibleSpaces(game.GameData.CurrentPlayer.BoardIndex, dice.Result);
                 Assert.NotEmpty(offered);
-                ((SelectRemoteQuestionView)board).VirtualBoardCategoryButtons[offered[0].Index].OnPointerClick(null);
+                Tap(scene, "SelectRemoteQuestionView.VirtualBoardCategoryButtons " + offered[0].Index);
                 Until(scene, () => game.GameData.CurrentPlayer.BoardIndex == offered[0].Index, "the piece on the space");
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         // The current player's ring question, as J10 plays it: the ring button (the physical board) → a ring category
@@ -93,19 +74,21 @@ namespace Meldaren.Tests
             GlobalConfigModel.GlobalConfig.RingsConfig.Probabilities.RemoveAll(p => p.Id != "singleChoiceText");
             var game = scene.Get<GameModel>();
             var player = game.GameData.CurrentPlayer;
-            Assert.Null(scene.Tap("SelectQuestionView.ButtonRingQuestionTapped"));
-            Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
-            Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-            var rings = (SelectRingQuestionView)scene.View("SelectRingQuestionView");
-            Until(scene, () => rings.IsVisible && rings.ButtonBack.enabled, "ring categories");
-            rings.CategoryButtons[0].OnPointerClick(null);
+            Tap(scene, "SelectQuestionView.ButtonRingQuestionTapped");
+            if (scene.View("SelectBoardTypeView").IsVisible)
+            {
+                Tap(scene, "SelectBoardTypeView.physicalBoard");
+                Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
+            }
+            var rings = (SelectRingQuestionView)Shown(scene, "SelectRingQuestionView");
+            Until(scene, () => rings.ButtonBack.enabled, "ring categories");
+            Tap(scene, "SelectRingQuestionView.CategoryButtons 0");
 
-            var question = scene.View("RingSingleChoiceTextView");
-            Until(scene, () => question.IsVisible, "single choice ring question");
+            Shown(scene, "RingSingleChoiceTextView", 60);
             Assert.Equal(Constants.RING_GREEN, game.GameData.SelectedRing.Color);
-            Assert.Null(scene.Tap("RingSingleChoiceTextView.AnswerTapped Right"));
-            Assert.Null(scene.Tap("RingSingleChoiceTextView.ButtonSubmitTapped"));
-            Until(scene, () => scene.View("RingAwardView").IsVisible, "ring award");
+            Tap(scene, "RingSingleChoiceTextView.answerButtons " + scene.Get<RingSingleChoiceTextModel>().RingData.RingData.Answer[0]);
+            Tap(scene, "RingSingleChoiceTextView.ButtonSubmitTapped");
+            Shown(scene, "RingAwardView");
             return player;
         }
 
@@ -119,7 +102,7 @@ namespace Meldaren.Tests
                 var player = WinARing(scene);
                 Assert.Contains(player.CollectedRings, r => r.Color == Constants.RING_GREEN);
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         // J13 (up to the final round's first question): the player, one ring short of the target (3), wins a third →
@@ -145,7 +128,7 @@ namespace Meldaren.Tests
                 Until(scene, () => scene.View("QuestionIntroView").IsVisible && finalRound.FinalRoundData?.PlayerId == player.UserId, "final round intro");
                 Assert.NotNull(finalRound.FinalRoundData.SelectQuestionData);
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         // The quiz bomb, reached as J11 reaches its bonus (the config: the quiz bomb only, won always or never, its
@@ -159,27 +142,20 @@ namespace Meldaren.Tests
             var scene = StartGame(bonuses: true);
             try
             {
+                OnlyBonus("quizbomb");
                 var config = GlobalConfigModel.GlobalConfig;
-                config.BonusesConfig.BonusFreeRounds = 0;
-                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "quizbomb");
                 config.QuizBombConfig.WinProbability = won ? 100 : -1;
                 config.QuizBombConfig.Rewards = new List<string> { Rewards.REWARD_ASSISTS + 3 };
                 var player = scene.Get<GameModel>().GameData.CurrentPlayer;
                 var before = player.Assists.Select(a => a.Amount).ToList();
 
-                var select = (SelectQuestionView)scene.View("SelectQuestionView");
-                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
-                select.CategoryButtons[1].OnPointerClick(null);
-                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
-                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-                var bomb = scene.View("BonusQuizBombView");
-                Until(scene, () => bomb.IsVisible, "quiz bomb");
-                Assert.Null(scene.Tap("BonusQuizBombView.ButtonBombTapped"));
+                var bomb = Bonus(scene, "BonusQuizBombView");
+                Tap(scene, "BonusQuizBombView.ButtonBombTapped");
                 Until(scene, () => !bomb.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
                 Assert.Equal(won, scene.Get<QuizBombModel>().GameData.IsWinner);
                 Assert.Equal(won ? before.Select(a => a + 1) : before.Select(a => 0), player.Assists.Select(a => a.Amount));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         // J17: the game over (the host completes it) → WinningView saves the game and plays the golden question with
@@ -189,10 +165,10 @@ namespace Meldaren.Tests
         [Fact]
         public void J17_GoldenQuestionWonAndThePrizeClaimed()
         {
-            int userId = System.Random.Shared.Next(100000, 1000000);  // a user of its own: its first golden question
-            var scene = StartGame(userId);
+            var scene = StartGame();
             try
             {
+                int userId = scene.Get<GameRegistrationModel>().UserId;
                 var game = scene.Get<GameModel>();
                 Assert.False(string.IsNullOrEmpty(game.GameData.SessionToken));
                 scene.Get<GameController>().GameOver();
@@ -223,7 +199,7 @@ namespace Meldaren.Tests
                 Assert.Equal("ann@example.com", (string)record["email"]);
                 Assert.Equal(game.GameData.GameId, (int)record["gameId"]);
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         JObject Post(string path)
@@ -242,56 +218,39 @@ namespace Meldaren.Tests
             var scene = StartGame(bonuses: true);
             try
             {
-                var config = GlobalConfigModel.GlobalConfig;
-                config.BonusesConfig.BonusFreeRounds = 0;
-                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "spinToWin");
-                config.SpinWheelConfig.Options = Enumerable.Repeat(Rewards.REWARD_ASSISTS + 3, 8).ToList();
+                OnlyBonus("spinToWin");
+                GlobalConfigModel.GlobalConfig.SpinWheelConfig.Options = Enumerable.Repeat(Rewards.REWARD_ASSISTS + 3, 8).ToList();
                 var player = scene.Get<GameModel>().GameData.CurrentPlayer;
                 var before = player.Assists.Select(a => a.Amount).ToList();
 
-                var select = (SelectQuestionView)scene.View("SelectQuestionView");
-                select.CategoryButtons[1].OnPointerClick(null);
-                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
-                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-                var wheel = (BonusSpinWheelView)scene.View("BonusSpinWheelView");
-                Until(scene, () => wheel.IsVisible, "spin the wheel");
+                var wheel = Bonus(scene, "BonusSpinWheelView");
                 Assert.False(scene.Get<SpinWheelModel>().GameData.IsLeverPulled);
-                wheel.UIHandle.OnSwipe();  // the lever pulled down
+                Tap(scene, "BonusSpinWheelView.UIHandle");  // the lever pulled down
                 Until(scene, () => !wheel.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
                 Assert.Equal(before.Select(a => a + 1), player.Assists.Select(a => a.Amount));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
-        // J11, the jackpot (a points game): a category chosen → QuestionIntroView → the BonusSelector (the config: bonuses
-        // from the first round, the jackpot only, always won) → BonusJackpotModel.InitBonus → BonusJackpotView, its three
-        // reels → its spin button → the reels stop on the result symbol → its reward added to the player's points → back
-        // to the question.
+        // J11, the jackpot (a points game): the BonusSelector (the jackpot only, always won) → BonusJackpotView, its
+        // three reels → its spin button → the reels stop on the result symbol → its reward added to the player's points
+        // → back to the question.
         [Fact]
         public void J11_JackpotBonusSpinsToItsReward()
         {
-            var scene = StartGame(bonuses: true, type: Game.Type.Points);
+            var scene = StartGame(points: true, bonuses: true);
             try
             {
-                var config = GlobalConfigModel.GlobalConfig;
-                config.BonusesConfig.BonusFreeRounds = 0;
-                config.BonusesConfig.Probabilities.RemoveAll(p => p.Id != "jackpot");
-                config.JackpotConfig.WinProbability = 100;
+                OnlyBonus("jackpot");
+                GlobalConfigModel.GlobalConfig.JackpotConfig.WinProbability = 100;
                 var player = scene.Get<GameModel>().GameData.CurrentPlayer;
                 int before = player.CollectedPoints;
 
-                var select = (SelectQuestionView)scene.View("SelectQuestionView");
-                select.CategoryButtons[1].isActive = true;  // as the scene saves the view's six buttons
-                select.CategoryButtons[1].OnPointerClick(null);
-                Assert.Null(scene.Tap("SelectBoardTypeView.physicalBoard"));
-                Assert.Null(scene.Tap("SelectBoardTypeView.ButtonConfirmTapped"));
-                var jackpot = scene.View("BonusJackpotView");
-                Until(scene, () => jackpot.IsVisible, "jackpot");
+                var jackpot = Bonus(scene, "BonusJackpotView");
                 var reels = jackpot.GetComponentsInChildren<Meldaren.Bonuses.Jackpot.UIReel>();
                 Assert.Equal(3, reels.Length);
-
                 var model = scene.Get<Meldaren.Bonuses.Jackpot.BonusJackpotModel>();
-                Assert.Null(scene.Tap("BonusJackpotView.ButtonSpinTapped"));
+                Tap(scene, "BonusJackpotView.ButtonSpinTapped");
                 Until(scene, () => model.GameData.IsResultRevealed, "the reels stopped");
                 var result = model.GameData.Result;
                 Assert.NotNull(result);
@@ -300,7 +259,49 @@ namespace Meldaren.Tests
                 Until(scene, () => !jackpot.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
                 Assert.Equal(before + result.Reward, player.CollectedPoints);
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
+        }
+
+        // J11, the pitfall: its question's two answers shown; the right one tapped wins → the win timeline's end completes
+        // the bonus → the game goes on (a won pitfall leads to the ring questions).
+        [Fact]
+        public void J11_PitfallWonWithTheRightAnswer()
+        {
+            var scene = StartGame(bonuses: true);
+            try
+            {
+                OnlyBonus("pitfall");
+                var pitfall = Bonus(scene, "BonusPitfallView");
+                var model = scene.Get<PitfallModel>();
+                Until(scene, () => model.GameData.QuestionData != null && scene.Screen().Contains(model.GameData.QuestionData.Answer2), "the two answers");
+                Tap(scene, "BonusPitfallView.ButtonAnswerTapped " + model.GameData.QuestionData.CorrectAnswer);
+                Until(scene, () => !pitfall.IsVisible, "the pitfall ended", 60);
+                Assert.True(model.GameData.IsWinner);
+            }
+            finally { End(scene); }
+        }
+
+        // J11, points grab (a points game): its coins tapped as they show, until its timer ends → the collected points
+        // added to the player's → back to the question.
+        [Fact]
+        public void J11_PointsGrabCollectsTheTappedCoins()
+        {
+            var scene = StartGame(points: true, bonuses: true);
+            try
+            {
+                OnlyBonus("pointsgrab");
+                var player = scene.Get<GameModel>().GameData.CurrentPlayer;
+                int before = player.CollectedPoints;
+                var grab = (BonusPointsGrabView)Bonus(scene, "BonusPointsGrabView");
+                var model = scene.Get<PointsGrabModel>();
+                Until(scene, () => grab.UISlots.Count > 0, "the coin slots");
+                var timer = model.GameData.GameTime;
+                for (int i = 0; i < 2; i++) Tap(scene, "BonusPointsGrabView.UISlots " + i);
+                Until(scene, () => model.GameData.GameTime < timer, "the timer counting down");
+                Until(scene, () => !grab.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question", 60);
+                Assert.True(player.CollectedPoints > before);
+            }
+            finally { End(scene); }
         }
     }
 }
