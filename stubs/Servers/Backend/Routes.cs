@@ -478,11 +478,12 @@ namespace Servers.Backend
             });
         }
 
-        // Questions of the pool not yet asked to the user; when all have been asked the pool starts over.
-        private static JArray Unasked(List<Question> pool, HashSet<int> asked)
+        // The pool's questions, with those already asked to the user listed beside them (askedQuestionslist: the game
+        // keeps them for when the others run out); when all have been asked the pool starts over.
+        private static JArray Bank(List<Question> pool, HashSet<int> asked)
         {
             if (pool.Count > 0 && pool.All(q => asked.Contains(q.Id))) asked.Clear();
-            return new JArray(pool.Where(q => !asked.Contains(q.Id)).Select(q => q.Json.DeepClone()));
+            return new JArray(pool.Select(q => q.Json.DeepClone()));
         }
 
         private static string AskedList(HashSet<int> asked) => asked.Count == 0 ? "0" : string.Join(",", asked.OrderBy(x => x));
@@ -494,7 +495,7 @@ namespace Servers.Backend
             if (store.CategoryItem(categoryId) == null) return Reply.Error("Category not found");
             var user = store.UserFor(r.Int("user_id"));
             var asked = user.AskedIn(categoryId);
-            var questions = Unasked(store.Questions.Where(q => q.CategoryId == categoryId).ToList(), asked);
+            var questions = Bank(store.Questions.Where(q => q.CategoryId == categoryId).ToList(), asked);
             return Reply.Ok("", new JObject { ["data"] = questions, ["askedQuestionslist"] = AskedList(asked) });
         }
 
@@ -502,7 +503,7 @@ namespace Servers.Backend
         {
             if (!store.Games.ContainsKey(r.Int("gameId"))) return Reply.Error("Game not found");
             var user = store.UserFor(r.Int("child_id"));
-            var questions = Unasked(store.FinalQuestions, user.FinalAsked);
+            var questions = Bank(store.FinalQuestions, user.FinalAsked);
             return Reply.Ok("", new JObject { ["data"] = questions, ["askedQuestionslist"] = AskedList(user.FinalAsked) });
         }
 
