@@ -158,6 +158,15 @@ namespace Meldaren.Host
             ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "ringColor", BoardButtons.Select(s => (object)(s[0].StartsWith("RING") ? s[1] : "")).ToArray()),
         };
 
+        // What the prefab sets on the widget a field holds, by "Class.field": a property and its value.
+        static readonly (string Field, string Member, object Value)[] Settings =
+        {
+            ("UIGameDurationSlider.slider", "maxValue", 2f),  // a step for each game length (StandardGameConfig.RingOptions)
+            ("UIGameDurationSlider.slider", "wholeNumbers", true),
+            ("UITurnTimerSlider.slider", "maxValue", 2f),  // slow, normal, fast (TurnTime.Type)
+            ("UITurnTimerSlider.slider", "wholeNumbers", true),
+        };
+
         static int PartCount(string list) => Parts.TryGetValue(list, out int count) ? count : PartValues.FirstOrDefault(v => v.List == list).Values?.Length ?? 0;
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
@@ -466,6 +475,8 @@ namespace Meldaren.Host
                 if (value != null && !set) field.SetValue(component, value);
                 if (value is System.Collections.IList parts && parts.Count == 0 && PartCount(component.GetType().Name + "." + field.Name) is int count && count > 0)
                     AddParts(component, field.Name, parts, count);
+                foreach (var (_, member, setting) in Settings.Where(x => x.Field == component.GetType().Name + "." + field.Name))
+                    value.GetType().GetProperty(member).SetValue(value, setting);
                 if (value is UISegue segue)
                 {
                     segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired) ? View(wired) : SegueTarget(field.Name);
