@@ -313,6 +313,8 @@ namespace Meldaren.Host
                 Objects[type] = Add(go, type);
                 foreach (var beside in Beside.TryGetValue(type.Name, out var extra) ? extra : Type.EmptyTypes)
                     Add(go, beside);
+                if (typeof(MonoBehaviourPun).IsAssignableFrom(type) && !typeof(MonoBehaviourPunCallbacks).IsAssignableFrom(type))
+                    Add(go, typeof(PhotonView));  // a model that sends its own RPCs (photonView.RPC) carries its PhotonView
                 if (Objects[type] is UIView view) Views.Add(view);
             }
             foreach (var component in Objects.Values.ToList())
