@@ -16,7 +16,8 @@ namespace UIToolkit.UI
 
         // Shows the target as the presentation says, passing the source. Without a target, a close or back segue
         // (segueClose, SegueBack, dismiss …: its target the scene leaves to run time) hides the source and shows again the
-        // view it was opened from, if that one was hidden.
+        // view it was opened from, if that one was hidden (an overlay left it shown: if it is hidden now, a segue of its
+        // own replaced it meanwhile, and closing the overlay leaves it so).
         public void Perform()
         {
             UIView source = FindSourceView();
@@ -31,7 +32,7 @@ namespace UIToolkit.UI
             {
                 source.Hide();
                 UIView previous = source.ShownFrom;
-                if (previous != null && !previous.IsVisible)
+                if (previous != null && !previous.IsVisible && !source.OpenedOver)
                     previous.Show(source, previous.ShownFrom, previous.Beneath, previous.OpenedOver);
                 return;
             }
