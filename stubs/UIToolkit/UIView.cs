@@ -27,8 +27,13 @@ namespace UIToolkit.UI
 
         // Views between ViewAppeared and ViewDisappeared, and the views covered by them (shown, but disappeared).
         private static readonly HashSet<UIView> appeared = new HashSet<UIView>();
-        private static readonly HashSet<UIView> covered = new HashSet<UIView>();
+        private static readonly Dictionary<UIView, float> covered = new Dictionary<UIView, float>();  // → since when uncovered
         private static bool revealPosted;
+        private bool left;  // left by a segue of its own while it was appearing
+
+        // How long the screens over a covered view stay gone before it appears again (a screen that hides itself and
+        // shows again within its own transition keeps it covered).
+        private const float RevealDelay = 2f;
 
         public virtual void Awake()
         {
@@ -48,11 +53,16 @@ namespace UIToolkit.UI
         {
         }
 
-        // A view gone from the screen: a covered view that no appeared view stands on any more appears again
-        // (checked at the next frame, once the views that replace this one are shown).
+        // A view gone from the screen: a covered view that no appeared view stands on any more appears again, once that
+        // has lasted RevealDelay (the views that replace this one are shown by then).
         public virtual void ViewDisappeared()
         {
             appeared.Remove(this);
+            PostReveal();
+        }
+
+        private static void PostReveal()
+        {
             if (revealPosted) return;
             revealPosted = true;
             PlayerLoop.Post(RevealUncovered);
@@ -71,7 +81,9 @@ namespace UIToolkit.UI
             Beneath = beneath;
             OpenedOver = over;
             covered.Remove(this);
+            left = false;
             ViewWillAppear(sourceView);
+            if (left) return;  // it went on to another view as it appeared
             SetVisible(true);
             ViewAppeared();
         }
@@ -79,6 +91,7 @@ namespace UIToolkit.UI
         // Hides this view with its callbacks: ViewWillDissappear, hidden, then ViewDisappeared.
         internal void Hide()
         {
+            left = true;
             ViewWillDissappear();
             SetVisible(false);
             ViewDisappeared();
@@ -89,16 +102,18 @@ namespace UIToolkit.UI
         {
             ViewWillDissappear();
             ViewDisappeared();
-            covered.Add(this);
+            covered[this] = -1f;
         }
 
         private static void RevealUncovered()
         {
             revealPosted = false;
-            foreach (var view in covered.ToList())
+            foreach (var view in covered.Keys.ToList())
             {
                 if (view == null || !view.IsVisible) { covered.Remove(view); continue; }
-                if (appeared.Any(v => v != null && v.Beneath == view)) continue;
+                if (appeared.Any(v => v != null && v.Beneath == view)) { covered[view] = -1f; continue; }
+                if (covered[view] < 0) covered[view] = Time.realtimeSinceStartup;
+                if (Time.realtimeSinceStartup - covered[view] < RevealDelay) { PostReveal(); continue; }
                 covered.Remove(view);
                 view.ViewWillAppear();
                 view.ViewAppeared();
