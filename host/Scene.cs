@@ -647,7 +647,7 @@ namespace Meldaren.Host
             object target = view;
             for (int i = 0; i < path.Length; i++)
             {
-                var field = AllFields(target.GetType()).FirstOrDefault(f => string.Equals(f.Name, path[i], StringComparison.OrdinalIgnoreCase));
+                var field = AllFields(target.GetType()).OrderBy(f => f.Name != path[i]).FirstOrDefault(f => string.Equals(f.Name, path[i], StringComparison.OrdinalIgnoreCase));
                 if (field == null)
                     return i == path.Length - 1 ? Call(view, target, path[i], m.Groups[3].Value) : $"no field {path[i]} on {target.GetType().Name}";
                 target = field.GetValue(target);
@@ -689,7 +689,7 @@ namespace Meldaren.Host
             var holders = target is Component c ? c.GetComponents<Component>() : target is GameObject g ? g.GetComponents<Component>() : new[] { target };
             foreach (var holder in holders)
             {
-                var field = AllFields(holder.GetType()).FirstOrDefault(f => string.Equals(f.Name, words[0], StringComparison.OrdinalIgnoreCase));
+                var field = AllFields(holder.GetType()).OrderBy(f => f.Name != words[0]).FirstOrDefault(f => string.Equals(f.Name, words[0], StringComparison.OrdinalIgnoreCase));
                 if (field != null) return IsSet(field.GetValue(holder)) ? Act(view, field.GetValue(holder), next) : words[0] + " is not set";
                 if (holder.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Any(x => string.Equals(x.Name, words[0], StringComparison.OrdinalIgnoreCase)))
                     return Call(view, holder, words[0], next);
