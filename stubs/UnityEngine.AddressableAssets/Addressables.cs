@@ -88,7 +88,7 @@ namespace UnityEngine.AddressableAssets
                 return (TObject)(object)new GameObject(stem);
             if (typeof(Component).IsAssignableFrom(type))
                 return (TObject)(object)new GameObject(stem).AddComponent(type);
-            object asset = Activator.CreateInstance(type, true);
+            object asset = type == typeof(Material) ? new Material((Shader)null) : Activator.CreateInstance(type, true);
             if (asset is Object unityObject)
                 unityObject.name = stem;
             string file = Path.Combine(AppContext.BaseDirectory, "Assets", stem + ".asset.json");
