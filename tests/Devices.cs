@@ -17,7 +17,7 @@ namespace Meldaren.Tests
 
         // A device behind registration: the models initialised and the config loaded as SplashView does it, then the
         // signed-in state a registration and a login reply leave (the stored user and country, the user id and token)
-        // (the licence stand-in refuses every login), the catalog loaded, and SplashView's segue to the registered home.
+        // (the licence stand-in refuses every login), the promos and the catalog loaded, and SplashView's segue to the registered home.
         public static Scene StartRegistered(string kind, int userId = 4711)
         {
             if (PhotonNetwork.IsConnected) PhotonNetwork.Disconnect();  // Photon's client is one per process
@@ -46,6 +46,10 @@ namespace Meldaren.Tests
             scene.Get<ApiModel>().AccessToken = "token-" + userId;
             Assert.True(registration.IsRegistered);
             registration.OnSuccessLogin?.Invoke();
+            bool adverts = false;  // what SplashView.OnSuccessLogin does next: the home's promos load
+            scene.Get<AdvertisementModel>().OnAdvertisementsLoaded += _ => adverts = true;
+            scene.Get<AdvertisementController>().LoadAdvertisements();
+            Assert.True(PlayerLoop.RunUntil(() => adverts, 30), "no promos");
 
             var categories = scene.Get<CategoriesModel>();
             Assert.True(PlayerLoop.RunUntil(() => categories.Categories != null, 30), "no catalog");
