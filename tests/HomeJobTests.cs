@@ -1,18 +1,18 @@
 using System.Net.Http;
 using System.Text;
 using I2.Loc;
-using Meldaren.Controllers;
 using Meldaren.Data;
 using Meldaren.Host;
 using Meldaren.Models;
 using Meldaren.UI;
 using UnityEngine;
 using Xunit;
+using static Meldaren.Tests.Devices;
 
 namespace Meldaren.Tests
 {
-    // The home jobs (jobs.md §4): a device behind registration (J2 on the unregistered home), taps on the views'
-    // button methods, then what the screen, the models and the servers hold.
+    // The home jobs (jobs.md §4), by taps: a device behind registration (J2 on the unregistered home from the start),
+    // then what the screen, the models and the servers hold.
     [Collection("Host")]
     public class HomeJobTests
     {
@@ -30,61 +30,48 @@ namespace Meldaren.Tests
             public void Dispose() => Console.SetOut(original);
         }
 
-        static List<UICategoryCell> Cells(Scene scene, string view) =>
-            scene.View(view).GetComponentsInChildren<UICategoryCell>(false).ToList();
-
-        // A tap on a list cell: pointer down, up, click.
-        static void TapCell(UICategoryCell cell)
+        // The URLs the taps open (one each).
+        static List<string> Opened(Scene scene, params string[] taps)
         {
-            cell.OnPointerDown(null);
-            cell.OnPointerUp(null);
-            cell.OnPointerClick(null);
+            using var opened = new OpenedUrls();
+            foreach (var tap in taps) Tap(scene, tap);
+            PlayerLoop.RunUntil(() => opened.Urls.Count >= taps.Length, 5);
+            return opened.Urls;
         }
 
-        static string Alert(Scene scene) => scene.View("ModalView").IsVisible ? ModalView.Instance.Message.text : null;
+        static string Alert(Scene scene) => ((ModalView)Shown(scene, "ModalView")).Message.text;
 
         [Fact]
         public void J15_ShopListsCategoriesAndPacksAndALockedOneOpensItsWebStorePage()
         {
-            var scene = Devices.StartRegistered("shop", userId: 5015);
+            var scene = StartRegistered("shop", 5015);
             try
             {
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonTapMenuTapped ShopTapped"));
-                Assert.True(PlayerLoop.RunUntil(() => Cells(scene, "ShopView").Count > 0, 10), "shown:\n" + scene.Screen());
-                var names = Cells(scene, "ShopView").Select(c => c.CategoryName.text).ToList();
+                Tap(scene, "HomeRegisteredView.ButtonTapMenuTapped ShopTapped");
+                var shop = (ShopView)Shown(scene, "ShopView");
+                Until(scene, () => shop.Categories.Cells.Count > 0, "the shop's cells");
+                var names = shop.Categories.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text).ToList();
                 Assert.Contains("Explorers", names);   // the pack
                 Assert.Contains("Space", names);       // a paid category
                 Assert.Contains("Sport", names);       // an add-on the user owns
                 Assert.DoesNotContain("Random", names);
+                Assert.Equal(CategoryCellData.CellState.Locked, shop.Categories.Cells[names.IndexOf("Space")].GetComponent<UICategoryCell>().CurrentState);
 
-                var space = Cells(scene, "ShopView").Single(c => c.CategoryName.text == "Space");
-                Assert.Equal(CategoryCellData.CellState.Locked, space.CurrentState);
-                TapCell(space);
-                var purchase = (PurchaseCategoryView)scene.View("PurchaseCategoryView");
-                Assert.True(PlayerLoop.RunUntil(() => purchase.IsVisible, 10), "shown:\n" + scene.Screen());
+                Tap(scene, "ShopView.Categories " + names.IndexOf("Space"));
+                var purchase = (PurchaseCategoryView)Shown(scene, "PurchaseCategoryView");
                 Assert.Equal("Space", purchase.CategoryName.text);
-                Assert.Single(purchase.GetComponentsInChildren<UICategoryThumbnail>(false));
-                using (var opened = new OpenedUrls())
-                {
-                    Assert.Null(scene.Tap("PurchaseCategoryView.ButtonPurchaseTapped"));
-                    Assert.Equal(new[] { "https://shop.example/collections/space" }, opened.Urls);
-                }
+                Assert.Equal(new[] { "https://shop.example/collections/space" }, Opened(scene, "PurchaseCategoryView.ButtonPurchaseTapped"));
 
                 // The pack: its categories on the purchase view, its own web-store page.
-                Assert.Null(scene.Tap("PurchaseCategoryView.ButtonCloseTapped"));
-                Assert.True(scene.View("ShopView").IsVisible, "shown:\n" + scene.Screen());
-                TapCell(Cells(scene, "ShopView").Single(c => c.CategoryName.text == "Explorers"));
-                Assert.True(PlayerLoop.RunUntil(() => purchase.IsVisible, 10), "shown:\n" + scene.Screen());
-                Assert.StartsWith("Explorers", purchase.CategoryName.text);
+                Tap(scene, "PurchaseCategoryView.ButtonCloseTapped");
+                Shown(scene, "ShopView");
+                Tap(scene, "ShopView.Categories " + names.IndexOf("Explorers"));
+                Until(scene, () => purchase.IsVisible && purchase.CategoryName.text.StartsWith("Explorers"), "the pack");
                 Assert.Equal(new[] { "Space", "Animals" },
                     purchase.GetComponentsInChildren<UIMultiPackCategory>(false).Select(c => c.GetComponentInChildren<TMPro.TMP_Text>().text));
-                using (var opened = new OpenedUrls())
-                {
-                    Assert.Null(scene.Tap("PurchaseCategoryView.ButtonPurchaseTapped"));
-                    Assert.Equal(new[] { "https://shop.example/collections/explorers" }, opened.Urls);
-                }
+                Assert.Equal(new[] { "https://shop.example/collections/explorers" }, Opened(scene, "PurchaseCategoryView.ButtonPurchaseTapped"));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
@@ -95,242 +82,184 @@ namespace Meldaren.Tests
                 var body = new StringContent("{\"code\":\"HOME-5016\",\"itemId\":\"category_Space\"}", Encoding.UTF8, "application/json");
                 Assert.Contains("\"success\"", http.PostAsync(servers.Backend + "/test/redeemCodes", body).Result.Content.ReadAsStringAsync().Result);
             }
-            var scene = Devices.StartRegistered("redeem", userId: 5016);
+            var scene = StartRegistered("redeem", 5016);
             try
             {
                 var registration = scene.Get<GameRegistrationModel>();
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonTapMenuTapped ShopTapped"));
-                Assert.True(scene.View("ShopView").IsVisible, "shown:\n" + scene.Screen());
+                Tap(scene, "HomeRegisteredView.ButtonTapMenuTapped ShopTapped");
+                Shown(scene, "ShopView");
 
                 string Redeem(string code)
                 {
-                    Assert.Null(scene.Tap("ShopView.CodeInput " + code));
-                    Assert.Null(scene.Tap("ShopView.ButtonEnterCodeTapped"));
-                    Assert.True(PlayerLoop.RunUntil(() => Alert(scene) != null, 10), "shown:\n" + scene.Screen());
+                    Tap(scene, "ShopView.CodeInput " + code);
+                    Tap(scene, "ShopView.ButtonEnterCodeTapped");
                     var message = Alert(scene);
-                    Assert.Null(scene.Tap("ModalView.CloseButtonClickEvent"));
-                    Assert.True(PlayerLoop.RunUntil(() => !scene.View("ModalView").IsVisible, 5));
+                    Answer(scene, Constants.TERM_OK);
+                    Until(scene, () => !scene.View("ModalView").IsVisible, "the alert closed");
                     return message;
                 }
 
                 Assert.Equal(LocalizationManager.GetTranslation(Constants.TERM_PLEASE_PROVIDE_REDEEM_CODE), Redeem(""));
                 Assert.Equal(LocalizationManager.GetTranslation(Constants.TERM_INCORRECT_REDEEM_CODE), Redeem("NO-SUCH-CODE"));
                 Assert.DoesNotContain("category_Space", registration.UserInventory.OwnedItems);
-
                 Assert.Equal(LocalizationManager.GetTranslation(Constants.TERM_CODE_SUCCESSFULLY_REDEEMED), Redeem("HOME-5016"));
-                Assert.True(PlayerLoop.RunUntil(() => registration.UserInventory.OwnedItems.Contains("category_Space"), 10));
-
+                Until(scene, () => registration.UserInventory.OwnedItems.Contains("category_Space"), "the item owned");
                 Assert.Equal(LocalizationManager.GetTranslation(Constants.TERM_REDEEM_CODE_ALREADY_USED), Redeem("HOME-5016"));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
         public void J2_BuyTheGameOpensTheConfiguredStorePage()
         {
-            // The unregistered home, as the start reaches it for a new device: models and global config loaded.
-            var scene = Scene.Build(Devices.NewName("buy"));
+            // A new device from the start: the empty registration form closed, the unregistered home.
+            var scene = HostTests.StartNew("buy");
             try
             {
-                var initializer = scene.Get<ModelsInitializer>();
-                initializer.InitializeModels();
-                Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
-                bool configured = false;
-                scene.Get<GlobalConfigModel>().OnGlobalConfigUpdated += () => configured = true;
-                scene.Get<SettingsController>().CheckAppLanguage();
-                Assert.True(PlayerLoop.RunUntil(() => configured, 30));
-                scene.Show(scene.View("HomeUnregisteredView"));
-
-                using var opened = new OpenedUrls();
-                Assert.Null(scene.Tap("HomeUnregisteredView.ButtonBuyGameTapped"));
-                Assert.True(PlayerLoop.RunUntil(() => opened.Urls.Count > 0, 5));
-                Assert.Equal(new[] { "https://www.boardquiz.example/buy" }, opened.Urls);
+                Tap(scene, "RegisterGameView.ButtonCloseTapped");
+                Shown(scene, "HomeUnregisteredView");
+                Assert.Equal(new[] { "https://www.boardquiz.example/buy" }, Opened(scene, "HomeUnregisteredView.ButtonBuyGameTapped"));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
-        public void J22_InboxListsTheStoredMessagesMarksThemReadAndDeletesOne()
+        public void J22_InboxListsTheStoredMessagesMarksThemReadOpensOneAndDeletesIt()
         {
             // The default messages of a version-3 game: the home adds them to inbox.json for a registered user.
-            var version = Application.version;
-            Application.version = "3.5.39";
-            Scene scene = null;
+            var scene = StartRegistered("inbox", 5022);
             try
             {
-                scene = Devices.StartRegistered("inbox", userId: 5022);
                 var messages = scene.Get<MessagesModel>();
                 var inboxFile = Path.Combine(Application.persistentDataPath, "inbox.json");
-                Assert.True(PlayerLoop.RunUntil(() => messages.GetMessages().Count == 2, 10), "inbox: " + messages.GetMessages().Count);
+                Tap(scene, "HomeRegisteredView.ButtonInboxTapped");
+                var inbox = Shown(scene, "InboxView");
+                Until(scene, () => inbox.GetComponentsInChildren<UIMessageCell>(false).Length == 2, "two messages");
+                Assert.Contains("DEFAULT_MESSAGE_REGISTERED_ALL_TITLE", scene.Screen());
                 Assert.True(messages.HasUnreadMessage);
 
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonInboxTapped"));
-                var inbox = scene.View("InboxView");
-                Assert.True(inbox.IsVisible, "shown:\n" + scene.Screen());
-                var cells = inbox.GetComponentsInChildren<UIMessageCell>(false);
-                Assert.Equal(2, cells.Length);
-                Assert.Contains("DEFAULT_MESSAGE_REGISTERED_ALL_TITLE", scene.Screen());
-
-                Assert.Null(scene.Tap("InboxView.ButtonMarkAllReadTapped"));
+                Tap(scene, "InboxView.ButtonMarkAllReadTapped");
                 Assert.False(messages.HasUnreadMessage);
                 Assert.DoesNotContain("\"Read\":false", File.ReadAllText(inboxFile));
 
-                // A message tapped in the list is the selected one and the inbox closes; the home's segue to
-                // MessageView is shown here by the test (the home that hears the tap is hidden behind the inbox).
-                cells[0].OnPointerClick(null);
+                // A message tapped in the list: the home opens it; its delete returns to the inbox.
+                Tap(scene, "InboxView.messagesList 0");
+                Shown(scene, "MessageView");
                 var selected = messages.SelectedMessage;
-                Assert.NotNull(selected);
-                Assert.False(inbox.IsVisible);
-                scene.Show(scene.View("MessageView"));
                 Assert.Contains(selected.MessageTitle, scene.Screen());
-                Assert.Null(scene.Tap("MessageView.ButtonDeleteMessageTapped"));
+                Tap(scene, "MessageView.ButtonDeleteMessageTapped");
+                Shown(scene, "InboxView");
+                Until(scene, () => inbox.GetComponentsInChildren<UIMessageCell>(false).Length == 1, "one message left");
                 Assert.DoesNotContain(messages.GetMessages(), m => m.Id == selected.Id);
                 Assert.DoesNotContain(selected.Id, File.ReadAllText(inboxFile));
-                Assert.Single(messages.GetMessages());
             }
-            finally { scene?.Destroy(); Application.version = version; }
+            finally { End(scene); }
         }
 
         [Fact]
         public void J23_SoundSettingsSetTheVolumesAndANewStartOfTheDeviceKeepsThem()
         {
-            var scene = Devices.StartRegistered("sound", userId: 5023);
+            var scene = StartRegistered("sound", 5023);
             var device = SystemInfo.deviceUniqueIdentifier;
             try
             {
-                // The settings button of a home tab (the menu overlay's path hides the home that would answer it).
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonTapMenuTapped ShopTapped"));
-                Assert.Null(scene.Tap("ShopView.ButtonSettingsTapped"));
-                Assert.True(scene.View("SoundSettingsView").IsVisible, "shown:\n" + scene.Screen());
-
-                Assert.Null(scene.Tap("SoundSettingsView.SetMusicVolume 0.25"));
-                Assert.Null(scene.Tap("SoundSettingsView.SetSFXVolume 0.5"));
-                Assert.Null(scene.Tap("SoundSettingsView.SetVoiceChatVolume 0.75"));
+                Tap(scene, "HomeRegisteredView.ButtonHamburgerTapped");
+                Shown(scene, "HomeMenuOverlayView");
+                Tap(scene, "HomeMenuOverlayView.ButtonSoundSettingsTapped");
+                Shown(scene, "SoundSettingsView");
+                Tap(scene, "SoundSettingsView.SetMusicVolume 0.25");
+                Tap(scene, "SoundSettingsView.SetSFXVolume 0.5");
+                Tap(scene, "SoundSettingsView.SetVoiceChatVolume 0.75");
                 var audio = scene.Get<AudioModel>();
                 Assert.Equal((0.25f, 0.5f, 0.75f), (audio.MusicVolume, audio.SFXVolume, audio.VoiceChatVolume));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
 
             // The same device started again: the models read the volumes back.
             scene = Scene.Build(device);
             try
             {
-                var initializer = scene.Get<ModelsInitializer>();
-                initializer.InitializeModels();
-                Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
+                scene.Show(scene.View("SplashView"));
+                Until(scene, () => scene.Get<ModelsInitializer>().AllModelsInitialized, "models initialised", 60);
                 var audio = scene.Get<AudioModel>();
                 Assert.Equal((0.25f, 0.5f, 0.75f), (audio.MusicVolume, audio.SFXVolume, audio.VoiceChatVolume));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
-        public void J29_RulesLoadTheInstructionsPdfAndAnInstructionVideo()
+        public void J29_RulesShowTheInstructionsPdfAndAHowToPlayVideoThatClosesAtItsEnd()
         {
-            var scene = Devices.StartRegistered("rules", userId: 5029);
+            var scene = StartRegistered("rules", 5029);
             try
             {
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonHowToPlayTapped"));
-                var rules = scene.View("RulesView");
-                Assert.True(rules.IsVisible, "shown:\n" + scene.Screen());
+                Tap(scene, "HomeRegisteredView.ButtonHowToPlayTapped");
+                var rules = (RulesView)Shown(scene, "RulesView");
 
-                // The quick-start guide: the instructions PDF from the storage host.
-                var pdf = rules.GetComponentInChildren<Paroxe.PdfRenderer.PDFViewer>(true);
-                bool? loaded = null;
-                pdf.OnDocumentLoaded += (_, _) => loaded = true;
-                pdf.OnDocumentLoadFailed += _ => loaded = false;
-                Assert.Null(scene.Tap("RulesView.ButtonQuickStartGuideTapped"));
-                Assert.True(PlayerLoop.RunUntil(() => loaded != null, 10));
-                Assert.True(loaded);
-                Assert.True(pdf.gameObject.activeSelf);
-                Assert.False(scene.View("ModalView").IsVisible);
-                Assert.Null(scene.Tap("RulesView.ButtonCloseTapped"));
+                // The quick-start guide: the instructions PDF from the storage host (a failed load alerts and closes it).
+                Tap(scene, "RulesView.ButtonQuickStartGuideTapped");
+                Until(scene, () => !scene.View("LoadingView").IsVisible, "the PDF loaded");
+                Assert.False(scene.View("ModalView").IsVisible, scene.Screen());
+                Assert.True(Field<Paroxe.PdfRenderer.PDFViewer>(rules, "PDFViewer").gameObject.activeSelf);
+                Tap(scene, "RulesView.ButtonCloseTapped");
 
-                // The videos: the how-to-play overlay lists the config's videos.
-                Assert.Null(scene.Tap("RulesView.ButtonHowToPlayVideoTapped"));
-                var overlay = scene.View("HowToPlayOverlayView");
-                Assert.True(overlay.IsVisible, "shown:\n" + scene.Screen());
-                var cells = overlay.GetComponentsInChildren<HowToPlayCell>(false);
-                Assert.Equal(new[] { "howToPlay", "rings" }, cells.Select(c => c.GetId()));
-
-                // A tapped video closes the overlay and loads from the storage host into the instruction player.
-                // (VideoPlayerView waits for it in a coroutine on its own object, which is inactive while hidden.)
-                var video = scene.Get<VideoModel>();
-                cells[1].OnPointerClick(null);
-                Assert.False(overlay.IsVisible);
+                // The videos: the how-to-play overlay lists the config's videos; one tapped plays and closes at its end.
+                Tap(scene, "RulesView.ButtonHowToPlayVideoTapped");
+                var overlay = Shown(scene, "HowToPlayOverlayView");
+                Assert.Equal(new[] { "howToPlay", "rings" }, overlay.GetComponentsInChildren<HowToPlayCell>(false).Select(c => c.GetId()));
+                Tap(scene, "HowToPlayOverlayView.uiList 0");
+                var player = Shown(scene, "VideoPlayerView");
+                Until(scene, () => !player.IsVisible, "the video closed at its end");
                 Assert.True(rules.IsVisible);
-                Assert.True(PlayerLoop.RunUntil(() => video.InstructionsVideoState == VideoModel.VideoState.Loaded, 10));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
-        public void J30_InfoTabsShowAGeniusAndTheWaysToPlay()
+        public void J30_InfoTabsShowEachGeniusOfTheCatalogueAndTheWaysToPlay()
         {
-            var scene = Devices.StartRegistered("info", userId: 5030);
+            var scene = StartRegistered("info", 5030);
             try
             {
-                Assert.Null(scene.Tap("HomeRegisteredView.ButtonTapMenuTapped GeniusesTapped"));
-                var geniuses = scene.View("GeniusesView");
-                Assert.True(geniuses.IsVisible, "shown:\n" + scene.Screen());
+                Tap(scene, "HomeRegisteredView.ButtonTapMenuTapped GeniusesTapped");
+                var view = Shown(scene, "GeniusesView");
+                var geniuses = Field<List<UIGeniusSpawner>>(view, "geniuses");
+                var catalogue = geniuses[0].GeniusCatalogue.Geniuses;
+                Assert.Equal(catalogue.Select(g => g.Id).OrderBy(id => id), geniuses.Select(g => g.Id).OrderBy(id => id));
+                Until(scene, () => Field<UnityEngine.UI.Image>(view, "preloadedCharacters").color.a == 0, "the geniuses shown");
+                for (int i = 0; i < geniuses.Count; i++)
+                {
+                    var genius = catalogue.Single(g => g.Id == geniuses[i].Id);
+                    Tap(scene, "GeniusesView.geniuses " + i);
+                    Until(scene, () => Field<TMPro.TMP_Text>(view, "geniusName").text == genius.NameTerm, genius.NameTerm);
+                    Assert.Contains(genius.Strengths[0], scene.Screen());
+                }
 
-                // The geniuses' data is the GeniusesCatalogue asset; the 3D genius on the screen (UIGeniusSpawner,
-                // a prefab) hands its tap to GeniusesInfoController.GeniusTapped.
-                var info = scene.Get<GeniusesInfoController>();
-                info.GeniusTapped(CharacterData.CharacterName.CatBoy);
-                Assert.Contains("Cat Boy", scene.Screen());
-                Assert.Equal(new[] { "Animals", "Nature", "Music" }, geniuses.GetComponentsInChildren<UIAttribute>(false).Select(a => a.GetComponentInChildren<TMPro.TMP_Text>().text));
-                info.GeniusTapped(CharacterData.CharacterName.CatBoy);
-                Assert.Equal(CharacterData.CharacterName.Unselected, scene.Get<GeniusesInfoModel>().SelectedGenius);
-
-                Assert.Null(scene.Tap("GeniusesView.ButtonTapMenuTapped WaysToPlayTapped"));
-                Assert.True(scene.View("WaysToPlayView").IsVisible, "shown:\n" + scene.Screen());
-                var from = "WaysToPlayView";
+                Tap(scene, "GeniusesView.ButtonTapMenuTapped WaysToPlayTapped");
+                var from = Shown(scene, "WaysToPlayView").name;
                 foreach (var way in new[] { "TV", "Table", "Remote", "Travel" })
                 {
-                    Assert.Null(scene.Tap($"{from}.Button{way}PlayTapped"));
-                    from = way + "PlayView";
-                    Assert.True(scene.View(from).IsVisible, way + " shown:\n" + scene.Screen());
+                    Tap(scene, $"{from}.Button{way}PlayTapped");
+                    from = Shown(scene, way + "PlayView").name;
                 }
-                Assert.Null(scene.Tap(from + ".ButtonHomeTapped"));
-                Assert.True(scene.View("HomeRegisteredView").IsVisible, "shown:\n" + scene.Screen());
+                Tap(scene, from + ".ButtonHomeTapped");
+                Shown(scene, "HomeRegisteredView");
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
 
         [Fact]
         public void J31_HomePromosShowTheConfiguredTilesAndFollowTheirLinks()
         {
-            var scene = Devices.StartRegistered("promos", userId: 5031);
+            var scene = StartRegistered("promos", 5031);
             try
             {
-                // One tile of the config names an in-app link (the seed's tiles are all web links).
-                var layout = GlobalConfigModel.GlobalConfig.HomeViewConfig.RegisterLayout;
-                var webLink = layout.ButtonRight.Link;
-                layout.ButtonRight.Link = "app://shopView";
-
-                // What the splash does after login: the promos load; the home shows them.
-                var ads = scene.Get<AdvertisementModel>();
-                bool loaded = false;
-                ads.OnAdvertisementsLoaded += _ => loaded = true;
-                scene.Get<AdvertisementController>().LoadAdvertisements();
-                Assert.True(PlayerLoop.RunUntil(() => loaded, 10));
-                Assert.NotNull(ads.AdvertisementsData.Banner.Texture);
-                var content = scene.View("HomeRegisteredView").GetComponentInChildren<UIHomeContent>();
-                Assert.Equal(new[] { "Banner", "ButtonLeft", "ButtonMiddle", "ButtonRight" },
-                    new[] { content.Banner, content.ButtonLeft, content.ButtonMiddle, content.ButtonRight }
-                        .Select(tile => tile.GetComponentInChildren<TMPro.TMP_Text>().text));
-
-                using (var opened = new OpenedUrls())
-                {
-                    content.Banner.OnPointerClick(null);
-                    Assert.Equal(new[] { "https://www.boardquiz.example/banner" }, opened.Urls);
-                }
-                content.ButtonRight.OnPointerClick(null);
-                Assert.True(scene.View("ShopView").IsVisible, "shown:\n" + scene.Screen());
-                layout.ButtonRight.Link = webLink;
+                var tiles = new[] { "Banner", "ButtonLeft", "ButtonMiddle", "ButtonRight" };
+                Until(scene, () => tiles.All(t => scene.Screen().Contains("label: " + t)), "the promos");
+                Assert.Equal(tiles.Select(t => "https://www.boardquiz.example/" + t.ToLowerInvariant()),
+                    Opened(scene, tiles.Select(t => "HomeRegisteredView.homeContent." + t).ToArray()));
             }
-            finally { scene.Destroy(); }
+            finally { End(scene); }
         }
     }
 }

@@ -13,6 +13,16 @@ namespace Meldaren.Tests
     [Collection("Host")]
     public class HostTests
     {
+        // A new device from the start, as the host starts it: SplashView shown, then the registration form the refused
+        // login leads to.
+        internal static Scene StartNew(string kind)
+        {
+            var scene = Scene.Build(Devices.NewName(kind));
+            scene.Show(scene.View("SplashView"));
+            Devices.Shown(scene, "RegisterGameView", 60);
+            return scene;
+        }
+
         [Fact]
         public void NewDeviceReachesTheRegistrationScreenWithTheLicenceRefused()
         {
@@ -50,6 +60,43 @@ namespace Meldaren.Tests
                 Assert.Equal("", registration.LicenseKey);
             }
             finally { scene.Destroy(); }
+        }
+
+        [Fact]
+        public void TheRegistrationFormCompletedByTapsIsSentAndRefusedAtRegister()
+        {
+            var scene = StartNew("form");
+            var language = I2.Loc.LocalizationManager.CurrentLanguage;
+            try
+            {
+                var registration = scene.Get<GameRegistrationModel>();
+                AlertData refused = null;
+                registration.OnRegistrationFailed += alert => refused = alert;
+
+                // Sent incomplete: nothing is sent, the hints show.
+                Devices.Tap(scene, "RegisterGameView.ButtonCompleteRegistrationTapped");
+                Assert.False(scene.View("LoadingView").IsVisible);
+                Assert.True(Devices.Field<GameObject>(scene.View("RegisterGameView"), "placeOfPurchaseHint").activeSelf);
+
+                foreach (var tap in new[] { "FirstNameInput Ann", "LastNameInput Example", "EmailInput ann@example.com",
+                             "ConfirmEmailInput ann@example.com", "PhoneInput 0123456", "PostcodeInput ab1 2cd", "RegionDropdown 9",
+                             "PlaceOfPurchaseDropdown 3", "WhereDidYouFindUsDropdown 2", "AcceptUserAgreementToggle",
+                             "ButtonCompleteRegistrationTapped" })
+                    Devices.Tap(scene, "RegisterGameView." + tap);
+                Assert.True(PlayerLoop.RunUntil(() => refused != null, 30), "shown:\n" + scene.Screen());
+                var user = registration.User;
+                Assert.Equal(("Ann", "Example", "ann@example.com", "0123456", "AB1 2CD"), (user.FirstName, user.LastName, user.Email, user.PhoneNumber, user.Postcode));
+                Assert.Equal(("DE", "10", "Shop", "Social media"), (user.CountryCode, user.CountryId, user.PlaceOfPurchase, user.WhereDidYouFindUs));
+                Assert.Contains("403", refused.MessageTerm);  // the licence stand-in's refusal at users/register
+                Devices.Shown(scene, "ModalView");
+                Assert.True(scene.View("RegisterGameView").IsVisible);
+                Assert.False(registration.IsRegistered);
+            }
+            finally
+            {
+                I2.Loc.LocalizationManager.CurrentLanguage = language;  // one per process
+                scene.Destroy();
+            }
         }
     }
 }
