@@ -18,11 +18,11 @@ namespace Meldaren.Tests
         // A device behind registration: the models initialised and the config loaded as SplashView does it, then the
         // signed-in state a registration and a login reply leave (the stored user and country, the user id and token)
         // (the licence stand-in refuses every login), the promos and the catalog loaded, and SplashView's segue to the registered home.
-        public static Scene StartRegistered(string kind, int userId = 4711)
+        public static Scene StartRegistered(string kind, int userId = 4711, string device = null)
         {
             if (PhotonNetwork.IsConnected) PhotonNetwork.Disconnect();  // Photon's client is one per process
             PlayerLoop.RunUntil(() => !PhotonNetwork.IsConnected, 10);
-            var scene = Scene.Build(NewName(kind));
+            var scene = Scene.Build(device ?? NewName(kind));
             var initializer = scene.Get<ModelsInitializer>();
             initializer.InitializeModels();
             Assert.True(PlayerLoop.RunUntil(() => initializer.AllModelsInitialized, 30));
@@ -61,11 +61,19 @@ namespace Meldaren.Tests
             return scene;
         }
 
-        // The walk to a running game, by taps alone (J4, J5): a registered TV of a user of its own (no players yet),
-        // New game → the first-game pop-up's "just play" → standard or points, individuals, the default duration and
-        // turn timer, bonuses on or off → two players added, each given a genius → six owned categories → Let's go →
-        // the lobby's Play → the first turn on SelectQuestionView.
+        // The walk to a running game, by taps alone (J4, J5): Lobby, then its Play → the first turn on SelectQuestionView.
         public static Scene StartGame(bool points = false, bool bonuses = false, params string[] players)
+        {
+            var scene = Lobby(points, bonuses, players);
+            Tap(scene, "PlayGameView.ButtonPlayTapped");
+            Shown(scene, "SelectQuestionView", 60);
+            return scene;
+        }
+
+        // The walk to the lobby: a registered TV of a user of its own (no players yet), New game → the first-game
+        // pop-up's "just play" → standard or points, individuals, the default duration and turn timer, bonuses on or off
+        // → two players added, each given a genius → six owned categories → Let's go → PlayGameView, its room and game made.
+        public static Scene Lobby(bool points = false, bool bonuses = false, params string[] players)
         {
             var scene = StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));
             Tap(scene, "HomeRegisteredView.ButtonNewGameTapped");
@@ -102,8 +110,6 @@ namespace Meldaren.Tests
             Tap(scene, "SelectCategoriesView.ButtonLetsGoTapped");
             var lobby = (PlayGameView)Shown(scene, "PlayGameView");
             Until(scene, () => lobby.ButtonPlay.activeInHierarchy && scene.Get<GameModel>().GameData?.GameId > 0, "the lobby's room and game");
-            Tap(scene, "PlayGameView.ButtonPlayTapped");
-            Shown(scene, "SelectQuestionView", 60);
             return scene;
         }
 

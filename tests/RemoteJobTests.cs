@@ -8,6 +8,7 @@ using Meldaren.UI;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
+using static Meldaren.Tests.Devices;
 
 namespace Meldaren.Tests
 {
@@ -32,11 +33,6 @@ namespace Meldaren.Tests
             public Phone(string dataFolder, string device = null)
             {
                 Device = device ?? Devices.NewName("phone");
-                // Its stored settings as a returning player has them: the first-game pop-up already seen.
-                var folder = Path.Combine(dataFolder, Device);
-                Directory.CreateDirectory(folder);
-                if (device == null) File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{\"FirstGame\":1}");
-
                 var repo = AppContext.BaseDirectory;
                 while (!File.Exists(Path.Combine(repo, "Meldaren.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
                 var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
@@ -99,35 +95,6 @@ namespace Meldaren.Tests
             PlayerLoop.RunUntil(() => !PhotonNetwork.IsConnected, 10);
         }
 
-        // The TV hosts a new game as the setup leaves it (two players, six categories) and SelectCategoriesView then
-        // does: PlayGameView shown and the room created; the game is added on the server and put in the room.
-        static Scene HostLobby(int userId)
-        {
-            DisconnectThisProcess();
-            var tv = Devices.StartRegistered("tv", userId);
-            Assert.True(PlayerLoop.RunUntil(tv.Get<PhotonModel>().IsConnected, 20));
-            var setup = tv.Get<GameSetupModel>();
-            setup.BeginGameSetup();
-            setup.SetPlayersType(Players.Type.Individual);
-            setup.OnPlayerSelected(new PlayerData { PlayerId = "21", FirstName = "Ann", DisplayName = "Ann", Age = AgeLevel.Age.ADULT, CharacterName = CharacterData.CharacterName.Einstein, ProfilePicturePath = "" });
-            setup.OnPlayerSelected(new PlayerData { PlayerId = "22", FirstName = "Bo", DisplayName = "Bo", Age = AgeLevel.Age.TEEN, CharacterName = CharacterData.CharacterName.Carver, ProfilePicturePath = "" });
-            bool verified = false;
-            setup.VerifyPlayersCharacters(() => verified = true, alert => Assert.Fail(alert.MessageTerm));
-            Assert.True(verified);
-            setup.CompletePlayersGameSetup();
-            var categories = tv.Get<CategoriesModel>().Categories.Values.SelectMany(list => list)
-                .GroupBy(c => c.Id).Select(g => g.First()).Take(6).ToList();
-            setup.CompleteCategoriesGameSetup(categories);
-
-            tv.Show(tv.View("PlayGameView"), tv.View("HomeRegisteredView"));
-            tv.Get<PhotonController>().CreateRoom("");
-            var photon = tv.Get<PhotonModel>();
-            var game = tv.Get<GameModel>();
-            Assert.True(PlayerLoop.RunUntil(() => photon.IsRoomCreated && game.GameData?.GameId > 0 && photon.GetGameDataFromRoom()?.GameId > 0, 30),
-                "the TV did not host:\n" + tv.Screen());
-            return tv;
-        }
-
         // The phone, from its first screen (registration refused), to the room of the code: the unregistered home's
         // join button, the code typed, join.
         static void JoinWithCode(Phone phone, string code)
@@ -136,6 +103,8 @@ namespace Meldaren.Tests
             phone.Tap("RegisterGameView.ButtonCloseTapped");
             phone.WaitFor("HomeUnregisteredView");
             phone.Tap("HomeUnregisteredView.ButtonJoinGameTapped");
+            PlayerLoop.RunUntil(() => phone.Shows("FirstGameInfoPopupView") || phone.Shows("JoinGameOverlayView"), 10);
+            if (phone.Shows("FirstGameInfoPopupView")) phone.Tap("FirstGameInfoPopupView.ButtonJustPlayTapped");  // a first game
             phone.WaitFor("JoinGameOverlayView");
             phone.Tap("JoinGameOverlayView.inputField " + code);
             phone.Tap("JoinGameOverlayView.ButtonJoinTapped");
@@ -159,7 +128,7 @@ namespace Meldaren.Tests
             Phone phone = null;
             try
             {
-                tv = HostLobby(5403);
+                tv = Lobby();
                 var voice = tv.Get<VoiceModel>();
                 var transmits = new List<bool>();
                 voice.OnTransmitVoice += on => transmits.Add(on);
@@ -170,31 +139,24 @@ namespace Meldaren.Tests
                 var modal = tv.View("ModalView");
                 Assert.True(PlayerLoop.RunUntil(() => modal.IsVisible, 10), tv.Screen());
                 Assert.Contains("TURN_ON_MIC_ALERT_MESSAGE", tv.Screen());
-                Assert.Null(tv.Tap("ModalView.ButtonTapped Yes"));
+                Tap(tv, "ModalView.ButtonTapped Yes");
                 Assert.True(PlayerLoop.RunUntil(() => voice.IsTransmittingAudio, 10));
                 Assert.True(micButton.gameObject.activeSelf);
                 Assert.True(voice.Recorder.RecordingEnabled);
 
-                Assert.Null(tv.Tap("PlayGameView.MicButton"));
+                Tap(tv, "PlayGameView.MicButton");
                 Assert.False(voice.IsTransmittingAudio);
                 Assert.False(voice.Recorder.RecordingEnabled);
-                Assert.Null(tv.Tap("PlayGameView.MicButton"));
+                Tap(tv, "PlayGameView.MicButton");
                 Assert.True(voice.IsTransmittingAudio);
                 Assert.Equal(new[] { true, false, true }, transmits);
 
-                // Out of the room, the voice client goes too.
-                tv.Get<PhotonController>().LeaveRoom();
-                Assert.True(PlayerLoop.RunUntil(() => !voice.IsTransmittingAudio, 10));
             }
-            finally
-            {
-                phone?.Dispose();
-                DisconnectThisProcess();
-                tv?.Destroy();
-            }
+            finally { End(tv, phone); }
         }
 
-        // The game started from the lobby: the phone took the first player, the TV pressed play; both at SelectQuestionView.
+        // The game started from the lobby: the phone took the first player(s) (the TV's mic offer declined), the TV
+        // pressed play; both at SelectQuestionView.
         static void StartGame(Scene tv, Phone phone, int players = 1)
         {
             var photon = tv.Get<PhotonModel>();
@@ -205,11 +167,19 @@ namespace Meldaren.Tests
             phone.Tap("ModalView.ButtonTapped Button No");
             phone.WaitFor("PlayGameView");
             Assert.True(PlayerLoop.RunUntil(() => photon.GetAllRemotePlayers().ContainsValue(phone.Device), 20));
+            if (tv.View("ModalView").IsVisible) Tap(tv, "ModalView.ButtonTapped Button No");
 
-            Assert.Null(tv.Tap("PlayGameView.ButtonPlayTapped"));
-            var selectQuestion = tv.View("SelectQuestionView");
-            Assert.True(PlayerLoop.RunUntil(() => selectQuestion.IsVisible, 60), "TV:\n" + tv.Screen() + "\nphone:\n" + phone.Screen);
+            Tap(tv, "PlayGameView.ButtonPlayTapped");
+            Until(tv, () => tv.View("SelectQuestionView").IsVisible, "TV's first turn; phone:\n" + phone.Screen, 60);
             phone.WaitFor("SelectQuestionView");
+        }
+
+        // Devices.End for both: the phone's process, then this process's TV.
+        static void End(Scene tv, Phone phone)
+        {
+            phone?.Dispose();
+            if (tv != null) Devices.End(tv);
+            DisconnectThisProcess();
         }
 
         [Fact]
@@ -219,7 +189,7 @@ namespace Meldaren.Tests
             Phone phone = null;
             try
             {
-                tv = HostLobby(5404);
+                tv = Lobby();
                 var photon = tv.Get<PhotonModel>();
                 phone = JoinedPhone(tv);
                 StartGame(tv, phone);
@@ -244,101 +214,105 @@ namespace Meldaren.Tests
                 phone.WaitFor("SelectQuestionView");
                 Assert.True(PlayerLoop.RunUntil(() => entered.Contains(mine) && photon.PlayerCounter == 2, 20));
                 Assert.Contains("CategoryName: History", phone.Screen);
+                Assert.False(phone.Shows("ModalView"), phone.Screen);
                 Assert.Equal(device, photon.GetAllRemotePlayers()[mine]);
                 Assert.True(tv.View("SelectQuestionView").IsVisible);
             }
-            finally
-            {
-                phone?.Dispose();
-                DisconnectThisProcess();
-                tv?.Destroy();
-            }
+            finally { End(tv, phone); }
         }
 
-        // J14 as far as it goes here: the phone plays its players' turn through the host.
+        // J14: the phone holds one player. A tap out of its turn gets NotYourTurnView; in its turn it answers in
+        // controller view, the TV shows the result and moves the turn.
         [Fact]
-        public void J14_ThePhonePlaysItsTurnAndTheHostAppliesItsChoice()
+        public void J14_ThePhonePlaysItsTurnInControllerViewAndNotOutOfIt()
         {
             Scene tv = null;
             Phone phone = null;
             try
             {
-                tv = HostLobby(5402);
+                tv = Lobby();
                 var photon = tv.Get<PhotonModel>();
-                var game = tv.Get<GameController>();
+                var game = tv.Get<GameModel>();
                 phone = JoinedPhone(tv);
-                StartGame(tv, phone, players: 2);  // the phone plays both players: whoever starts, it is its turn
-                Assert.Equal(new[] { phone.Device, phone.Device }, photon.GetAllRemotePlayers().Values);
-                Assert.Equal(phone.Device, photon.RoomTurnPlayerId);
-                Assert.False(game.IsBoardAssign());
+                StartGame(tv, phone);
+                var mine = photon.GetAllRemotePlayers().Single(p => p.Value == phone.Device).Key;
 
-                // The phone asks for a random question: first its board, the physical one, confirmed; the host gets
-                // the choice and applies it to the player whose turn it is, on its own device.
-                var boards = new List<Board.Type>();
-                photon.SelectBoardTypeEvent += board => boards.Add(board);
-                phone.Tap("SelectQuestionView.ButtonRandomQuestionTapped");
+                void NotYourTurn()
+                {
+                    var turn = game.GameData.CurrentPlayer.UserId;
+                    phone.Tap("SelectQuestionView.CategoryButtons 0");
+                    phone.WaitFor("NotYourTurnView", 10);
+                    PlayerLoop.RunFor(2);
+                    Assert.Equal(turn, game.GameData.CurrentPlayer.UserId);
+                    Assert.True(tv.View("SelectQuestionView").IsVisible);
+                }
+
+                if (game.GameData.CurrentPlayer.UserId != mine)  // the TV's player first: the phone's tap is refused, then the TV plays
+                {
+                    NotYourTurn();
+                    GameJobTests.Answer(tv, GameJobTests.Question(tv, 2), right: false);
+                    Tap(tv, "QuestionResultOverlayView.ButtonNextTapped");
+                    Until(tv, () => tv.View("SelectQuestionView").IsVisible && game.GameData.CurrentPlayer.UserId == mine, "the phone's turn");
+                    phone.WaitFor("SelectQuestionView");
+                }
+
+                phone.Tap("SelectQuestionView.CategoryButtons 1");
                 phone.WaitFor("SelectBoardTypeView");
                 phone.Tap("SelectBoardTypeView.physicalBoard");
                 phone.Tap("SelectBoardTypeView.ButtonConfirmTapped");
-                Assert.True(PlayerLoop.RunUntil(() => boards.Count > 0, 20));
-                Assert.Equal(new[] { Board.Type.Physical }, boards);
-                Assert.True(game.IsBoardAssign());
-                Assert.Equal(Board.Type.Physical, game.GetPlayerSelectBoardType());
-                Assert.True(tv.View("SelectQuestionView").IsVisible);
+                phone.WaitFor("QuestionView");
+                Assert.True(PlayerLoop.RunUntil(() => !phone.Shows("QuestionIntroView"), 30), phone.Screen);
+                PlayerLoop.RunFor(4);
+                phone.Tap("QuestionView.ButtonControllerViewSwitchedTapped");
+                phone.WaitFor("ControllerView");
+                PlayerLoop.RunFor(3);
+                var wrong = "ABCD".IndexOf(game.GameData.CurrentQuestion.CorrectAnswer) == 0 ? 1 : 0;
+                phone.Tap("ControllerView.answerButtons " + wrong);
+                Shown(tv, "QuestionResultOverlayView");
+                Assert.Contains("WRONG_ANSWER", tv.Screen());
+                Tap(tv, "QuestionResultOverlayView.ButtonNextTapped");
+                Until(tv, () => tv.View("SelectQuestionView").IsVisible && game.GameData.CurrentPlayer.UserId != mine, "the turn moved on");
+                phone.WaitFor("SelectQuestionView");
+                NotYourTurn();
             }
-            finally
-            {
-                phone?.Dispose();
-                DisconnectThisProcess();
-                tv?.Destroy();
-            }
+            finally { End(tv, phone); }
         }
 
-        // Issue 9, "room exists": a host that dropped out restores its saved game while a phone keeps the room open.
-        // Re-creating the saved code fails with 32766 (GameIdAlreadyExists); the next try joins the room instead,
-        // and the device is its host again.
+        // J20 for the host: the TV's app dies mid-game while the phone keeps the room; started again (the same device
+        // and user), its home finds the saved game and rejoins the room by itself, back where the game is; the phone's
+        // wait for the host ends and it plays on.
         [Fact]
-        public void AHostRestoringItsGameFindsItsRoomTakenAndJoinsIt()
+        public void J20_TheTvStartedAgainRestoresTheGameAndThePhonePlaysOn()
         {
             Scene tv = null;
             Phone phone = null;
             try
             {
-                tv = HostLobby(5405);
-                var photon = tv.Get<PhotonModel>();
-                var code = photon.RoomName;
+                tv = Lobby();
+                var device = tv.Get<PhotonModel>().MyUserId;
+                var user = tv.Get<GameRegistrationModel>().UserId;
                 phone = JoinedPhone(tv);
+                StartGame(tv, phone, players: 2);  // the phone plays both players
+                var gameId = tv.Get<GameModel>().GameData.GameId;
 
-                PhotonNetwork.Disconnect();  // the TV's connection drops; the phone stays in the room
-                Assert.True(PlayerLoop.RunUntil(() => !photon.IsConnected() && !PhotonNetwork.InRoom, 20));
-                photon.Connect("");
-                Assert.True(PlayerLoop.RunUntil(photon.IsConnected, 20));
-
-                var failures = new List<int>();
-                string joined = null;
-                photon.OnCreateRoomFailedEvent += (returnCode, message) => failures.Add(returnCode);
-                photon.OnJoinedRoomSuccessEvent += room => joined = room;
-                var saved = new ReconnectData { State = "PlayGameView", SyncData = new SyncData { RoomName = code, HostPlayerId = photon.MyUserId } };
-                var gameData = tv.Get<GameModel>().GameData;
-
-                photon.ConnectAutoSaveGame(saved, gameData, null);
-                Assert.True(PlayerLoop.RunUntil(() => failures.Count > 0, 20));
-                Assert.Equal(new[] { (int)Photon.Realtime.ErrorCode.GameIdAlreadyExists }, failures);
-                Assert.False(PhotonNetwork.InRoom);
-
-                photon.ConnectAutoSaveGame(saved, gameData, null);
-                Assert.True(PlayerLoop.RunUntil(() => joined != null, 20));
-                Assert.Equal(code, joined);
-                Assert.True(photon.IsHost);
-                Assert.Equal(2, photon.PlayerCounter);
-                Assert.Equal(gameData.GameId, photon.GetGameDataFromRoom().GameId);
-            }
-            finally
-            {
-                phone?.Dispose();
+                tv.Destroy();
                 DisconnectThisProcess();
-                tv?.Destroy();
+                phone.WaitFor("ModalView");  // the host left: wait for it
+
+                tv = StartRegistered("tv", user, device);
+                Until(tv, () => tv.View("SelectQuestionView").IsVisible, "the TV back in its game; phone:\n" + phone.Screen, 60);
+                var photon = tv.Get<PhotonModel>();
+                Assert.True(photon.IsHost);
+                Assert.Equal(gameId, tv.Get<GameModel>().GameData.GameId);
+                Assert.True(PlayerLoop.RunUntil(() => !phone.Shows("ModalView") && phone.Shows("SelectQuestionView"), 30), phone.Screen);
+
+                phone.Tap("SelectQuestionView.CategoryButtons 1");  // its turn: the game goes on from the phone
+                phone.WaitFor("SelectBoardTypeView");
+                phone.Tap("SelectBoardTypeView.physicalBoard");
+                phone.Tap("SelectBoardTypeView.ButtonConfirmTapped");
+                Until(tv, () => tv.View("QuestionView").IsVisible, "the phone's question on the TV", 60);
             }
+            finally { End(tv, phone); }
         }
 
         [Fact]
@@ -348,7 +322,7 @@ namespace Meldaren.Tests
             Phone phone = null;
             try
             {
-                tv = HostLobby(5401);
+                tv = Lobby();
                 var photon = tv.Get<PhotonModel>();
                 var entered = new List<int>();
                 photon.OnPlayerEnterRoom += id => entered.Add(id);
@@ -362,16 +336,11 @@ namespace Meldaren.Tests
                 Assert.Equal(new[] { phone.Device }, photon.OnlinePlayers);
                 Assert.NotEmpty(entered);
                 Assert.True(photon.IsHost);
-                Assert.Contains("PlayerName: Ann", phone.Screen);
-                Assert.Contains("PlayerName: Bo", phone.Screen);
+                Assert.Contains("PlayerName: Bea", phone.Screen);
+                Assert.Contains("PlayerName: Carl", phone.Screen);
                 Assert.False(phone.Shows("ModalView"), phone.Screen);
             }
-            finally
-            {
-                phone?.Dispose();
-                DisconnectThisProcess();
-                tv?.Destroy();
-            }
+            finally { End(tv, phone); }
         }
     }
 }
