@@ -271,6 +271,9 @@ namespace Meldaren.Tests
                 Shown(tv, "QuestionResultOverlayView");
                 Assert.Contains("WRONG_ANSWER", tv.Screen());
                 Tap(tv, "QuestionResultOverlayView.ButtonNextTapped");
+                var leaderboard = tv.View("LeaderboardView");  // the phone's player last in the round: its ranking first
+                Until(tv, () => tv.View("SelectQuestionView").IsVisible || leaderboard.IsVisible, "the turn ended");
+                if (leaderboard.IsVisible) Tap(tv, "LeaderboardView.ButtonContinueTapped");
                 Until(tv, () => tv.View("SelectQuestionView").IsVisible && game.GameData.CurrentPlayer.UserId != mine, "the turn moved on");
                 phone.WaitFor("SelectQuestionView");
                 NotYourTurn();
