@@ -167,6 +167,12 @@ namespace Meldaren.Host
             ("UITurnTimerSlider.slider", "wholeNumbers", true),
         };
 
+        // The method of its class a slider's onValueChanged calls in the prefab, by "Class.field".
+        static readonly Dictionary<string, string> SliderCalls = new Dictionary<string, string>
+        {
+            ["UISliderRange.slider"] = "OnSliderValueChanged",  // the ring's slider moved: its value to the ring game
+        };
+
         static int PartCount(string list) => Parts.TryGetValue(list, out int count) ? count : PartValues.FirstOrDefault(v => v.List == list).Values?.Length ?? 0;
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
@@ -479,6 +485,8 @@ namespace Meldaren.Host
                     AddParts(component, field.Name, parts, count);
                 foreach (var (_, member, setting) in Settings.Where(x => x.Field == component.GetType().Name + "." + field.Name))
                     value.GetType().GetProperty(member).SetValue(value, setting);
+                if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call))
+                    ((Slider)value).onValueChanged.AddListener(_ => component.GetType().GetMethod(call).Invoke(component, null));
                 if (value is UISegue segue)
                 {
                     segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired) ? View(wired) : SegueTarget(field.Name);
