@@ -700,6 +700,8 @@ namespace Meldaren.Host
                     return Act(view, list.Cells[index], next);
                 case System.Collections.IList list when index >= 0 && index < list.Count:
                     return Act(view, list[index], next);
+                case Component component when words.Length > 1 && words[0] == "onto":
+                    return Drag(component.gameObject, Find(view, next));
                 case Component component when rest.Length == 0:
                     return Press(component.gameObject);
                 case GameObject go when rest.Length == 0:
@@ -727,6 +729,27 @@ namespace Meldaren.Host
             int handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data)) + Send<IPointerUpHandler>(go, h => h.OnPointerUp(data))
                           + Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
             return handled > 0 ? null : "nothing on " + go.name + " takes a press";
+        }
+
+        // A drag as the event system sends it: begin on the dragged object, drop on the target, end on the dragged one.
+        static string Drag(GameObject drag, GameObject drop)
+        {
+            if (drop == null || !drop.activeInHierarchy) return "nothing shown to drop onto";
+            var data = new PointerEventData(EventSystem.current) { pointerDrag = drag };
+            if (Send<IBeginDragHandler>(drag, h => h.OnBeginDrag(data)) == 0) return "nothing on " + drag.name + " takes a drag";
+            Send<IDropHandler>(drop, h => h.OnDrop(data));
+            Send<IEndDragHandler>(drag, h => h.OnEndDrag(data));
+            return null;
+        }
+
+        // The object that a path of fields from the view, and a list index after it, reaches ("a.b N").
+        static GameObject Find(object target, string path)
+        {
+            var words = path.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            foreach (var name in words[0].Split('.'))
+                target = target == null ? null : AllFields(target.GetType()).FirstOrDefault(f => f.Name == name)?.GetValue(target);
+            if (words.Length > 1 && target is System.Collections.IList list && int.TryParse(words[1], out int i) && i < list.Count) target = list[i];
+            return (target as Component)?.gameObject ?? target as GameObject;
         }
 
         static int Send<T>(GameObject go, Action<T> handle)
