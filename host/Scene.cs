@@ -56,16 +56,14 @@ namespace Meldaren.Host
         };
 
         // Segues that open over the view performing them, which stays shown and listening beneath (besides overlays:
-        // …Overlay, …OverlayView, …PopupView), by "View.field" or by target: the bonus and ring games the question intro
-        // waits for (it handles their end; a bonus view hides it by hand), the inbox and message the home opens on its
-        // messages' events, and the pop-ups whose answer the game view beneath handles.
+        // …Overlay, …OverlayView, …PopupView), by "View.field" or by target: the bonus games the question intro waits for
+        // (it handles their end; a bonus view hides it by hand; a ring game replaces it, else, left beneath, it would take
+        // the final round's answer for its own), the inbox and message the home opens on its messages' events, and the
+        // pop-ups whose answer the game view beneath handles.
         static readonly HashSet<string> OpensOver = new HashSet<string>
         {
             "QuestionIntroView.SegueToSpinTheWheelView", "QuestionIntroView.SegueToJackpotView", "QuestionIntroView.SegueToQuizBombView",
             "QuestionIntroView.SegueToPitfallView", "QuestionIntroView.SegueToGrabBucksView",
-            "QuestionIntroView.SegueToRingSingleChoiceTextView", "QuestionIntroView.SegueToRingMultipleChoiceTextView",
-            "QuestionIntroView.SegueToRingMultipleChoiceImagesView", "QuestionIntroView.SegueToRingSliderRangeView",
-            "QuestionIntroView.SegueToRingDragAndOrderView", "QuestionIntroView.SegueToRingDragAndMatchView",
             "HomeRegisteredView.segueToInboxView", "HomeRegisteredView.segueToMessagesView",
             "HomeUnregisteredView.segueToInboxView", "HomeUnregisteredView.segueToMessagesView",
             "SelectBoardTypeView", "TimesUpView", "RollADiceView",
