@@ -434,10 +434,11 @@ namespace Meldaren.Host
         }
 
         // The game's other behaviours that models and controllers name in their fields (RpcDispatcher, QuestionsModel …):
-        // objects the scene holds once, beside them.
+        // objects the scene holds once, beside them; not one a class holds in several fields (VideoModel's video players):
+        // each of those is its own.
         static IEnumerable<Type> Shared(List<Type> types) => types
             .Where(t => !typeof(UIView).IsAssignableFrom(t))
-            .SelectMany(t => SerializedFields(t).Select(f => f.FieldType))
+            .SelectMany(t => SerializedFields(t).GroupBy(f => f.FieldType).Where(g => g.Count() == 1).Select(g => g.Key))
             .Where(ft => ft.Assembly == Game && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract && !types.Contains(ft)
                          && !DeveloperOnly.IsMatch(ft.FullName))
             .Distinct().OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
