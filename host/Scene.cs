@@ -225,6 +225,14 @@ namespace Meldaren.Host
                 model.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
                 genius.GetComponent<Meldaren.UI.UIGenius>().Animator = model.AddComponent<Animator>();
             },
+            ["GoldenQuestionButton"] = button =>  // GoldenQuestionButton.prefab: its label, a text with its typewriter
+            {
+                var label = new GameObject("Label");
+                label.transform.SetParent(button.transform, false);
+                var golden = button.GetComponent<Meldaren.UI.UIGoldenQuestionButton>();
+                AllFields(golden.GetType()).First(f => f.Name == "text").SetValue(golden, label.AddComponent<TextMeshProUGUI>());
+                AllFields(golden.GetType()).First(f => f.Name == "label").SetValue(golden, label.AddComponent<Febucci.TextAnimatorForUnity.TypewriterComponent>());
+            },
         };
 
         // Fields that hold a component of the object itself (its own RectTransform), by "Class.field".
