@@ -67,9 +67,9 @@ namespace Meldaren.Tests
         }
 
         // The current player's ring question, as J10 plays it: the ring button (the physical board) → a ring category
-        // (green) → its intro → RingsModel.ChooseRings (the config's probabilities: single choice only) →
-        // RingSingleChoiceTextView → the right option locked in → RingAwardView.
-        static Player WinARing(Scene scene)
+        // → its intro → RingsModel.ChooseRings (the config's probabilities: single choice only; a category holds one such
+        // question) → RingSingleChoiceTextView → the right option locked in → RingAwardView.
+        static Player WinARing(Scene scene, int category = 0)
         {
             GlobalConfigModel.GlobalConfig.RingsConfig.Probabilities.RemoveAll(p => p.Id != "singleChoiceText");
             var game = scene.Get<GameModel>();
@@ -82,10 +82,9 @@ namespace Meldaren.Tests
             }
             var rings = (SelectRingQuestionView)Shown(scene, "SelectRingQuestionView");
             Until(scene, () => rings.ButtonBack.enabled, "ring categories");
-            Tap(scene, "SelectRingQuestionView.CategoryButtons 0");
+            Tap(scene, "SelectRingQuestionView.CategoryButtons " + category);
 
             Shown(scene, "RingSingleChoiceTextView", 60);
-            Assert.Equal(Constants.RING_GREEN, game.GameData.SelectedRing.Color);
             Tap(scene, "RingSingleChoiceTextView.answerButtons " + scene.Get<RingSingleChoiceTextModel>().RingData.RingData.Answer[0]);
             Tap(scene, "RingSingleChoiceTextView.ButtonSubmitTapped");
             Shown(scene, "RingAwardView");
@@ -100,33 +99,81 @@ namespace Meldaren.Tests
             try
             {
                 var player = WinARing(scene);
+                Assert.Equal(Constants.RING_GREEN, scene.Get<GameModel>().GameData.SelectedRing.Color);
                 Assert.Contains(player.CollectedRings, r => r.Color == Constants.RING_GREEN);
             }
             finally { End(scene); }
         }
 
-        // J13 (up to the final round's first question): the player, one ring short of the target (3), wins a third →
-        // IsFinalRoundActivated → the final round started → after the result overlay, QuestionIntroView as the final
-        // round, FinalRoundModel initialised with the player's first final-round question.
+        // J13 by taps: the turn player wins a ring in each of the first categories up to the target (the setup's fewest,
+        // 3), each result's "next" going on with the same player → IsFinalRoundActivated → QuestionIntroView as the final
+        // round → FinalRoundQuestionView, each question's right answer (the seed's A or B) tapped as it shows, until the
+        // round is won → the game completed → WinningView. Returns the winner's id.
+        static int WinTheGame(Scene scene)
+        {
+            var game = scene.Get<GameModel>();
+            Assert.Equal(3, game.GameData.TargetedRings);
+            int winner = game.GameData.CurrentPlayer.UserId;
+            for (int ring = 0; ring < 3; ring++)
+            {
+                if (ring > 0) Shown(scene, "SelectQuestionView");
+                WinARing(scene, ring);
+                Shown(scene, "QuestionResultOverlayView");
+                Tap(scene, "QuestionResultOverlayView.ButtonNextTapped");
+            }
+            Assert.Equal(3, game.GameData.CurrentPlayer.CollectedRings.Count);
+            var final = Shown(scene, "FinalRoundQuestionView", 60);
+            var buttons = Field<List<UIFinalRoundAnswerButton>>(final, "answerButtons");
+            var model = scene.Get<FinalRoundModel>();
+            while (model.FinalRoundData.TotalCorrectAnswer < model.FinalRoundData.TotalQuestions)
+            {
+                int right = model.FinalRoundData.TotalCorrectAnswer;
+                Until(scene, () => !model.FinalRoundData.IsAnswerSelected && buttons.All(b => !b.IsSelected), "a final round question");
+                Tap(scene, "FinalRoundQuestionView.answerButtons " + "AB".IndexOf(model.FinalRoundData.SelectQuestionData.CorrectAnswer));
+                Until(scene, () => model.FinalRoundData.TotalCorrectAnswer > right, "the answer counted");
+            }
+            Shown(scene, "WinningView");
+            Assert.True(model.FinalRoundData.IsWinner);
+            Assert.Equal(winner, game.GameData.CurrentPlayer.UserId);
+            return winner;
+        }
+
+        // J13: the game won through the final round → WinningView ranks the players: the winner first, the other second.
         [Fact]
         public void J13_ReachingTheTargetRingsStartsTheFinalRound()
         {
             var scene = StartGame();
             try
             {
+                int winner = WinTheGame(scene);
+                var players = scene.Get<GameModel>().GameData.Players;
+                var podiums = ((WinningView)scene.View("WinningView")).Podiums;
+                Until(scene, () => podiums[0].IsPlayerInitialized && podiums[1].IsPlayerInitialized, "the podiums");
+                Assert.Equal(players.Single(p => p.UserId == winner).Name, podiums[0].PlayerName.text);
+                Assert.Equal(players.Single(p => p.UserId != winner).Name, podiums[1].PlayerName.text);
+            }
+            finally { End(scene); }
+        }
+
+        // J12, time's up: a category's question left unanswered → the turn's time (the setup's default, 60 s) runs out →
+        // TimesUpView over the question → its tap → the next player's turn. (The game has no time of its own: the setup's
+        // "duration" is the rings to win, and a time-out passes the turn; no time-out leads to WinningView.)
+        [Fact]
+        public void J12_TheTurnTimeRunsOutThroughTimesUpView()
+        {
+            var scene = StartGame();
+            try
+            {
                 var game = scene.Get<GameModel>();
-                Assert.Equal(3, game.GameData.TargetedRings);
-                var player = game.GameData.CurrentPlayer;
-                player.CollectedRings.AddRange(new[] { new Ring { Color = Constants.RING_ORANGE }, new Ring { Color = Constants.RING_BLUE } });
-                Assert.False(game.IsFinalRoundActivated());
-                WinARing(scene);
-                Assert.True(game.IsFinalRoundActivated());
-                Until(scene, () => scene.View("QuestionResultOverlayView").IsVisible, "result overlay");
-                Assert.True(game.GameData.IsFinalRound);
-                Assert.Null(scene.Tap("QuestionResultOverlayView.ButtonNextTapped"));
-                var finalRound = scene.Get<FinalRoundModel>();
-                Until(scene, () => scene.View("QuestionIntroView").IsVisible && finalRound.FinalRoundData?.PlayerId == player.UserId, "final round intro");
-                Assert.NotNull(finalRound.FinalRoundData.SelectQuestionData);
+                int first = game.GameData.CurrentPlayer.UserId;
+                Tap(scene, "SelectQuestionView.CategoryButtons 1");
+                Tap(scene, "SelectBoardTypeView.physicalBoard");
+                Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
+                Shown(scene, "QuestionView", 60);
+                Shown(scene, "TimesUpView", 90);
+                Tap(scene, "TimesUpView.CloseView");
+                Until(scene, () => !scene.View("TimesUpView").IsVisible && scene.View("SelectQuestionView").IsVisible
+                                   && game.GameData.CurrentPlayer.UserId != first, "the next player's turn");
             }
             finally { End(scene); }
         }
@@ -158,10 +205,11 @@ namespace Meldaren.Tests
             finally { End(scene); }
         }
 
-        // J17: the game over (the host completes it) → WinningView saves the game and plays the golden question with
-        // the game's session token → its button → GoldenQuestionIntroView → GoldenSpinView (spun) → GoldenQuestionView →
-        // the right answer validated → GoldenQuestionWinView → the prize needs approval: ClaimPrizeFormOverlay, filled
-        // and sent → the claim recorded on the server.
+        // J17: the game won as J13 wins it → WinningView saves the game and plays the golden question with the game's
+        // session token → its button → GoldenQuestionIntroView → GoldenSpinView (spun) → GoldenQuestionView → the right
+        // answer (the seed's first golden question: B) validated → GoldenQuestionWinView → the prize needs approval:
+        // ClaimPrizeFormOverlay, filled and sent → the claim with its fields on the server → its alert's OK → the win
+        // view's home, confirmed → out of the room, back on HomeRegisteredView.
         [Fact]
         public void J17_GoldenQuestionWonAndThePrizeClaimed()
         {
@@ -169,35 +217,39 @@ namespace Meldaren.Tests
             try
             {
                 int userId = scene.Get<GameRegistrationModel>().UserId;
-                var game = scene.Get<GameModel>();
-                Assert.False(string.IsNullOrEmpty(game.GameData.SessionToken));
-                scene.Get<GameController>().GameOver();
+                int gameId = scene.Get<GameModel>().GameData.GameId;
+                WinTheGame(scene);
                 var winning = scene.View("WinningView");
-                UIGoldenQuestionButton golden = null;
-                Until(scene, () => winning.IsVisible && (golden = winning.GetComponentInChildren<UIGoldenQuestionButton>()) != null, "golden button");
-                golden.OnTapped();  // what its tap raises (its prefab's text, which its Awake reads, is art the repo lacks)
-                Until(scene, () => scene.View("GoldenSpinView").IsVisible, "golden spin");
-                Assert.Null(scene.Tap("GoldenSpinView.ButtonTapToSpinTapped"));
+                Until(scene, () => Field<GameObject>(winning, "goldenQuestionButton") != null, "golden button");
+                Tap(scene, "WinningView.goldenQuestionButton ButtonTapped");
+                Shown(scene, "GoldenSpinView", 60);
+                Tap(scene, "GoldenSpinView.ButtonTapToSpinTapped");
 
-                var question = scene.View("GoldenQuestionView");
-                Until(scene, () => question.IsVisible && question.GetComponentsInChildren<UIGoldenQuestionAnswerButton>().Any(), "golden question");
-                var answers = question.GetComponentsInChildren<UIGoldenQuestionAnswerButton>();
-                Assert.EndsWith("1B", answers[1].Answer.text);
-                answers[1].OnPointerClick(null);  // the right one
-                Until(scene, () => scene.View("GoldenQuestionWinView").IsVisible, "golden win");
-                var claim = scene.View("ClaimPrizeFormOverlay");
-                Until(scene, () => claim.IsVisible, "claim form");
+                var question = Shown(scene, "GoldenQuestionView", 60);
+                var answers = Field<List<UIGoldenQuestionAnswerButton>>(question, "answers");
+                Until(scene, () => answers[1].Answer.text.EndsWith("1B") && !answers[1].IsSelected, "golden question");
+                Tap(scene, "GoldenQuestionView.answers 1");
+                Shown(scene, "GoldenQuestionWinView");
+                Shown(scene, "ClaimPrizeFormOverlay");
 
                 foreach (var (field, text) in new[] { ("firstNameInput", "Ann"), ("lastNameInput", "Example"), ("dayInput", "12"),
                              ("monthInput", "5"), ("yearInput", "1980"), ("emailInput", "ann@example.com"), ("confirmEmailInput", "ann@example.com"),
                              ("addressInput", "1 High Street"), ("cityInput", "Wellington"), ("postcodeInput", "6011") })
-                    Assert.Null(scene.Tap($"ClaimPrizeFormOverlay.{field} {text}"));
-                Assert.Null(scene.Tap("ClaimPrizeFormOverlay.ButtonClaimPrizeTapped"));
+                    Tap(scene, $"ClaimPrizeFormOverlay.{field} {text}");
+                Tap(scene, "ClaimPrizeFormOverlay.ButtonClaimPrizeTapped");
                 JObject record = null;
                 Until(scene, () => (record = ((JArray)Post("/test/records")["claims"]).OfType<JObject>()
                     .FirstOrDefault(c => (int)c["userId"] == userId)) != null, "claim on the server");
-                Assert.Equal("ann@example.com", (string)record["email"]);
-                Assert.Equal(game.GameData.GameId, (int)record["gameId"]);
+                Assert.Equal(gameId, (int)record["gameId"]);
+                Assert.Equal(("Ann", "Example", "1980-05-12", "ann@example.com", "1 High Street", "Wellington", "6011"),
+                    ((string)record["firstName"], (string)record["lastName"], (string)record["dob"], (string)record["email"],
+                     (string)record["address"], (string)record["city"], (string)record["postcode"]));
+
+                Answer(scene, Constants.TERM_OK);
+                Until(scene, () => !scene.View("ModalView").IsVisible, "the alert closed");
+                Tap(scene, "GoldenQuestionWinView.ButtonHomeTapped");
+                Answer(scene, Constants.TERM_OK);
+                Until(scene, () => scene.VisibleViews.Select(v => v.name).SequenceEqual(new[] { "HomeRegisteredView" }), "back home");
             }
             finally { End(scene); }
         }
