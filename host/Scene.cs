@@ -56,16 +56,14 @@ namespace Meldaren.Host
         };
 
         // Segues that open over the view performing them, which stays shown and listening beneath (besides overlays:
-        // …Overlay, …OverlayView, …PopupView), by "View.field" or by target: the bonus and ring games the question intro
-        // waits for (it handles their end; a bonus view hides it by hand), the inbox and message the home opens on its
-        // messages' events, and the pop-ups whose answer the game view beneath handles.
+        // …Overlay, …OverlayView, …PopupView), by "View.field" or by target: the bonus games the question intro waits for
+        // (it handles their end; a bonus view hides it by hand; a ring game replaces it, else, left beneath, it would take
+        // the final round's answer for its own), the inbox and message the home opens on its messages' events, and the
+        // pop-ups whose answer the game view beneath handles.
         static readonly HashSet<string> OpensOver = new HashSet<string>
         {
             "QuestionIntroView.SegueToSpinTheWheelView", "QuestionIntroView.SegueToJackpotView", "QuestionIntroView.SegueToQuizBombView",
             "QuestionIntroView.SegueToPitfallView", "QuestionIntroView.SegueToGrabBucksView",
-            "QuestionIntroView.SegueToRingSingleChoiceTextView", "QuestionIntroView.SegueToRingMultipleChoiceTextView",
-            "QuestionIntroView.SegueToRingMultipleChoiceImagesView", "QuestionIntroView.SegueToRingSliderRangeView",
-            "QuestionIntroView.SegueToRingDragAndOrderView", "QuestionIntroView.SegueToRingDragAndMatchView",
             "HomeRegisteredView.segueToInboxView", "HomeRegisteredView.segueToMessagesView",
             "HomeUnregisteredView.segueToInboxView", "HomeUnregisteredView.segueToMessagesView",
             "SelectBoardTypeView", "TimesUpView", "RollADiceView",
@@ -232,6 +230,14 @@ namespace Meldaren.Host
                 model.transform.SetParent(genius.transform, false);
                 model.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
                 genius.GetComponent<Meldaren.UI.UIGenius>().Animator = model.AddComponent<Animator>();
+            },
+            ["GoldenQuestionButton"] = button =>  // GoldenQuestionButton.prefab: its label, a text with its typewriter
+            {
+                var label = new GameObject("Label");
+                label.transform.SetParent(button.transform, false);
+                var golden = button.GetComponent<Meldaren.UI.UIGoldenQuestionButton>();
+                AllFields(golden.GetType()).First(f => f.Name == "text").SetValue(golden, label.AddComponent<TextMeshProUGUI>());
+                AllFields(golden.GetType()).First(f => f.Name == "label").SetValue(golden, label.AddComponent<Febucci.TextAnimatorForUnity.TypewriterComponent>());
             },
         };
 
@@ -442,10 +448,11 @@ namespace Meldaren.Host
         }
 
         // The game's other behaviours that models and controllers name in their fields (RpcDispatcher, QuestionsModel …):
-        // objects the scene holds once, beside them.
+        // objects the scene holds once, beside them; not one a class holds in several fields (VideoModel's video players):
+        // each of those is its own.
         static IEnumerable<Type> Shared(List<Type> types) => types
             .Where(t => !typeof(UIView).IsAssignableFrom(t))
-            .SelectMany(t => SerializedFields(t).Select(f => f.FieldType))
+            .SelectMany(t => SerializedFields(t).GroupBy(f => f.FieldType).Where(g => g.Count() == 1).Select(g => g.Key))
             .Where(ft => ft.Assembly == Game && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract && !types.Contains(ft)
                          && !DeveloperOnly.IsMatch(ft.FullName))
             .Distinct().OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
