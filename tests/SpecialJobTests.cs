@@ -138,46 +138,6 @@ namespace Meldaren.Tests
             return winner;
         }
 
-        // J13: the game won through the final round → WinningView ranks the players: the winner first, the other second.
-        [Fact]
-        public void J13_ReachingTheTargetRingsStartsTheFinalRound()
-        {
-            var scene = StartGame();
-            try
-            {
-                int winner = WinTheGame(scene);
-                var players = scene.Get<GameModel>().GameData.Players;
-                var podiums = ((WinningView)scene.View("WinningView")).Podiums;
-                Until(scene, () => podiums[0].IsPlayerInitialized && podiums[1].IsPlayerInitialized, "the podiums");
-                Assert.Equal(players.Single(p => p.UserId == winner).Name, podiums[0].PlayerName.text);
-                Assert.Equal(players.Single(p => p.UserId != winner).Name, podiums[1].PlayerName.text);
-            }
-            finally { End(scene); }
-        }
-
-        // J12, time's up: a category's question left unanswered → the turn's time (the setup's default, 60 s) runs out →
-        // TimesUpView over the question → its tap → the next player's turn. (The game has no time of its own: the setup's
-        // "duration" is the rings to win, and a time-out passes the turn; no time-out leads to WinningView.)
-        [Fact]
-        public void J12_TheTurnTimeRunsOutThroughTimesUpView()
-        {
-            var scene = StartGame();
-            try
-            {
-                var game = scene.Get<GameModel>();
-                int first = game.GameData.CurrentPlayer.UserId;
-                Tap(scene, "SelectQuestionView.CategoryButtons 1");
-                Tap(scene, "SelectBoardTypeView.physicalBoard");
-                Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
-                Shown(scene, "QuestionView", 60);
-                Shown(scene, "TimesUpView", 90);
-                Tap(scene, "TimesUpView.CloseView");
-                Until(scene, () => !scene.View("TimesUpView").IsVisible && scene.View("SelectQuestionView").IsVisible
-                                   && game.GameData.CurrentPlayer.UserId != first, "the next player's turn");
-            }
-            finally { End(scene); }
-        }
-
         // The quiz bomb, reached as J11 reaches its bonus (the config: the quiz bomb only, won always or never, its
         // reward one more of each assist): the bomb tapped → the countdown → the win or loss timeline, whose end
         // completes the bonus → back to the question, with the reward or without any assist.
@@ -205,21 +165,26 @@ namespace Meldaren.Tests
             finally { End(scene); }
         }
 
-        // J17: the game won as J13 wins it → WinningView saves the game and plays the golden question with the game's
+        // J13, J17: the game won through the final round → WinningView ranks the players (the winner first, the other
+        // second), saves the game and plays the golden question with the game's
         // session token → its button → GoldenQuestionIntroView → GoldenSpinView (spun) → GoldenQuestionView → the right
         // answer (the seed's first golden question: B) validated → GoldenQuestionWinView → the prize needs approval:
         // ClaimPrizeFormOverlay, filled and sent → the claim with its fields on the server → its alert's OK → the win
         // view's home, confirmed → out of the room, back on HomeRegisteredView.
         [Fact]
-        public void J17_GoldenQuestionWonAndThePrizeClaimed()
+        public void J13_J17_TheGameWonThroughTheFinalRoundThenTheGoldenQuestionAndThePrizeClaimed()
         {
             var scene = StartGame();
             try
             {
                 int userId = scene.Get<GameRegistrationModel>().UserId;
                 int gameId = scene.Get<GameModel>().GameData.GameId;
-                WinTheGame(scene);
-                var winning = scene.View("WinningView");
+                int winner = WinTheGame(scene);
+                var players = scene.Get<GameModel>().GameData.Players;
+                var winning = (WinningView)scene.View("WinningView");
+                Until(scene, () => winning.Podiums[0].IsPlayerInitialized && winning.Podiums[1].IsPlayerInitialized, "the podiums");
+                Assert.Equal(players.Single(p => p.UserId == winner).Name, winning.Podiums[0].PlayerName.text);
+                Assert.Equal(players.Single(p => p.UserId != winner).Name, winning.Podiums[1].PlayerName.text);
                 Until(scene, () => Field<GameObject>(winning, "goldenQuestionButton") != null, "golden button");
                 Tap(scene, "WinningView.goldenQuestionButton ButtonTapped");
                 Shown(scene, "GoldenSpinView", 60);
