@@ -1,5 +1,4 @@
 using Meldaren.Data;
-using Meldaren.Host;
 using Meldaren.Models;
 using Meldaren.UI;
 using Xunit;
@@ -14,22 +13,6 @@ namespace Meldaren.Tests
         readonly ServersFixture servers;
         public RingKindsTests(ServersFixture servers) { this.servers = servers; }
 
-        // The current player's ring question of one kind (the config the servers would send: only that kind), reached by
-        // the ring button, the physical board and a ring category.
-        static Player Ring(Scene scene, string kind, string view)
-        {
-            GlobalConfigModel.GlobalConfig.RingsConfig.Probabilities.RemoveAll(p => p.Id != kind);
-            var player = scene.Get<GameModel>().GameData.CurrentPlayer;
-            Tap(scene, "SelectQuestionView.ButtonRingQuestionTapped");
-            Tap(scene, "SelectBoardTypeView.physicalBoard");
-            Tap(scene, "SelectBoardTypeView.ButtonConfirmTapped");
-            var rings = (SelectRingQuestionView)Shown(scene, "SelectRingQuestionView");
-            Until(scene, () => rings.ButtonBack.enabled, "ring categories");
-            Tap(scene, "SelectRingQuestionView.CategoryButtons 0");
-            Shown(scene, view, 60);
-            return player;
-        }
-
         // The drag-and-order ring: each slot's option dragged onto the one holding that slot (they swap), or dropped on
         // its own slot when already there → the right order → won, the ring collected.
         [Fact]
@@ -38,7 +21,7 @@ namespace Meldaren.Tests
             var scene = StartGame();
             try
             {
-                var player = Ring(scene, "dragAndOrder", "RingDragAndOrderView");
+                var player = SpecialJobTests.Ring(scene, "dragAndOrder", "RingDragAndOrderView");
                 var data = scene.Get<RingDragAndOrderModel>().RingData;
                 var slots = data.ShuffleDragOptions.ToList();  // the option each slot holds; option i is DragOptions i
                 for (int slot = 0; slot < slots.Count; slot++)
@@ -64,7 +47,7 @@ namespace Meldaren.Tests
             var scene = StartGame();
             try
             {
-                var player = Ring(scene, "sliderRange", "RingSliderRangeView");
+                var player = SpecialJobTests.Ring(scene, "sliderRange", "RingSliderRangeView");
                 var ring = scene.Get<RingSliderRangeModel>().RingData.RingData;
                 var answer = ring.Options[ring.Answer[0]];
                 Tap(scene, "RingSliderRangeView.sliderRange.slider " + answer);

@@ -66,14 +66,13 @@ namespace Meldaren.Tests
             finally { End(scene); }
         }
 
-        // The current player's ring question, as J10 plays it: the ring button (the physical board) → a ring category
-        // → its intro → RingsModel.ChooseRings (the config's probabilities: single choice only; a category holds one such
-        // question) → RingSingleChoiceTextView → the right option locked in → RingAwardView.
-        static Player WinARing(Scene scene, int category = 0)
+        // The current player's ring question of one kind (the config the servers would send: only that kind), reached by
+        // the ring button, the physical board (asked at the player's first choice) and a ring category → its intro →
+        // RingsModel.ChooseRings → the ring game's view.
+        public static Player Ring(Scene scene, string kind, string view, int category = 0)
         {
-            GlobalConfigModel.GlobalConfig.RingsConfig.Probabilities.RemoveAll(p => p.Id != "singleChoiceText");
-            var game = scene.Get<GameModel>();
-            var player = game.GameData.CurrentPlayer;
+            GlobalConfigModel.GlobalConfig.RingsConfig.Probabilities.RemoveAll(p => p.Id != kind);
+            var player = scene.Get<GameModel>().GameData.CurrentPlayer;
             Tap(scene, "SelectQuestionView.ButtonRingQuestionTapped");
             if (scene.View("SelectBoardTypeView").IsVisible)
             {
@@ -83,8 +82,15 @@ namespace Meldaren.Tests
             var rings = (SelectRingQuestionView)Shown(scene, "SelectRingQuestionView");
             Until(scene, () => rings.ButtonBack.enabled, "ring categories");
             Tap(scene, "SelectRingQuestionView.CategoryButtons " + category);
+            Shown(scene, view, 60);
+            return player;
+        }
 
-            Shown(scene, "RingSingleChoiceTextView", 60);
+        // The current player's ring question, as J10 plays it: single choice (a category holds one such question) →
+        // RingSingleChoiceTextView → the right option locked in → RingAwardView.
+        static Player WinARing(Scene scene, int category = 0)
+        {
+            var player = Ring(scene, "singleChoiceText", "RingSingleChoiceTextView", category);
             Tap(scene, "RingSingleChoiceTextView.answerButtons " + scene.Get<RingSingleChoiceTextModel>().RingData.RingData.Answer[0]);
             Tap(scene, "RingSingleChoiceTextView.ButtonSubmitTapped");
             Shown(scene, "RingAwardView");
