@@ -30,7 +30,7 @@ namespace Meldaren.Host
         // Classes the code marks as tests or developer tools: not in the player's scene.
         static readonly Regex DeveloperOnly = new Regex(@"Test(?=[A-Z_.]|$)|Debug|Developer|SROptions|Cheat");
 
-        // Scene references whose name does not follow the class name (field name → object name).
+        // Scene references whose name does not follow the class name (field name, "View.field" or "DeclaringClass.field" → object name).
         // SplashView's PlayNewGameView is the registered home: HomeRegisteredView opens the inbox when it comes from "SplashView".
         static readonly Dictionary<string, string> Wiring = new Dictionary<string, string>
         {
@@ -53,6 +53,7 @@ namespace Meldaren.Host
             ["SelectQuestionView.SegueNext"] = "QuestionIntroView",  // J6: a category chosen → its intro
             ["SelectRemoteQuestionView.SegueNext"] = "QuestionIntroView",  // J7: the virtual board's category chosen → its intro
             ["Leaderboasrd"] = "LeaderboardView",  // SeguetoLeaderboasrdView (the code's spelling): the round's end, J12
+            ["SettingsView.segueToSoundSettings"] = "SoundSettingsOverlayView",  // a game view's sound button: the overlay it hides and listens to
         };
 
         // Segues that open over the view performing them, which stays shown and listening beneath (besides overlays:
@@ -165,10 +166,13 @@ namespace Meldaren.Host
             ("UITurnTimerSlider.slider", "wholeNumbers", true),
         };
 
-        // The method of its class a slider's onValueChanged calls in the prefab, by "Class.field".
+        // The method of its class a slider's onValueChanged calls in the prefab, by "Class.field" (passed the value if it takes one).
         static readonly Dictionary<string, string> SliderCalls = new Dictionary<string, string>
         {
             ["UISliderRange.slider"] = "OnSliderValueChanged",  // the ring's slider moved: its value to the ring game
+            ["SoundSettingsView.musicSlider"] = "SetMusicVolume",  // the home's sound sliders: each sets its volume
+            ["SoundSettingsView.sfxSlider"] = "SetSFXVolume",
+            ["SoundSettingsView.chatSlider"] = "SetVoiceChatVolume",
         };
 
         static int PartCount(string list) => Parts.TryGetValue(list, out int count) ? count : PartValues.FirstOrDefault(v => v.List == list).Values?.Length ?? 0;
@@ -493,10 +497,12 @@ namespace Meldaren.Host
                 foreach (var (_, member, setting) in Settings.Where(x => x.Field == component.GetType().Name + "." + field.Name))
                     value.GetType().GetProperty(member).SetValue(value, setting);
                 if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call))
-                    ((Slider)value).onValueChanged.AddListener(_ => component.GetType().GetMethod(call).Invoke(component, null));
+                    ((Slider)value).onValueChanged.AddListener(v => component.GetType().GetMethod(call).Invoke(component,
+                        component.GetType().GetMethod(call).GetParameters().Length == 0 ? null : new object[] { v }));  // the slider's value where the method takes one
                 if (value is UISegue segue)
                 {
-                    segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired) ? View(wired) : SegueTarget(field.Name);
+                    segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired)
+                                       || Wiring.TryGetValue(field.DeclaringType.Name + "." + field.Name, out wired) ? View(wired) : SegueTarget(field.Name);
                     segue.presentation = Presentation(component, field.Name, segue.targetView);
                 }
             }
