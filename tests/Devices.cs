@@ -62,18 +62,19 @@ namespace Meldaren.Tests
         }
 
         // The walk to a running game, by taps alone (J4, J5): Lobby, then its Play → the first turn on SelectQuestionView.
-        public static Scene StartGame(bool points = false, bool bonuses = false, params string[] players)
+        public static Scene StartGame(bool points = false, bool bonuses = false, bool timerOff = false, params string[] players)
         {
-            var scene = Lobby(points, bonuses, players);
+            var scene = Lobby(points, bonuses, timerOff, players);
             Tap(scene, "PlayGameView.ButtonPlayTapped");
             Shown(scene, "SelectQuestionView", 60);
             return scene;
         }
 
         // The walk to the lobby: a registered TV of a user of its own (no players yet), New game → the first-game
-        // pop-up's "just play" → standard or points, individuals, the default duration and turn timer, bonuses on or off
+        // pop-up's "just play" → standard or points, individuals, the default duration and turn timer (or the slider on slow,
+        // then the timer switched off), bonuses on or off
         // → two players added, each given a genius → six owned categories → Let's go → PlayGameView, its room and game made.
-        public static Scene Lobby(bool points = false, bool bonuses = false, params string[] players)
+        public static Scene Lobby(bool points = false, bool bonuses = false, bool timerOff = false, params string[] players)
         {
             var scene = StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));
             Tap(scene, "HomeRegisteredView.ButtonNewGameTapped");
@@ -84,6 +85,7 @@ namespace Meldaren.Tests
             Tap(scene, "NewGameSetupView.individualsGame");
             Tap(scene, "NewGameSetupView.ButtonNextTapped");
             Tap(scene, "NewGameSetupView.ButtonNextTapped");
+            if (timerOff) { Tap(scene, "NewGameSetupView.turnTimeSlider.slider 0"); Tap(scene, "NewGameSetupView.turnTimerToggle"); }
             if (scene.Get<GameSetupModel>().GameSetupData.IsBonusesActive != bonuses) Tap(scene, "NewGameSetupView.bonusesToggle");
             Tap(scene, "NewGameSetupView.ButtonNextTapped");
             var select = (SelectPlayersView)Shown(scene, "SelectPlayersView");

@@ -176,6 +176,26 @@ namespace Meldaren.Tests
         }
 
         [Fact]
+        public void J12_WithTheTimerSwitchedOffATurnWaitsForItsAnswer()
+        {
+            var scene = StartGame(timerOff: true);
+            try
+            {
+                var game = scene.Get<GameModel>();
+                Assert.Equal(TurnTime.Type.NoLimit, game.TurnTimeType);
+                var toggle = Field<UISetupToggle>(scene.View("NewGameSetupView"), "turnTimerToggle");
+                Assert.Equal(Constants.TERM_OFF, Field<TMPro.TMP_Text>(toggle, "label").text);
+                var view = Question(scene, 4);
+                Time.timeScale = 30;  // 60 s of the turn (past the fast 30 s) in 2 s
+                PlayerLoop.RunFor(2);
+                Time.timeScale = 1;
+                Assert.False(scene.View("TimesUpView").IsVisible);
+                Answer(scene, view, right: true);
+            }
+            finally { End(scene); }
+        }
+
+        [Fact]
         public void J19_QuittingMidGameSavesTheAskedQuestionsAndReturnsHome()
         {
             var scene = StartGame();

@@ -15,7 +15,8 @@ namespace Meldaren.UI
 
         public void UpdateSlider(TurnTime.Type type)
         {
-            UpdateSlider((int)type);
+            if (type <= TurnTime.Type.Fast)  // its steps; the timer switched off (NoLimit) leaves it where it was
+                UpdateSlider((int)type);
         }
     }
 }

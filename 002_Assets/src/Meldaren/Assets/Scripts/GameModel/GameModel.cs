@@ -1815,6 +1815,7 @@ namespace Meldaren.Models
 
         private IEnumerator TurnTimer()
         {
+            if (GameData.TurnTimeType == Data.TurnTime.Type.NoLimit) yield break;  // no limit: the turn never times out
             while (GameData.TurnTimer > 0)
             {
                 yield return new WaitForSeconds(1);
