@@ -171,6 +171,17 @@ namespace Meldaren.Host
             ["UISliderRange.slider"] = "OnSliderValueChanged",  // the ring's slider moved: its value to the ring game
         };
 
+        // The list item a dropdown's prefab holds as its template (TMP_Dropdown.template) where a UIDropdownSelector takes
+        // the items' picks, by "View.field": the selector's field. The item (UIDropdownItem, inactive) has its label, and
+        // names its dropdown and that selector; a press on the dropdown clones it for each option.
+        static readonly Dictionary<string, string> DropdownItems = new Dictionary<string, string>
+        {
+            ["SelectCategoriesView.filterDropdown"] = "filterDropdownSelector",  // the categories' groups
+            ["SelectCategoriesView.sortByDropdown"] = "sortByDropdownSelector",  // their sorts
+            ["ShopView.filterDropdown"] = "filterDropdownSelector",
+            ["ShopView.sortByDropdown"] = "sortByDropdownSelector",
+        };
+
         static int PartCount(string list) => Parts.TryGetValue(list, out int count) ? count : PartValues.FirstOrDefault(v => v.List == list).Values?.Length ?? 0;
 
         void AddParts(Component component, string field, System.Collections.IList list, int count)
@@ -345,6 +356,8 @@ namespace Meldaren.Host
             foreach (var objects in ObjectLists)
                 AddObjects(objects.Key, objects.Value);
             GiveListsTheirCells();
+            foreach (var item in DropdownItems)
+                AddDropdownItem(item.Key, item.Value);
             foreach (var end in AnimationEnds)
                 HookAnimationEnd(end.Key, end.Value.length, end.Value.method);
 
@@ -371,6 +384,22 @@ namespace Meldaren.Host
             for (int i = 0; type != null && i < count; i++)  // a child each, carrying the component a list of components names
                 list.Add(type == typeof(GameObject) ? Child(view, parts[1] + i) : NewChild(view, parts[1] + i, type, 0));
             if (list != null) SetPartValues(viewField, list);
+        }
+
+        void AddDropdownItem(string viewField, string selectorField)
+        {
+            var parts = viewField.Split('.');
+            var view = View(parts[0]);
+            var dropdown = (TMP_Dropdown)SerializedFields(view.GetType()).First(f => f.Name == parts[1]).GetValue(view);
+            var go = Child(dropdown, "Item");
+            go.SetActive(false);
+            var item = go.AddComponent<Meldaren.UI.UIDropdownItem>();
+            var label = Child(item, "Item Label").AddComponent<TextMeshProUGUI>();
+            foreach (var (field, value) in new (string, object)[] { ("dropdown", dropdown), ("label", label),
+                         ("dropdownSelector", SerializedFields(view.GetType()).First(f => f.Name == selectorField).GetValue(view)) })
+                AllFields(item.GetType()).First(f => f.Name == field).SetValue(item, value);
+            dropdown.template = go.GetComponent<RectTransform>();
+            dropdown.itemText = label;
         }
 
         void HookAnimationEnd(string viewField, float length, string method)

@@ -70,10 +70,22 @@ namespace Meldaren.Tests
             return scene;
         }
 
-        // The walk to the lobby: a registered TV of a user of its own (no players yet), New game → the first-game
-        // pop-up's "just play" → standard or points, individuals, the default duration and turn timer, bonuses on or off
-        // → two players added, each given a genius → six owned categories → Let's go → PlayGameView, its room and game made.
+        // The walk to the lobby: the walk to the categories (ToCategories), then six owned categories → Let's go →
+        // PlayGameView, its room and game made.
         public static Scene Lobby(bool points = false, bool bonuses = false, params string[] players)
+        {
+            var scene = ToCategories(points, bonuses, players);
+            foreach (var cell in OwnedCategories(scene).Take(6).ToList()) Tap(scene, cell);
+            Tap(scene, "SelectCategoriesView.ButtonLetsGoTapped");
+            var lobby = (PlayGameView)Shown(scene, "PlayGameView");
+            Until(scene, () => lobby.ButtonPlay.activeInHierarchy && scene.Get<GameModel>().GameData?.GameId > 0, "the lobby's room and game");
+            return scene;
+        }
+
+        // The walk to the categories: a registered TV of a user of its own (no players yet), New game → the first-game
+        // pop-up's "just play" → standard or points, individuals, the default duration and turn timer, bonuses on or off
+        // → two players added, each given a genius → SelectCategoriesView.
+        public static Scene ToCategories(bool points = false, bool bonuses = false, params string[] players)
         {
             var scene = StartRegistered("tv", System.Random.Shared.Next(10000, 1000000));
             Tap(scene, "HomeRegisteredView.ButtonNewGameTapped");
@@ -105,11 +117,7 @@ namespace Meldaren.Tests
                 Until(scene, () => !scene.View("ChooseCharacterView").IsVisible, "genius given");
             }
             Tap(scene, "SelectPlayersView.ButtonNextTapped");
-            var categories = Shown(scene, "SelectCategoriesView");
-            foreach (var cell in OwnedCategories(scene).Take(6).ToList()) Tap(scene, cell);
-            Tap(scene, "SelectCategoriesView.ButtonLetsGoTapped");
-            var lobby = (PlayGameView)Shown(scene, "PlayGameView");
-            Until(scene, () => lobby.ButtonPlay.activeInHierarchy && scene.Get<GameModel>().GameData?.GameId > 0, "the lobby's room and game");
+            Shown(scene, "SelectCategoriesView");
             return scene;
         }
 
@@ -123,6 +131,18 @@ namespace Meldaren.Tests
                     if (cells[i].GetComponent<UICategoryCell>()?.CurrentState == CategoryCellData.CellState.Owned)
                         yield return $"SelectCategoriesView.{list} {i}";
             }
+        }
+
+        // A pick from a dropdown's list ("View.xDropdown", its items told to "View.xDropdownSelector"): a press opens the
+        // list, a press on the option's item picks it, and the list closes.
+        public static void Pick(Scene scene, string dropdown, int option)
+        {
+            var parts = dropdown.Split('.');
+            var items = Field<UIDropdownSelector>(scene.View(parts[0]), parts[1] + "Selector").Items;
+            Tap(scene, dropdown);
+            Until(scene, () => items.Count > option, dropdown + "'s list");
+            Tap(scene, $"{dropdown}Selector.Items {option}");
+            Until(scene, () => items.Count == 0, dropdown + "'s list closed");
         }
 
         public static T Field<T>(object target, string name) =>

@@ -34,6 +34,26 @@ namespace Meldaren.Tests
             finally { End(scene); }
         }
 
+        // J4: the categories' filter (All categories, CATEGORIES YOU OWN, Core, Everyone, Family) and sort (Latest, Price,
+        // Recommended) by their lists: the Family group in its order after the pack holding one of them, then by price
+        // (the owned first).
+        [Fact]
+        public void J4_TheCategoriesFilterByGroupAndSortByTheirLists()
+        {
+            var scene = ToCategories();
+            try
+            {
+                var list = Field<UIList>(scene.View("SelectCategoriesView"), "categoriesList");
+                bool Listed(params string[] names) => list.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text).SequenceEqual(names);
+                Pick(scene, "SelectCategoriesView.filterDropdown", 4);
+                Until(scene, () => Listed("Explorers", "Animals", "Music", "Film and TV"), "the Family group");
+                Assert.Equal("Family", scene.Get<CategoriesModel>().CurrentFilter);
+                Pick(scene, "SelectCategoriesView.sortByDropdown", 1);
+                Until(scene, () => Listed("Explorers", "Music", "Film and TV", "Animals"), "sorted by price");
+            }
+            finally { End(scene); }
+        }
+
         // J6: the turn player's category button (its first choice asks the board: the physical one) → its intro → its
         // question with its four answers.
         internal static QuestionView Question(Scene scene, int category)

@@ -70,6 +70,14 @@ namespace Meldaren.Tests
                 Assert.Equal(new[] { "Space", "Animals" },
                     purchase.GetComponentsInChildren<UIMultiPackCategory>(false).Select(c => c.GetComponentInChildren<TMPro.TMP_Text>().text));
                 Assert.Equal(new[] { "https://shop.example/collections/explorers" }, Opened(scene, "PurchaseCategoryView.ButtonPurchaseTapped"));
+
+                // The filter's list (All categories, Core, Everyone, Family): a group picked lists its categories alone,
+                // in the group's order, after the pack that holds one of them.
+                Tap(scene, "PurchaseCategoryView.ButtonCloseTapped");
+                Shown(scene, "ShopView");
+                Pick(scene, "ShopView.filterDropdown", 3);
+                Until(scene, () => shop.Categories.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text)
+                    .SequenceEqual(new[] { "Explorers", "Animals", "Music", "Film and TV" }), "the Family group");
             }
             finally { End(scene); }
         }
