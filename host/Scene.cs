@@ -67,6 +67,7 @@ namespace Meldaren.Host
             "HomeRegisteredView.segueToInboxView", "HomeRegisteredView.segueToMessagesView",
             "HomeUnregisteredView.segueToInboxView", "HomeUnregisteredView.segueToMessagesView",
             "SelectBoardTypeView", "TimesUpView", "RollADiceView",
+            "LicenseKeyPopup",  // the licence overlay's help pop-up: it closes back to the overlay
         };
 
         // The homes: the screens opened from a home cover it, and it appears again once they are gone (the game's
@@ -156,9 +157,13 @@ namespace Meldaren.Host
             ("SelectRemoteQuestionView.VirtualBoardCategoryButtons", "ringColor", BoardButtons.Select(s => (object)(s[0].StartsWith("RING") ? s[1] : "")).ToArray()),
         };
 
-        // What the prefab sets on the widget a field holds, by "Class.field": a property and its value.
+        // What the prefab sets on the widget a field holds, by "Class.field": a property and its value (of the widget, or
+        // else of a component beside it: the text a LinkOpener sits on).
         static readonly (string Field, string Member, object Value)[] Settings =
         {
+            ("RegisterGameView.linkOpener", "text", "I have read and accept the <link=\"UserAgreement\">User Agreement</link>"),  // its link opens the agreement, the rest ticks the box
+            ("LicenseKeyPopup.linkOpener", "text", "Still can't find it? Visit our <link=\"Help\">Help Centre</link>"),  // its link opens the help page
+            ("RegisterGameView.AllowMarketingToggleEmail", "isOn", true),  // on, as the view sets marketing (and resets the toggle)
             ("UIGameDurationSlider.slider", "maxValue", 2f),  // a step for each game length (StandardGameConfig.RingOptions)
             ("UIGameDurationSlider.slider", "wholeNumbers", true),
             ("UITurnTimerSlider.slider", "maxValue", 2f),  // slow, normal, fast (TurnTime.Type)
@@ -491,7 +496,10 @@ namespace Meldaren.Host
                 if (value is System.Collections.IList parts && parts.Count == 0 && PartCount(component.GetType().Name + "." + field.Name) is int count && count > 0)
                     AddParts(component, field.Name, parts, count);
                 foreach (var (_, member, setting) in Settings.Where(x => x.Field == component.GetType().Name + "." + field.Name))
-                    value.GetType().GetProperty(member).SetValue(value, setting);
+                {
+                    var widget = value.GetType().GetProperty(member) != null ? value : ((Component)value).GetComponents<Component>().First(c => c.GetType().GetProperty(member) != null);
+                    widget.GetType().GetProperty(member).SetValue(widget, setting);
+                }
                 if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call))
                     ((Slider)value).onValueChanged.AddListener(_ => component.GetType().GetMethod(call).Invoke(component, null));
                 if (value is UISegue segue)
@@ -662,8 +670,8 @@ namespace Meldaren.Host
         // an input field, "… N" picks a dropdown's N-th option and "… 0.5" sets a slider (each raising its change
         // event), "…" alone presses a widget (pointer down, up, click, as Unity's event system sends them), "… N" on a
         // list or UIList takes its N-th member or cell, and after it "field …" follows a field of that member's
-        // components and "Method args" calls that method on it; a last name that is a public method calls it there.
-        // Returns what went wrong, or null.
+        // components and "Method args" calls that method on it; a last name that is a public method calls it there;
+        // "… words" on a text presses on those words of it. Returns what went wrong, or null.
         public string Tap(string line)
         {
             var m = Regex.Match(line.Trim(), @"^(\w+)((?:\.\w+)+)\s*(.*)$");
@@ -724,15 +732,27 @@ namespace Meldaren.Host
                 if (holder.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Any(x => string.Equals(x.Name, words[0], StringComparison.OrdinalIgnoreCase)))
                     return Call(view, holder, words[0], next);
             }
+            // "… words" on a text: a press on those words where the text lays them out (a link there takes it).
+            if (target is Component shown && shown.GetComponent<TMP_Text>() is TMP_Text text && WordsAt(text, rest) is Vector3 point)
+                return Press(shown.gameObject, point);
             return $"can't do \"{rest}\" on {target.GetType().Name}";
         }
 
+        // The middle of the first letter of the words in the text's layout (its tags left out), in world space; else null.
+        static Vector3? WordsAt(TMP_Text text, string words)
+        {
+            int i = Regex.Replace(text.text, "<[^<>]*>", "").IndexOf(words, StringComparison.Ordinal);
+            if (i < 0 || i >= text.textInfo.characterInfo.Length) return null;
+            var letter = text.textInfo.characterInfo[i];
+            return text.transform.TransformPoint((letter.topLeft + letter.bottomRight) / 2f);
+        }
+
         // A press as Unity's event system sends it: pointer down, up and click, each to the components of the nearest
-        // object (this one or above) that handles it. Only an active object can be pressed.
-        static string Press(GameObject go)
+        // object (this one or above) that handles it, at a point if given. Only an active object can be pressed.
+        static string Press(GameObject go, Vector3 position = default)
         {
             if (!go.activeInHierarchy) return go.name + " is not shown";
-            var data = new PointerEventData(EventSystem.current);
+            var data = new PointerEventData(EventSystem.current) { position = position };
             int handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data)) + Send<IPointerUpHandler>(go, h => h.OnPointerUp(data))
                           + Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
             return handled > 0 ? null : "nothing on " + go.name + " takes a press";

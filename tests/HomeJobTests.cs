@@ -20,7 +20,7 @@ namespace Meldaren.Tests
         public HomeJobTests(ServersFixture servers) { this.servers = servers; }
 
         // The URLs handed to Application.OpenURL while it is open (the stand-in writes "OpenURL: <url>" to Console).
-        sealed class OpenedUrls : IDisposable
+        internal sealed class OpenedUrls : IDisposable
         {
             readonly TextWriter original = Console.Out;
             readonly StringWriter captured = new StringWriter();

@@ -52,6 +52,18 @@ namespace Meldaren.Tests
                 Assert.True(PlayerLoop.RunUntil(() => home.IsVisible, 10), "shown:\n" + scene.Screen());
                 Assert.Null(scene.Tap("HomeUnregisteredView.ButtonRegisterGameTapped"));
                 Assert.True(scene.View("RegisterGameOverlayView").IsVisible, "shown:\n" + scene.Screen());
+                // Its help pop-up opens over it, the pop-up's link opens the help page, and it closes back to the overlay.
+                Devices.Tap(scene, "RegisterGameOverlayView.ButtonCantFindLicenseKeyTapped");
+                PlayerLoop.RunFor(1);  // its card image loaded, it grows in
+                using (var opened = new HomeJobTests.OpenedUrls())
+                {
+                    Devices.Tap(scene, "LicenseKeyPopup.linkOpener Help Centre");
+                    Assert.Equal(new[] { scene.Get<SettingsModel>().GetHelpUrl() }, opened.Urls);
+                }
+                Assert.True(scene.View("RegisterGameOverlayView").IsVisible);
+                Devices.Tap(scene, "LicenseKeyPopup.ButtonCloseTapped");
+                Devices.Until(scene, () => !scene.View("LicenseKeyPopup").IsVisible, "the help pop-up closed");
+                Assert.True(scene.View("RegisterGameOverlayView").IsVisible);
                 Assert.Null(scene.Tap("RegisterGameOverlayView.inputField ABCD-EFGH-1234"));
                 Assert.Null(scene.Tap("RegisterGameOverlayView.ButtonRegisterGameTapped"));
                 Assert.True(PlayerLoop.RunUntil(() => refused != null, 30));
@@ -78,15 +90,28 @@ namespace Meldaren.Tests
                 Assert.False(scene.View("LoadingView").IsVisible);
                 Assert.True(Devices.Field<GameObject>(scene.View("RegisterGameView"), "placeOfPurchaseHint").activeSelf);
 
+                // The marketing toggle shows on, as the form holds it; the agreement's link opens the agreement over the
+                // form, its PDF loaded from the storage stand-in.
+                var marketing = scene.Get<RegisterGameView>().AllowMarketingToggleEmail;
+                Assert.Equal((true, 1), (marketing.isOn, registration.User.Marketing));
+                var pdf = Devices.Field<Paroxe.PdfRenderer.PDFViewer>(scene.View("UserAgreementOverlay"), "pdfViewer");
+                Paroxe.PdfRenderer.PDFDocument agreement = null;
+                pdf.OnDocumentLoaded += (viewer, document) => agreement = document;
+                Devices.Tap(scene, "RegisterGameView.linkOpener User Agreement");
+                Devices.Until(scene, () => agreement != null && scene.View("UserAgreementOverlay").IsVisible, "the agreement's PDF");
+                Devices.Tap(scene, "UserAgreementOverlay.ButtonCloseTapped");
+
+                // The form filled, marketing turned off, the agreement ticked by its text beside the link.
                 foreach (var tap in new[] { "FirstNameInput Ann", "LastNameInput Example", "EmailInput ann@example.com",
                              "ConfirmEmailInput ann@example.com", "PhoneInput 0123456", "PostcodeInput ab1 2cd", "RegionDropdown 9",
-                             "PlaceOfPurchaseDropdown 3", "WhereDidYouFindUsDropdown 2", "AcceptUserAgreementToggle",
+                             "PlaceOfPurchaseDropdown 3", "WhereDidYouFindUsDropdown 2", "AllowMarketingToggleEmail", "linkOpener I have read",
                              "ButtonCompleteRegistrationTapped" })
                     Devices.Tap(scene, "RegisterGameView." + tap);
                 Assert.True(PlayerLoop.RunUntil(() => refused != null, 30), "shown:\n" + scene.Screen());
                 var user = registration.User;
                 Assert.Equal(("Ann", "Example", "ann@example.com", "0123456", "AB1 2CD"), (user.FirstName, user.LastName, user.Email, user.PhoneNumber, user.Postcode));
                 Assert.Equal(("DE", "10", "Shop", "Social media"), (user.CountryCode, user.CountryId, user.PlaceOfPurchase, user.WhereDidYouFindUs));
+                Assert.Equal((false, 0), (marketing.isOn, user.Marketing));
                 Assert.Contains("403", refused.MessageTerm);  // the licence stand-in's refusal at users/register
                 Devices.Shown(scene, "ModalView");
                 Assert.True(scene.View("RegisterGameView").IsVisible);
