@@ -267,6 +267,12 @@ namespace Meldaren.Host
             "UISelectVirtualBoardCategoryButton.Rect",  // a space's cell, whose button the board finds on it
         };
 
+        // Parts whose fields the prefab links to the widgets of the same name on the view they sit on, by class.
+        static readonly HashSet<string> ViewLinked = new HashSet<string>
+        {
+            "SupportViewErrorHints",  // the hints read the support form's own inputs and dropdowns
+        };
+
         // The cell prefabs the scene's lists hold (UIList.Prototypes), by "View.field" (or "Class.field" of a part): each
         // an inactive child of the list, its fields filled as the scene fills them.
         static readonly Dictionary<string, Type[]> ListCells = new Dictionary<string, Type[]>
@@ -518,6 +524,9 @@ namespace Meldaren.Host
                 else if (type == typeof(GameObject))
                     value = Prefabs.TryGetValue(component.GetType().Name + "." + field.Name, out var prefab)
                         ? Prefab(field.Name, prefab) : Child(component, field.Name);
+                else if (ViewLinked.Contains(component.GetType().Name) && component.GetComponentInParent<UIView>(true) is UIView view
+                         && SerializedFields(view.GetType()).FirstOrDefault(f => f.Name == field.Name && f.FieldType == type) is FieldInfo linked)
+                    value = linked.GetValue(view);
                 else if (OwnComponents.Contains(component.GetType().Name + "." + field.Name))
                     value = component.GetComponent(type) ?? component.gameObject.AddComponent(type);
                 else if (typeof(Component).IsAssignableFrom(type))

@@ -194,10 +194,22 @@ namespace Meldaren.Tests
             {
                 Tap(scene, "HomeRegisteredView.ButtonSupportTapped");
                 Shown(scene, "SupportView");
+                var hints = Field<SupportViewErrorHints>(scene.View("SupportView"), "supportViewErrorHints");
+                string[] Hinted() => typeof(SupportViewErrorHints).GetFields().Where(f => f.FieldType == typeof(GameObject)
+                    && ((GameObject)f.GetValue(hints)).activeSelf).Select(f => f.Name).ToArray();
+
+                // Refused sends mark only what is missing or wrong: the order number, then a confirm email that differs.
                 foreach (var tap in new[] { "FirstNameInput Ann", "LastNameInput Example", "EmailInput ann@example.com",
-                             "ConfirmEmailInput ann@example.com", "OrderNumberInput 1234", "PurchaseFromDropdown 3",
-                             "SelectCategoryDropdown 2", "DescriptionInput The dice are missing", "ButtonSendRequestTapped" })
+                             "ConfirmEmailInput ann@example.com", "PurchaseFromDropdown 3", "SelectCategoryDropdown 2",
+                             "DescriptionInput The dice are missing", "ButtonSendRequestTapped" })
                     Tap(scene, "SupportView." + tap);
+                Assert.Equal(new[] { "HintOrderNumberInput" }, Hinted());
+                foreach (var tap in new[] { "OrderNumberInput 1234", "ConfirmEmailInput ann@example.org", "ButtonSendRequestTapped" })
+                    Tap(scene, "SupportView." + tap);
+                Assert.Equal(new[] { "HintEmailInput", "HintConfirmEmailInput" }, Hinted());
+
+                Tap(scene, "SupportView.ConfirmEmailInput ann@example.com");
+                Tap(scene, "SupportView.ButtonSendRequestTapped");
                 Answer(scene, Constants.TERM_OK);
                 Shown(scene, "HomeRegisteredView");
 
