@@ -167,17 +167,34 @@ namespace Meldaren.Tests
         [Fact]
         public void J23_SoundSettingsSetTheVolumesAndANewStartOfTheDeviceKeepsThem()
         {
-            var scene = StartRegistered("sound", 5023);
+            // In a game: the sound button opens the overlay over the lobby, its slider sets the volume, its close shows
+            // the lobby again and play goes on.
+            var scene = Lobby();
             var device = SystemInfo.deviceUniqueIdentifier;
+            try
+            {
+                Tap(scene, "PlayGameView.ShowSoundSettings");
+                Shown(scene, "SoundSettingsOverlayView");
+                Assert.True(scene.View("PlayGameView").IsVisible);
+                Tap(scene, "SoundSettingsOverlayView.musicSlider 0.25");
+                Assert.Equal((0.25f, 0.25f), (scene.Get<AudioModel>().MusicVolume, PlayerPrefs.GetFloat("MusicVolume")));
+                Tap(scene, "SoundSettingsOverlayView.ButtonCloseTapped");
+                Until(scene, () => !scene.View("SoundSettingsOverlayView").IsVisible && scene.View("PlayGameView").IsVisible, "the lobby again");
+                Tap(scene, "PlayGameView.ButtonPlayTapped");
+                Shown(scene, "SelectQuestionView", 60);
+            }
+            finally { End(scene); }
+
+            // On the home: the sound settings' sliders.
+            scene = StartRegistered("sound", 5023, device);
             try
             {
                 Tap(scene, "HomeRegisteredView.ButtonHamburgerTapped");
                 Shown(scene, "HomeMenuOverlayView");
                 Tap(scene, "HomeMenuOverlayView.ButtonSoundSettingsTapped");
                 Shown(scene, "SoundSettingsView");
-                Tap(scene, "SoundSettingsView.SetMusicVolume 0.25");
-                Tap(scene, "SoundSettingsView.SetSFXVolume 0.5");
-                Tap(scene, "SoundSettingsView.SetVoiceChatVolume 0.75");
+                Tap(scene, "SoundSettingsView.sfxSlider 0.5");
+                Tap(scene, "SoundSettingsView.chatSlider 0.75");
                 var audio = scene.Get<AudioModel>();
                 Assert.Equal((0.25f, 0.5f, 0.75f), (audio.MusicVolume, audio.SFXVolume, audio.VoiceChatVolume));
             }
