@@ -45,6 +45,7 @@ namespace Meldaren.Host
             ["MessagesView"] = "MessageView",     // HomeBaseView.segueToMessagesView: the one message screen
             ["JoinGameView"] = "SelectRemotePlayerView",  // segueToJoinGameView: after joining a room, J3 (segueToJoinGameOverlay is the code form)
             ["RegisterGameView.SegueBack"] = "HomeUnregisteredView",  // the registration form closes back to the unregistered home
+            ["HomeUnregisteredView.segueToJoinGameOverlay"] = "UnregisteredJoinGameOverlayView",  // its join: the code form with the agreement toggle
             ["IntroQuestionView"] = "QuestionIntroView",  // ReconnectView.SegueToIntroQuestionView, cast to QuestionIntroView there
             ["AddNewPlayer"] = "EditProfileView",  // SegueToAddNewPlayer: the player form (EditTeamView, PlayersView, SelectPlayersView)
             ["AddNewTeam"] = "EditTeamView",  // SelectTeamsView.SegueToAddNewTeam: the team form
@@ -159,11 +160,12 @@ namespace Meldaren.Host
         };
 
         // What the prefab sets on the widget a field holds, by "Class.field": a property and its value (of the widget, or
-        // else of a component beside it: the text a LinkOpener sits on).
+        // else of a component beside it: the text a LinkOpener sits on; a GameObject's: its text, a hint's).
         static readonly (string Field, string Member, object Value)[] Settings =
         {
             ("RegisterGameView.linkOpener", "text", "I have read and accept the <link=\"UserAgreement\">User Agreement</link>"),  // its link opens the agreement, the rest ticks the box
             ("LicenseKeyPopup.linkOpener", "text", "Still can't find it? Visit our <link=\"Help\">Help Centre</link>"),  // its link opens the help page
+            ("UnregisteredJoinGameOverlayView.errorHint", "text", "Please accept the User Agreement"),  // shown while the join is refused
             ("RegisterGameView.AllowMarketingToggleEmail", "isOn", true),  // on, as the view sets marketing (and resets the toggle)
             ("UIGameDurationSlider.slider", "maxValue", 2f),  // a step for each game length (StandardGameConfig.RingOptions)
             ("UIGameDurationSlider.slider", "wholeNumbers", true),
@@ -530,7 +532,8 @@ namespace Meldaren.Host
                     AddParts(component, field.Name, parts, count);
                 foreach (var (_, member, setting) in Settings.Where(x => x.Field == component.GetType().Name + "." + field.Name))
                 {
-                    var widget = value.GetType().GetProperty(member) != null ? value : ((Component)value).GetComponents<Component>().First(c => c.GetType().GetProperty(member) != null);
+                    var widget = value is GameObject hint ? hint.AddComponent<TextMeshProUGUI>()
+                        : value.GetType().GetProperty(member) != null ? value : ((Component)value).GetComponents<Component>().First(c => c.GetType().GetProperty(member) != null);
                     widget.GetType().GetProperty(member).SetValue(widget, setting);
                 }
                 if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call))

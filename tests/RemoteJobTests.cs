@@ -96,18 +96,19 @@ namespace Meldaren.Tests
         }
 
         // The phone, from its first screen (registration refused), to the room of the code: the unregistered home's
-        // join button, the code typed, join.
-        static void JoinWithCode(Phone phone, string code)
+        // join button, the code typed, the user agreement accepted (unless not agreed), join.
+        static void JoinWithCode(Phone phone, string code, bool agreed = true)
         {
             phone.WaitFor("RegisterGameView");
             phone.Tap("RegisterGameView.ButtonCloseTapped");
             phone.WaitFor("HomeUnregisteredView");
             phone.Tap("HomeUnregisteredView.ButtonJoinGameTapped");
-            PlayerLoop.RunUntil(() => phone.Shows("FirstGameInfoPopupView") || phone.Shows("JoinGameOverlayView"), 10);
+            PlayerLoop.RunUntil(() => phone.Shows("FirstGameInfoPopupView") || phone.Shows("UnregisteredJoinGameOverlayView"), 10);
             if (phone.Shows("FirstGameInfoPopupView")) phone.Tap("FirstGameInfoPopupView.ButtonJustPlayTapped");  // a first game
-            phone.WaitFor("JoinGameOverlayView");
-            phone.Tap("JoinGameOverlayView.inputField " + code);
-            phone.Tap("JoinGameOverlayView.ButtonJoinTapped");
+            phone.WaitFor("UnregisteredJoinGameOverlayView");
+            phone.Tap("UnregisteredJoinGameOverlayView.inputField " + code);
+            if (agreed) phone.Tap("UnregisteredJoinGameOverlayView.userAgreementToggle");
+            phone.Tap("UnregisteredJoinGameOverlayView.ButtonJoinTapped");
         }
 
         // The TV's lobby with the phone in it (J3 done).
@@ -331,7 +332,12 @@ namespace Meldaren.Tests
                 photon.OnPlayerEnterRoom += id => entered.Add(id);
 
                 phone = new Phone(servers.DataFolder);
-                JoinWithCode(phone, photon.RoomName.ToUpperInvariant());
+                JoinWithCode(phone, photon.RoomName.ToUpperInvariant(), agreed: false);
+                Assert.True(PlayerLoop.RunUntil(() => phone.Screen.Contains("errorHint: "), 10), phone.Screen);  // refused: its hint
+                PlayerLoop.RunUntil(() => photon.PlayerCounter > 1, 3);
+                Assert.Equal(1, photon.PlayerCounter);
+                phone.Tap("UnregisteredJoinGameOverlayView.userAgreementToggle");
+                phone.Tap("UnregisteredJoinGameOverlayView.ButtonJoinTapped");
                 phone.WaitFor("SelectRemotePlayerView");
 
                 Assert.True(PlayerLoop.RunUntil(() => photon.PlayerCounter == 2, 20));
