@@ -545,9 +545,8 @@ namespace Meldaren.Host
                         : value.GetType().GetProperty(member) != null ? value : ((Component)value).GetComponents<Component>().First(c => c.GetType().GetProperty(member) != null);
                     widget.GetType().GetProperty(member).SetValue(widget, setting);
                 }
-                if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call))
-                    ((Slider)value).onValueChanged.AddListener(v => component.GetType().GetMethod(call).Invoke(component,
-                        component.GetType().GetMethod(call).GetParameters().Length == 0 ? null : new object[] { v }));  // the slider's value where the method takes one
+                if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call) && component.GetType().GetMethod(call) is MethodInfo method)
+                    ((Slider)value).onValueChanged.AddListener(v => method.Invoke(component, method.GetParameters().Length == 0 ? null : new object[] { v }));  // the slider's value where the method takes one
                 if (value is UISegue segue)
                 {
                     segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired)

@@ -52,7 +52,7 @@ namespace TMPro
 
         public void OnPointerClick(PointerEventData eventData) { Show(); }
 
-        public void Show()
+        void Show()
         {
             if (m_items.Count > 0 || template == null || !IsInteractable()) return;
             foreach (var option in m_options)
