@@ -55,6 +55,7 @@ namespace Meldaren.Host
             ["SelectRemoteQuestionView.SegueNext"] = "QuestionIntroView",  // J7: the virtual board's category chosen → its intro
             ["Leaderboasrd"] = "LeaderboardView",  // SeguetoLeaderboasrdView (the code's spelling): the round's end, J12
             ["SettingsView.segueToSoundSettings"] = "SoundSettingsOverlayView",  // a game view's sound button: the overlay it hides and listens to
+            ["SelectRemoteQuestionView.SegueBack"] = "SelectQuestionView",  // the virtual board's back: the category choice, also when the leaderboard opened it
         };
 
         // Segues that open over the view performing them, which stays shown and listening beneath (besides overlays:
@@ -180,6 +181,12 @@ namespace Meldaren.Host
             ["SoundSettingsView.musicSlider"] = "SetMusicVolume",  // the home's sound sliders: each sets its volume
             ["SoundSettingsView.sfxSlider"] = "SetSFXVolume",
             ["SoundSettingsView.chatSlider"] = "SetVoiceChatVolume",
+        };
+
+        // The method of its view a button's onClick calls in the prefab, where the field holds the button's GameObject, by "View.field".
+        static readonly Dictionary<string, string> ButtonCalls = new Dictionary<string, string>
+        {
+            ["WinningView.HomeButton"] = "ButtonNextTapped",  // home: asked to confirm, then the save deleted and the game left
         };
 
         // The list item a dropdown's prefab holds as its template (TMP_Dropdown.template) where a UIDropdownSelector takes
@@ -547,6 +554,8 @@ namespace Meldaren.Host
                 }
                 if (SliderCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var call) && component.GetType().GetMethod(call) is MethodInfo method)
                     ((Slider)value).onValueChanged.AddListener(v => method.Invoke(component, method.GetParameters().Length == 0 ? null : new object[] { v }));  // the slider's value where the method takes one
+                if (ButtonCalls.TryGetValue(component.GetType().Name + "." + field.Name, out var tapped) && component.GetType().GetMethod(tapped) is MethodInfo handler)
+                    ((GameObject)value).AddComponent<Button>().onClick.AddListener(() => handler.Invoke(component, null));
                 if (value is UISegue segue)
                 {
                     segue.targetView = Wiring.TryGetValue(component.name + "." + field.Name, out var wired)

@@ -38,7 +38,9 @@ namespace Meldaren.Tests
 
         // J7: the first roll asks the board type (SelectBoardTypeView, virtual as it opens) → the virtual board
         // (SelectRemoteQuestionView) → its dice (RollADiceView, DiceController/DiceModel) rolled → a space the roll
-        // reaches (BoardController.PossibleSpaces, the BoardData asset) tapped: the player's piece goes there.
+        // reaches (BoardController.PossibleSpaces, the BoardData asset) tapped: the player's piece goes there, its
+        // question asked. Both players answer wrong → the round's end → Continue: the board again, whose Back shows
+        // the category choice (not the leaderboard, whose Continue would save the round twice).
         [Fact]
         public void J7_BoardTypeThenDiceOnTheVirtualBoard()
         {
@@ -59,9 +61,22 @@ namespace Meldaren.Tests
                 Assert.InRange(dice.Result, 1, 6);
 
                 var offered = scene.Get<BoardController>().PossibleSpaces(game.GameData.CurrentPlayer.BoardIndex, dice.Result);
-                Assert.NotEmpty(offered);
-                Tap(scene, "SelectRemoteQuestionView.VirtualBoardCategoryButtons " + offered[0].Index);
-                Until(scene, () => game.GameData.CurrentPlayer.BoardIndex == offered[0].Index, "the piece on the space");
+                var buttons = ((SelectRemoteQuestionView)board).VirtualBoardCategoryButtons;
+                var space = offered.First(s => !buttons[s.Index].Type.ToString().StartsWith("RING") && buttons[s.Index].Type != VirtualBoardData.BoardType.RESETPOSITIONBONUS);
+                Tap(scene, "SelectRemoteQuestionView.VirtualBoardCategoryButtons " + space.Index);
+                Until(scene, () => game.GameData.CurrentPlayer.BoardIndex == space.Index, "the piece on the space");
+
+                var question = (QuestionView)scene.View("QuestionView");
+                Until(scene, () => question.IsVisible && question.Answers.All(a => a.Answer.text.Length > 0), "its question", 60);
+                GameJobTests.Answer(scene, question, right: false);
+                Tap(scene, "QuestionResultOverlayView.ButtonNextTapped");
+                Shown(scene, "SelectQuestionView");
+                GameJobTests.Answer(scene, GameJobTests.Question(scene, 2), right: false);
+                Tap(scene, "QuestionResultOverlayView.ButtonNextTapped");
+                Tap(scene, "LeaderboardView.ButtonContinueTapped");
+                Shown(scene, "SelectRemoteQuestionView");
+                Tap(scene, "SelectRemoteQuestionView.ButtonBackTapped");
+                Until(scene, () => scene.View("SelectQuestionView").IsVisible && !board.IsVisible && !scene.View("LeaderboardView").IsVisible, "the category choice");
             }
             finally { End(scene); }
         }
@@ -145,7 +160,7 @@ namespace Meldaren.Tests
         }
 
         // The quiz bomb, reached as J11 reaches its bonus (the config: the quiz bomb only, won always or never, its
-        // reward one more of each assist): the bomb tapped → the countdown → the win or loss timeline, whose end
+        // reward one more of each assist): the bomb tapped → the countdown, second by second → the win or loss timeline, whose end
         // completes the bonus → back to the question, with the reward or without any assist.
         [Theory]
         [InlineData(true)]
@@ -163,8 +178,15 @@ namespace Meldaren.Tests
                 var before = player.Assists.Select(a => a.Amount).ToList();
 
                 var bomb = Bonus(scene, "BonusQuizBombView");
+                var countdown = Field<TMPro.TMP_Text>(bomb, "countdown");
+                var shown = new List<string>();
                 Tap(scene, "BonusQuizBombView.ButtonBombTapped");
-                Until(scene, () => !bomb.IsVisible && scene.View("QuestionIntroView").IsVisible, "back to the question");
+                Until(scene, () =>
+                {
+                    if (shown.LastOrDefault() != countdown.text) shown.Add(countdown.text);
+                    return !bomb.IsVisible && scene.View("QuestionIntroView").IsVisible;
+                }, "back to the question");
+                Assert.Equal(new[] { "3", "2", "1", "0" }, shown.Take(4));
                 Assert.Equal(won, scene.Get<QuizBombModel>().GameData.IsWinner);
                 Assert.Equal(won ? before.Select(a => a + 1) : before.Select(a => 0), player.Assists.Select(a => a.Amount));
             }
@@ -221,6 +243,29 @@ namespace Meldaren.Tests
                 Tap(scene, "GoldenQuestionWinView.ButtonHomeTapped");
                 Answer(scene, Constants.TERM_OK);
                 Until(scene, () => scene.VisibleViews.Select(v => v.name).SequenceEqual(new[] { "HomeRegisteredView" }), "back home");
+            }
+            finally { End(scene); }
+        }
+
+        // J13: the game won, the golden question offered → WinningView's home: its alert; Cancel keeps the view, the
+        // save and the room; OK deletes the save, leaves the room → HomeRegisteredView alone.
+        [Fact]
+        public void J13_TheWinningViewsHomeAsksThenLeavesTheGame()
+        {
+            var scene = StartGame();
+            try
+            {
+                WinTheGame(scene);
+                var winning = scene.View("WinningView");
+                Until(scene, () => Field<GameObject>(winning, "goldenQuestionButton") != null, "golden button");
+                Tap(scene, "WinningView.HomeButton");
+                Answer(scene, Constants.TERM_CANCEL);
+                Until(scene, () => !scene.View("ModalView").IsVisible, "the alert closed");
+                Assert.True(winning.IsVisible && PlayerPrefs.HasKey("SavedGame") && Photon.Pun.PhotonNetwork.InRoom);
+                Tap(scene, "WinningView.HomeButton");
+                Answer(scene, Constants.TERM_OK);
+                Until(scene, () => scene.VisibleViews.Select(v => v.name).SequenceEqual(new[] { "HomeRegisteredView" }), "back home");
+                Assert.False(PlayerPrefs.HasKey("SavedGame") || Photon.Pun.PhotonNetwork.InRoom);
             }
             finally { End(scene); }
         }

@@ -9,7 +9,7 @@ namespace Meldaren.Data.Bonuses
         public int PlayerId;
         public List<string> Rewards = new List<string>();
         public int WinProbability;
-        public int CountdownTimer;
+        public int CountdownTimer = 3;  // the seconds the tapped bomb counts down before it goes off or pays out
         // Index of the reward won, -1 when the bomb went off.
         public int Result = -1;
         public bool IsWinner;
