@@ -50,12 +50,20 @@ namespace Meldaren.Tests
                 Tap(scene, "HomeRegisteredView.ButtonTapMenuTapped ShopTapped");
                 var shop = (ShopView)Shown(scene, "ShopView");
                 Until(scene, () => shop.Categories.Cells.Count > 0, "the shop's cells");
-                var names = shop.Categories.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text).ToList();
+                List<string> Shop() => shop.Categories.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text).ToList();
+                var names = Shop();
                 Assert.Contains("Explorers", names);   // the pack
                 Assert.Contains("Space", names);       // a paid category
                 Assert.Contains("Sport", names);       // an add-on the user owns
                 Assert.DoesNotContain("Random", names);
                 Assert.Equal(CategoryCellData.CellState.Locked, shop.Categories.Cells[names.IndexOf("Space")].GetComponent<UICategoryCell>().CurrentState);
+
+                // The sort's list (Latest hidden, Price, Recommended): Price puts the unowned by their price tier before the
+                // owned, Recommended restores the order.
+                Pick(scene, "ShopView.sortByDropdown", 1);
+                Until(scene, () => Shop().SequenceEqual(new[] { "Explorers", "Space", "Animals", "Sport", "Music", "Film and TV", "Food and Drink" }), "the shop by price");
+                Pick(scene, "ShopView.sortByDropdown", 2);
+                Until(scene, () => Shop().SequenceEqual(names), "the shop as recommended");
 
                 Tap(scene, "ShopView.Categories " + names.IndexOf("Space"));
                 var purchase = (PurchaseCategoryView)Shown(scene, "PurchaseCategoryView");
@@ -76,8 +84,7 @@ namespace Meldaren.Tests
                 Tap(scene, "PurchaseCategoryView.ButtonCloseTapped");
                 Shown(scene, "ShopView");
                 Pick(scene, "ShopView.filterDropdown", 3);
-                Until(scene, () => shop.Categories.Cells.Select(c => c.GetComponent<UICategoryCell>().CategoryName.text)
-                    .SequenceEqual(new[] { "Explorers", "Animals", "Music", "Film and TV" }), "the Family group");
+                Until(scene, () => Shop().SequenceEqual(new[] { "Explorers", "Animals", "Music", "Film and TV" }), "the Family group");
             }
             finally { End(scene); }
         }
