@@ -166,6 +166,7 @@ namespace Meldaren.Host
         {
             ("RegisterGameView.linkOpener", "text", "I have read and accept the <link=\"UserAgreement\">User Agreement</link>"),  // its link opens the agreement, the rest ticks the box
             ("LicenseKeyPopup.linkOpener", "text", "Still can't find it? Visit our <link=\"Help\">Help Centre</link>"),  // its link opens the help page
+            ("UnregisteredJoinGameOverlayView.linkOpener", "text", "I have read and accept the <link=\"UserAgreement\">User Agreement</link>"),  // as the registration's
             ("UnregisteredJoinGameOverlayView.errorHint", "text", "Please accept the User Agreement"),  // shown while the join is refused
             ("RegisterGameView.AllowMarketingToggleEmail", "isOn", true),  // on, as the view sets marketing (and resets the toggle)
             ("UIGameDurationSlider.slider", "maxValue", 2f),  // a step for each game length (StandardGameConfig.RingOptions)

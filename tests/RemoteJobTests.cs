@@ -336,7 +336,14 @@ namespace Meldaren.Tests
                 Assert.True(PlayerLoop.RunUntil(() => phone.Screen.Contains("errorHint: "), 10), phone.Screen);  // refused: its hint
                 PlayerLoop.RunUntil(() => photon.PlayerCounter > 1, 3);
                 Assert.Equal(1, photon.PlayerCounter);
-                phone.Tap("UnregisteredJoinGameOverlayView.userAgreementToggle");
+                // The agreement's link opens it over the overlay, its PDF loaded; the sentence's other words tick the box.
+                phone.Tap("UnregisteredJoinGameOverlayView.linkOpener User Agreement");
+                phone.WaitFor("UserAgreementOverlay");
+                Assert.True(PlayerLoop.RunUntil(() => phone.Output.Contains("Load completed = "), 10), phone.Output);
+                phone.Tap("UserAgreementOverlay.ButtonCloseTapped");
+                Assert.True(PlayerLoop.RunUntil(() => !phone.Shows("UserAgreementOverlay"), 10), phone.Screen);
+                Assert.True(phone.Shows("UnregisteredJoinGameOverlayView"), phone.Screen);
+                phone.Tap("UnregisteredJoinGameOverlayView.linkOpener I have read");
                 phone.Tap("UnregisteredJoinGameOverlayView.ButtonJoinTapped");
                 phone.WaitFor("SelectRemotePlayerView");
 
