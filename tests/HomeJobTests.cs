@@ -58,11 +58,9 @@ namespace Meldaren.Tests
                 Assert.DoesNotContain("Random", names);
                 Assert.Equal(CategoryCellData.CellState.Locked, shop.Categories.Cells[names.IndexOf("Space")].GetComponent<UICategoryCell>().CurrentState);
 
-                // The sort's list (Latest hidden, Price, Recommended): Price puts the unowned by their price tier before the
-                // owned, Recommended restores the order.
+                // The sort's list leaves out Price and random (Latest hidden); Recommended keeps the order.
+                Assert.Equal(new[] { "Latest", "Recommended" }, Field<TMPro.TMP_Dropdown>(shop, "sortByDropdown").options.Select(o => o.text));
                 Pick(scene, "ShopView.sortByDropdown", 1);
-                Until(scene, () => Shop().SequenceEqual(new[] { "Explorers", "Space", "Animals", "Sport", "Music", "Film and TV", "Food and Drink" }), "the shop by price");
-                Pick(scene, "ShopView.sortByDropdown", 2);
                 Until(scene, () => Shop().SequenceEqual(names), "the shop as recommended");
 
                 Tap(scene, "ShopView.Categories " + names.IndexOf("Space"));

@@ -110,7 +110,7 @@ namespace Meldaren.UI
             sortingOptions = sortingOptions
                                                 .Where(delegate(CategoriesSort.Type sortType)
                                                 {
-                                                    return sortType != CategoriesSort.Type.random;
+                                                    return sortType != CategoriesSort.Type.Price && sortType != CategoriesSort.Type.random;
                                                 })
                                                 .ToList();
 
