@@ -96,7 +96,7 @@ namespace Meldaren.Models
 
             var rawText = www.downloadHandler.text;
 
-            Debug.Log($"[ApiModel] POST Request finished. Url: {GetSimpleUrlForLogs(url)} with data {requestDataString}\nResponse: ({www.responseCode}) {rawText}");
+            Debug.Log($"[ApiModel] POST Request finished. Url: {GetSimpleUrlForLogs(url)}\nResponse: ({www.responseCode})");
 
             var statusHandler = new ApiCallStatusHandler(www);
             statusHandler.ProcessResponse();
