@@ -174,7 +174,7 @@ public class VideoObject : MonoBehaviour
             }
         }
 
-        if (hasError)
+        if (!isPrepared)
         {
             onError?.Invoke("Loading video " + key + " failed");
         }
