@@ -360,9 +360,10 @@ public class AudioModel : MonoBehaviour, IModel
     {
         if (musicPlaying.TryGetValue(key, out AudioObject audioObject))
         {
+            musicPlaying.Remove(key);
             audioObject.Source.DOFade(0, fadeOutSeconds).SetEase(fadeEasing).OnComplete(() => {
 				audioObject.Source.Stop();
-				StartCoroutine(WaitForMusicEnd(key));
+				Destroy(audioObject.gameObject);
 			});
         }
     }
