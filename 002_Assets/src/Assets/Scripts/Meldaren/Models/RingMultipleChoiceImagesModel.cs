@@ -86,7 +86,7 @@ namespace Meldaren.Models
             };
             
             RingData.Answers = RingData.RingData.Options.GetRange(0, RingData.RingData.Answer[0]);
-            RingData.ShuffleOptions = RingData.RingData.Options.OrderBy(x => new System.Random().Next(0, RingData.RingData.Options.Count)).ToList();    
+            RingData.ShuffleOptions = RingData.RingData.Options.OrderBy(x => UnityEngine.Random.value).ToList();    
             if (IsHost)
             {
                 photonView.RPC("RingInitComplete", RpcTarget.All, JsonConvert.SerializeObject(RingData));
