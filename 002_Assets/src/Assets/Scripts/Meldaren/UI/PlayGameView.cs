@@ -305,7 +305,7 @@ namespace Meldaren.UI
 		private void SetRemotePlayersEvent(int[] connectedId)
 		{
 			string remotePlayers = PhotonController.GetSelectedRemotePlayers();
-            if (remotePlayers != null)
+            if (!string.IsNullOrEmpty(remotePlayers))
             {
 				selectedRemotePlayers = JsonConvert.DeserializeObject<Dictionary<int, string>>(remotePlayers);
             }
@@ -595,11 +595,13 @@ namespace Meldaren.UI
                         }, (error) =>
                         {
                             ButtonPlay.SetActive(true);
+                            LoadingView.Instance.Hide();
                             ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetFinalRoundQuestions), false);
                         });
                     }, (error) =>
                     {
                         ButtonPlay.SetActive(true);
+                        LoadingView.Instance.Hide();
                         Debug.LogError(error);
                         ModalView.Instance.ShowAlert(new AlertData(error, ErrorCodes.GetQuestions), false);
                     });
