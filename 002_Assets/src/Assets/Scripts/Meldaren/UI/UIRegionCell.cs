@@ -86,8 +86,7 @@ namespace Meldaren.UI
                     {
                         if (term == Constants.TERM_CONFIRM)
                         {
-                            ChangeRegion();
-                            GameController.DeleteGameSave();
+                            ChangeRegion(true);
                         }
                     });
             }
@@ -110,13 +109,17 @@ namespace Meldaren.UI
             }
         }
 
-        private void ChangeRegion()
+        private void ChangeRegion(bool deleteSave = false)
         {
             if (PlayerPrefs.HasKey("CountryID"))
             {
                 SettingsController.ChangeRegion(GameRegistrationModel.User, region,
                     (data) =>
                         {
+                            if (deleteSave)
+                            {
+                                GameController.DeleteGameSave();
+                            }
                             SettingsController.SetAppLanguage(region.Language);
                         },
                     () =>
@@ -126,6 +129,10 @@ namespace Meldaren.UI
             }
             else
             {
+                if (deleteSave)
+                {
+                    GameController.DeleteGameSave();
+                }
                 SettingsController.SetAppLanguage(region.Language);
             }
         }
