@@ -22,8 +22,8 @@ namespace Photon.Pun
             set { PhotonClient.NickName = value; PhotonClient.LocalPlayer.NickName = value; }
         }
 
-        // How long (ms) the connection is kept while the app is in the background; kept as a setting only.
-        public static float KeepAliveInBackground { get; set; } = 60000f;
+        // How long (seconds) the connection is kept while the app is in the background; kept as a setting only.
+        public static float KeepAliveInBackground { get; set; } = 60f;
 
         public static bool IsMessageQueueRunning
         {

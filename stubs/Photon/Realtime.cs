@@ -123,6 +123,7 @@ namespace Photon.Realtime
         public const int GameFull = 32765;
         public const int GameClosed = 32764;
         public const int GameDoesNotExist = 32758;
+        public const int JoinFailedFoundInactiveJoiner = 32749;
         public const int JoinFailedWithRejoinerNotFound = 32748;
         public const int JoinFailedFoundActiveJoiner = 32746;
     }

@@ -128,6 +128,7 @@ namespace Meldaren.Models
         private bool wasInRoomWhenPaused;
         private bool isCreatingWithNewCode;
         private string joinAfterConnect;
+        private string lastJoinCode;
         private Dictionary<int, string> remotePlayers = new Dictionary<int, string>();
         private string selectedPlayers;
         private string currentQuestionData;
@@ -260,7 +261,7 @@ namespace Meldaren.Models
 
             PhotonNetwork.AuthValues = new AuthenticationValues();
             PhotonNetwork.AuthValues.UserId = SystemInfo.deviceUniqueIdentifier;
-            PhotonNetwork.KeepAliveInBackground = 60000f;
+            PhotonNetwork.KeepAliveInBackground = 60f;
             PhotonNetwork.ConnectUsingSettings();
         }
 
@@ -303,6 +304,7 @@ namespace Meldaren.Models
                 return;
             }
 
+            lastJoinCode = code;
             if (!PhotonNetwork.JoinRoom(code))
                 OnJoinedRoomFailedEvent?.Invoke(-1, "Not connected to Photon.");
         }
@@ -596,6 +598,9 @@ namespace Meldaren.Models
         public override void OnJoinRoomFailed(short returnCode, string message)
         {
             base.OnJoinRoomFailed(returnCode, message);
+            if (returnCode == ErrorCode.JoinFailedFoundInactiveJoiner && !string.IsNullOrEmpty(lastJoinCode)
+                && PhotonNetwork.RejoinRoom(lastJoinCode))
+                return;
             OnJoinedRoomFailedEvent?.Invoke(returnCode, message);
         }
 
