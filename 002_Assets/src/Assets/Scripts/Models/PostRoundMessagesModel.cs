@@ -30,7 +30,7 @@ namespace Meldaren.Models
                         List<Player> sortedPlayers = GameModel.GameData.Players.OrderByDescending(p => p.CollectedPoints).ToList();
 
                         int spread = sortedPlayers[0].CollectedPoints;
-                        for (int i = 1; i < sortedPlayers.Count; i++)
+                        for (int i = 1; i < sortedPlayers.Count && i < 2; i++)
                         {
                             spread -= sortedPlayers[i].CollectedPoints;
                         }
@@ -60,7 +60,7 @@ namespace Meldaren.Models
                         List<Player> sortedPlayers = GameModel.GameData.Players.OrderByDescending(p => p.CollectedRings.Count).ToList();
 
                         int spread = sortedPlayers[0].CollectedRings.Count;
-                        for (int i = 1; i < sortedPlayers.Count; i++)
+                        for (int i = 1; i < sortedPlayers.Count && i < 2; i++)
                         {
                             spread -= sortedPlayers[i].CollectedRings.Count;
                         }
