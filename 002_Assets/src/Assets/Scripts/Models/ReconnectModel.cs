@@ -335,7 +335,7 @@ namespace Meldaren.Models
                 string reconnectData = (string)customSavedGame;
                 JsonSerializerSettings settings = new JsonSerializerSettings
                 {
-                    TypeNameHandling = TypeNameHandling.All
+                    TypeNameHandling = TypeNameHandling.None
                 };
                 ReconnectData = JsonConvert.DeserializeObject<ReconnectData>(reconnectData, settings);
                 SaveReconnectData(reconnectData);
@@ -399,7 +399,7 @@ namespace Meldaren.Models
                 {
                     JsonSerializerSettings settings = new JsonSerializerSettings
                     {
-                        TypeNameHandling = TypeNameHandling.All
+                        TypeNameHandling = TypeNameHandling.None
                     };
                     ReconnectData = JsonConvert.DeserializeObject<ReconnectData>(reconnectData, settings);
                 }
@@ -447,7 +447,7 @@ namespace Meldaren.Models
             {
                 JsonSerializerSettings settings = new JsonSerializerSettings
                 {
-                    TypeNameHandling = TypeNameHandling.All
+                    TypeNameHandling = TypeNameHandling.None
                 };
                 ReconnectData = JsonConvert.DeserializeObject<ReconnectData>(
                     (string)GetPhotonRoomCustomProperties(PhotonData.reconnectGameData), settings);
@@ -937,6 +937,15 @@ namespace Meldaren.Models
                             {
                                 SetGoldenQuestionViewData(goldenQuestionConfig, OnSuccess, onError);
                             }
+                        }
+                        else
+                        {
+                            PhotonModel.MessagePassing(true);
+                            waitForStateTransition = (string stateName) =>
+                            {
+                                Invoke(nameof(WaitAndReconnectGame), 1f);
+                                waitForStateTransition = null;
+                            };
                         }
                     }
                     else
