@@ -6,8 +6,8 @@ namespace Meldaren.Models
 {
     /// <summary>
     /// JSON (Newtonsoft) forms of the data the game keeps in files and sends through Photon:
-    /// the game data, a player (as UTF-8 bytes for RPCs), the reconnect data (with type names,
-    /// as ReconnectModel reads it back) and any other object.
+    /// the game data, a player (as UTF-8 bytes for RPCs), the reconnect data (written with type names,
+    /// read back without them) and any other object.
     /// </summary>
     public static class Serialization
     {
@@ -51,7 +51,7 @@ namespace Meldaren.Models
 
         public static ReconnectData DeserializeReconnectData(string json)
         {
-            return JsonConvert.DeserializeObject<ReconnectData>(json, reconnectSettings);
+            return JsonConvert.DeserializeObject<ReconnectData>(json);
         }
     }
 }
