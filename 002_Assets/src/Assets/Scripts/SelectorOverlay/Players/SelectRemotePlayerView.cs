@@ -273,7 +273,8 @@ public class SelectRemotePlayerView : SettingsView, IReconnectableView
         if (string.IsNullOrEmpty(removeRemotePlayers)) return;
         var removeRemotePlayer = JsonConvert.DeserializeObject<Dictionary<string,string>>(removeRemotePlayers);
         connectedRemotePlayers = PhotonController.GetAllRemotePlayers();
-        selectedRemotePlayers = JsonConvert.DeserializeObject<Dictionary<int, string>>(PhotonController.GetSelectedRemotePlayers());
+        var selectedPlayers = PhotonController.GetSelectedRemotePlayers();
+        if (selectedPlayers != null) selectedRemotePlayers = JsonConvert.DeserializeObject<Dictionary<int, string>>(selectedPlayers);
         for (int i = 0; i < Players.Cells.Count; i++)
         {
             if ((connectedRemotePlayers != null) && (connectedRemotePlayers.ContainsKey(Players.Cells[i].GetComponent<UIRemotePlayerCell>().GetPlayerId)))
@@ -465,6 +466,10 @@ public class SelectRemotePlayerView : SettingsView, IReconnectableView
         {
             VoiceModel.MicModalShown = true;
             ShowMicModal();
+        }
+        else
+        {
+            SegueToPlayGameView.Perform();
         }
 
         PhotonModel.StartGameEvent -= StartGameEvent;
