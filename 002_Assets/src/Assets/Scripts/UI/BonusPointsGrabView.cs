@@ -152,6 +152,10 @@ namespace Meldaren.UI
 			{
 				innerSlotsTween.Kill();
 			}
+			if (completeAnimation != null)
+			{
+				completeAnimation.Kill();
+			}
 
 			starsTimeline.Stop();
 			animatedBackground.SetActive(false);
