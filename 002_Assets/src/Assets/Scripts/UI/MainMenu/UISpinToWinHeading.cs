@@ -51,8 +51,9 @@ namespace Meldaren.UI
                     GameObject wordView = Instantiate(this.word, lineObj.transform);
                     if (displayedWord.Contains(sizeDetection))
                     {
-                        fontSize = float.Parse(displayedWord.Substring(6, 3)); //size definition max 3 digits
-                        displayedWord = displayedWord.Substring(10);
+                        int sizeEnd = displayedWord.IndexOf('>', 6);
+                        fontSize = float.Parse(displayedWord.Substring(6, sizeEnd - 6)); //size definition up to closing bracket
+                        displayedWord = displayedWord.Substring(sizeEnd + 1);
                     }
 
                     if (displayedWord.Contains(sizeCanceletion))
