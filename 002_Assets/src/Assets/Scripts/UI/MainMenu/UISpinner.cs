@@ -41,7 +41,7 @@ namespace Meldaren.UI
             this.spinWheelOptions = spinWheelOptions;
             counter = spinWheelOptions.Count;
 
-            fullAngle = 360 / counter;
+            fullAngle = 360f / counter;
             halfAngle = fullAngle / 2;
             for (int i = 0; i < counter; i++)
             {
