@@ -260,6 +260,7 @@ namespace Meldaren.UI
 
             geniusTexture.Cleanup();
             DestroyGenius();
+            ReleaseContent();
             arrowsAnimation.KillAnimation();
 
             foreach (SoftMasking.SoftMask mask in masks)
@@ -273,6 +274,21 @@ namespace Meldaren.UI
             standardGameVideoPlayer.Release();
             pointsGameVideoPlayer.Release();
             VideoModel.GameSetupVideoPlayer.Release();
+        }
+
+        private void ReleaseContent()
+        {
+            if (individuals != null)
+            {
+                Addressables.ReleaseInstance(individuals);
+                individuals = null;
+            }
+
+            if (teams != null)
+            {
+                Addressables.ReleaseInstance(teams);
+                teams = null;
+            }
         }
 
         private void SetSetupState(GameSetup.State state)
@@ -314,6 +330,8 @@ namespace Meldaren.UI
 
             if (state == GameSetup.State.PlayersType)
             {
+                ReleaseContent();
+
                 Addressables.InstantiateAsync("IndividualsContent.prefab", individualsContentRoot, false)
                 .Completed += (AsyncOperationHandle<GameObject> handle) =>
                 {
@@ -329,8 +347,7 @@ namespace Meldaren.UI
             }
             else
             {
-                Addressables.ReleaseInstance(individuals);
-                Addressables.ReleaseInstance(teams);
+                ReleaseContent();
             }
         }
 
