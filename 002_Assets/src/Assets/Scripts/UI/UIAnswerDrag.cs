@@ -171,6 +171,7 @@ namespace Meldaren.UI
             swap2.Rect.anchoredPosition = swap1.prevPosition;
 
             swap1.OnDropObject(swap2Id);
+            swap1.droppedOnSlot = true;
             swap2.OnDropObject(swap1Id);
 
             OnAnswerSwaped?.Invoke(swap1, swap2);
