@@ -60,6 +60,13 @@ namespace Meldaren.UI
 					allColor.RemoveAt(0);
 				}
 			}
+			else if (ringCount <= playerData.CollectedRings.Count)
+			{
+				for (int i = 0; i < ringCount; i++)
+				{
+					newRings.Add(playerData.CollectedRings[i]);
+				}
+			}
 			return newRings;
 		}
 	}
