@@ -1,5 +1,5 @@
 // Stand-in for Unity's asset types: ScriptableObject, Texture/Texture2D (pixels kept in memory), Sprite,
-// RenderTexture, Material/Shader (named float properties), Graphics.ConvertTexture, Resources (a registry the
+// RenderTexture (pixels kept in memory), Material/Shader (named float properties), Graphics.ConvertTexture/Blit, Resources (a registry the
 // host fills), Renderer/SkinnedMeshRenderer/ParticleSystem as plain state. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -74,6 +74,16 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
+        // Reads the given rectangle of the active RenderTexture into this texture at (destX, destY).
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var rt = RenderTexture.active;
+            if (rt == null || rt.pixels == null) return;
+            for (int y = 0; y < (int)source.height && destY + y < height; y++)
+                for (int x = 0; x < (int)source.width && destX + x < width; x++)
+                    pixels[(destY + y) * width + destX + x] = rt.pixels[((int)source.y + y) * rt.width + (int)source.x + x];
+        }
+
         public void Apply() { }
 
         // Compression to a GPU format is a device matter; the pixels stay as they are.
@@ -82,7 +92,11 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
+        internal Color32[] pixels;
+
         public int depth { get; set; }
+
+        public static RenderTexture active { get; set; }
 
         public RenderTexture(int width, int height, int depth)
         {
@@ -100,17 +114,25 @@ namespace UnityEngine
         public static bool ConvertTexture(Texture src, Texture dst)
         {
             if (src == null || dst == null) return false;
-            if (src is Texture2D s && dst is Texture2D d)
-            {
-                var sp = s.GetPixels32();
-                var dp = new Color32[d.width * d.height];
-                for (int y = 0; y < d.height; y++)
-                    for (int x = 0; x < d.width; x++)
-                        dp[y * d.width + x] = s.width == 0 || s.height == 0 ? default(Color32)
-                            : sp[(y * s.height / Math.Max(1, d.height)) * s.width + x * s.width / Math.Max(1, d.width)];
-                d.SetPixels32(dp);
-            }
+            if (src is Texture2D s && dst is Texture2D d) d.SetPixels32(Scaled(s, d.width, d.height));
             return true;
+        }
+
+        // Copies (scales) the source's pixels into the render texture.
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (source is Texture2D s && dest != null) dest.pixels = Scaled(s, dest.width, dest.height);
+        }
+
+        static Color32[] Scaled(Texture2D s, int width, int height)
+        {
+            var sp = s.GetPixels32();
+            var dp = new Color32[width * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    dp[y * width + x] = s.width == 0 || s.height == 0 ? default(Color32)
+                        : sp[(y * s.height / Math.Max(1, height)) * s.width + x * s.width / Math.Max(1, width)];
+            return dp;
         }
     }
 

@@ -318,7 +318,14 @@ public static class ExtenssionMethods
         var newHeight = Mathf.RoundToInt(original.height * scale);
         
         var resized = new Texture2D(newWidth, newHeight, TextureFormat.RGB24, false);
-        Graphics.ConvertTexture(original, resized);
+        var rt = RenderTexture.GetTemporary(newWidth, newHeight);
+        Graphics.Blit(original, rt);
+        var previous = RenderTexture.active;
+        RenderTexture.active = rt;
+        resized.ReadPixels(new Rect(0, 0, newWidth, newHeight), 0, 0);
+        resized.Apply();
+        RenderTexture.active = previous;
+        RenderTexture.ReleaseTemporary(rt);
         resized.Compress(highQuality);
         resized.name = original.name;
         
