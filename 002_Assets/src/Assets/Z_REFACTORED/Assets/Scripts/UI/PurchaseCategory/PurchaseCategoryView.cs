@@ -141,7 +141,7 @@ namespace Meldaren.UI
                 this.CatalogController.LoadCatagoryDataFromCatalog((categoryItems, tags) =>
                 {
                     string itemId = categoryItems.Find(x => x.Data.Id == categoryData.Id).Id;
-                    showBuyButton = !this.GameRegistrationModel.UserInventory.OwnedItems.Exists(x => x == itemId);
+                    showBuyButton = !this.GameRegistrationModel.UserInventory.OwnedItems.Exists(x => x == itemId) && !categoryData.IsFree;
                     this.ButtonBuy.SetActive(showBuyButton);
                 });
             }
@@ -152,7 +152,7 @@ namespace Meldaren.UI
                 multiPacksController.GetQuestionCount(multiPackData, (int count) =>
                 {
                     Questions.text = count.ToString();
-                    showBuyButton = !multiPacksController.IsOwned(multiPackData);
+                    showBuyButton = !multiPacksController.IsOwned(multiPackData) && !multiPackData.IsFree;
                     this.ButtonBuy.SetActive(showBuyButton);
                 });
             }
