@@ -226,6 +226,10 @@ namespace Meldaren.Bonuses
                 WinOverlayTween = null;
             }
 
+            reconnectSequence?.Kill();
+            reconnectSequence = null;
+            CancelInvoke();
+
             bonusIntroTransition.Reset();
             winOverlayTransition.Reset();
             arrowsAnimation.KillAnimation();
