@@ -139,7 +139,7 @@ namespace Meldaren.Models
                 FirstName = FormData.FirstName,
                 LastName = FormData.LastName,
                 DateOfBirth = FormData.DateOfBirth,
-                Address = FormData.Address + FormData.AdditionalAddress,
+                Address = string.IsNullOrEmpty(FormData.AdditionalAddress) ? FormData.Address : (string.IsNullOrEmpty(FormData.Address) ? FormData.AdditionalAddress : FormData.Address + ", " + FormData.AdditionalAddress),
                 City = FormData.City,
                 PostCode = FormData.Postcode,
                 Email = FormData.Email,
