@@ -94,6 +94,7 @@ namespace Meldaren.UI
 
         public void Init(object data)
         {
+            this.IsSelected = false;
             this.SetState(false);
 
             this.playerData = (PlayerData)data;
