@@ -27,8 +27,11 @@ namespace Meldaren.UI
             if (categoryData.PercentageUsed != null && categoryData.PercentageUsed != "Infinity%")
             {
                 string percentageValue = Regex.Match(categoryData.PercentageUsed, @"\d+").Value;
-                float progress = float.Parse(percentageValue) / 100; //We have to divide by 100 because percentageLoaded will be something like "30%"
-                this.ProgressBar.value = progress;
+                float progress;
+                if (float.TryParse(percentageValue, out progress))
+                {
+                    this.ProgressBar.value = progress / 100; //We have to divide by 100 because percentageLoaded will be something like "30%"
+                }
             }
 
             this.CategoryName.text = categoryData.Category;
