@@ -42,7 +42,7 @@ namespace Meldaren.UI
                     answerDrag.OnDropObject(i);
                 }
 
-                if (dropOptions.ContainsKey(options[i]))
+                if (options[i] != null && dropOptions.ContainsKey(options[i]))
                 {
                     dropOptions[options[i]] = i;
                 }
@@ -53,7 +53,7 @@ namespace Meldaren.UI
         {
             for (int i = 0; i < options.Length; i++)
             {
-                if (dropOptions.ContainsKey(options[i]))
+                if (options[i] != null && dropOptions.ContainsKey(options[i]))
                 {
                     dropOptions[options[i]] = i;
                 }
