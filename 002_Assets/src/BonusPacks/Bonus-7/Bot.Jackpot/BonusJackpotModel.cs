@@ -236,6 +236,11 @@ namespace Meldaren.Bonuses.Jackpot
          [PunRPC]
         public void Spinned()
         {
+            if (GameData.SpinStarted)
+            {
+                return;
+            }
+            
             Log($"BonusGameStarted: Jackpot");
             StartBonusGame();
         }
