@@ -84,6 +84,8 @@ namespace UnityEngine
             }
         }
 
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android; } }
+
         // The game's version; the host may set it from its build settings.
         public static string version { get; set; } = "1.0.0";
 

@@ -259,7 +259,7 @@ namespace Meldaren.Models
                 StartCoroutine(ExtenssionMethods.GetRemoteTexture(currentPlayer.ProfilePicturePath, delegate(Texture2D texture)
                 {
                     if(texture != null)
-                        currentPlayer.ProfilePicture = texture;
+                        player.ProfilePicture = texture;
                 }));
             }
             
@@ -337,6 +337,14 @@ namespace Meldaren.Models
             if (Application.isEditor)
             {
                 CropAvatar(Resources.Load<Texture2D>("debugAvatar"));
+                return;
+            }
+            if (Application.isMobilePlatform)
+            {
+                if (isPictureTakeFromCamera)
+                    TakePictureFromCamera();
+                else
+                    TakePictureFromGallery();
                 return;
             }
             var extensions = new[]
