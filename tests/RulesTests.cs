@@ -126,6 +126,12 @@ namespace Meldaren.Tests
             model.SetCurrentPlayer(bob);
             model.StartFinalRound();
             Assert.Equal(8, model.ChooseFinalRoundQuestion().QuestionMasterID);
+
+            // Both answered: nothing is left to ask, so no question (the error alert) and the go not counted.
+            model.AnswerFinalRoundQuestion(model.GameData.UnansweredFinalRoundQuestions.Single(q => q.QuestionMasterID == 8), false);
+            int played = model.GameData.CurrentPlayer.QuestionsPlayed;
+            Assert.Null(model.ChooseFinalRoundQuestion());
+            Assert.Equal(played, model.GameData.CurrentPlayer.QuestionsPlayed);
         }
     }
 

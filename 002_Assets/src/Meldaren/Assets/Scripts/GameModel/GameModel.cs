@@ -1739,7 +1739,8 @@ namespace Meldaren.Models
                     }
                 };
                 ModalView.Instance.ShowAlert(alertData, true);
-                ChooseFinalRoundQuestion();
+                GameData.CurrentPlayer.QuestionsPlayed--;
+                return null;
             }
 
             //start asking question from Final Round spent question
