@@ -25,6 +25,7 @@ namespace Meldaren.Models
             DeleteQuestionsContent();
 
             var loadingQuestions = false;
+            var loadFailed = false;
             foreach (var categoryData in gameData.Categories)
             {
                 loadingQuestions = true;
@@ -77,9 +78,11 @@ namespace Meldaren.Models
                 {
                     Debug.LogError("Get questions not successful " + error);
                     OnError?.Invoke(error);
+                    loadFailed = true;
                     loadingQuestions = false;
                 });
                 yield return new WaitWhile(() => loadingQuestions);
+                if (loadFailed) yield break;
             }
             OnSuccess?.Invoke();
         }
@@ -104,7 +107,7 @@ namespace Meldaren.Models
                 gameData.UnansweredFinalRoundQuestions = response.Questions;
             
                 var spentQuestions = new List<QuestionData>();
-                foreach (var idString in response.SpentQuestionsList.Split(',').ToList())
+                foreach (var idString in response.SpentQuestionsList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList())
                 {
                     if (int.TryParse(idString, out var id))
                     {
