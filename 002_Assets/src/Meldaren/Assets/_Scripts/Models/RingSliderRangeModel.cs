@@ -70,9 +70,9 @@ namespace Meldaren.Models
 
         private void GenerateScaleParts()
         {
-            double min = double.Parse(RingData.RingData.Options[0]);
-            double max = double.Parse(RingData.RingData.Options[1]);
-            double step = double.Parse(RingData.RingData.Options[3]);
+            double min = double.Parse(RingData.RingData.Options[0], System.Globalization.CultureInfo.InvariantCulture);
+            double max = double.Parse(RingData.RingData.Options[1], System.Globalization.CultureInfo.InvariantCulture);
+            double step = double.Parse(RingData.RingData.Options[3], System.Globalization.CultureInfo.InvariantCulture);
             
             double difference = max - min;
             RingData.TotalParts = (int)Math.Round(difference / step);
@@ -298,9 +298,9 @@ namespace Meldaren.Models
         private bool CheckResult()
         {
             double maxValue = RingData.Parts.LastOrDefault(x => x <= RingData.SliderValue);
-            double minValue = RingData.Parts.FirstOrDefault(x => x >= RingData.SliderValue);
+            double minValue = RingData.Parts.Where(x => x >= RingData.SliderValue).DefaultIfEmpty(RingData.SliderValue).First();
             
-            double ans = double.Parse(RingData.RingData.Options[RingData.RingData.Answer[0]]);
+            double ans = double.Parse(RingData.RingData.Options[RingData.RingData.Answer[0]], System.Globalization.CultureInfo.InvariantCulture);
             if (ans >= maxValue && ans <= minValue)
             {
                 return true;
