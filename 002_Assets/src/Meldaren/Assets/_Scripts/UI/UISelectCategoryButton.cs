@@ -24,6 +24,7 @@ namespace Meldaren.UI
 
 		protected CategoryData categoryData;
 		private int buttonThumbnailBigSize = 512;
+		private Texture loadedTexture;
 		protected bool enableInteraction = true;
 
 		private Tween pulse;
@@ -41,7 +42,12 @@ namespace Meldaren.UI
 					{
 						if (texture != null)
 						{
-							CategoryImage.texture = texture.ResizedCopy(this.buttonThumbnailBigSize);
+							if (this.loadedTexture != null)
+							{
+								Destroy(this.loadedTexture);
+							}
+							this.loadedTexture = texture.ResizedCopy(this.buttonThumbnailBigSize);
+							CategoryImage.texture = this.loadedTexture;
 							CategoryImage.texture.name = "Loaded_From_UISelectCategoryButton_" + data.ButtonImagePath;
 							Destroy(texture);
 						}
@@ -146,6 +152,10 @@ namespace Meldaren.UI
 
 		private void OnDestroy()
 		{
+			if (this.loadedTexture != null)
+			{
+				Destroy(this.loadedTexture);
+			}
 		}
 	}
 }
