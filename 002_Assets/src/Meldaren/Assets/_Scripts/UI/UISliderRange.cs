@@ -124,11 +124,11 @@ namespace Meldaren.UI
 		{
 			float sliderVal = this.slider.value == this.slider.minValue ? this.slider.minValue + 0.0001f : this.slider.value;
 			
-	        double h = this.parts.FirstOrDefault(x => x >= sliderVal);
+	        double h = this.parts.Where(x => x >= sliderVal).DefaultIfEmpty(sliderVal).First();
 	        double l = this.parts.LastOrDefault(x => x < sliderVal);
 	       
 			this.sliderValue.text = $"{l}-{h}";
-			this.slider.interactable = this.photonController.IsClickAllowed;
+			this.slider.interactable = this.photonController == null || this.photonController.IsClickAllowed;
 		}
 
 		
