@@ -153,6 +153,11 @@ namespace Meldaren.Models
         {
             Log("SubmitedAnswer: Pitfall");
 
+            if (GameData.IsAnswerSelected)
+            {
+                return;
+            }
+
             StopAllCoroutines();
 
             GameData.IsAnswerSelected = true;
@@ -263,6 +268,11 @@ namespace Meldaren.Models
 
         private void LogAnalytics(GameSessionMetrics.BonusEvent bonusEvent, string metaName = "meta", string metaValue = "")
         {
+            if (GameModel == null)
+            {
+                return;
+            }
+
             AnalyticsController.Instance.AnalyticModel.GameSessionMetrics.LogBonusEvent(bonusType, bonusEvent, GameModel.GameData, metaName, metaValue);
         }
 
