@@ -15,6 +15,8 @@ namespace Meldaren.Models
     {
         readonly string bonusType = "GrabBucks";
 
+        readonly HashSet<int> respawningSlots = new HashSet<int>();
+
         public System.Action OnInitialized { get; set; }
         public System.Action OnBonusGameStarted { get; set; }
         public System.Action OnBonusGameUpdated { get; set; }
@@ -46,6 +48,7 @@ namespace Meldaren.Models
             Config = (PointsGrabConfig)bonusConfig;
 
             IsHost = isHost;
+            respawningSlots.Clear();
 
             GameData = new PointsGrabData()
             {
@@ -158,6 +161,11 @@ namespace Meldaren.Models
 
             CoinSlot slot = GameData.Slots.Find(x => x.Id == slotId);
 
+            if (!respawningSlots.Add(slotId))
+            {
+                return;
+            }
+
             GameData.TotalCollectedPoints += slot.Coin.CoinType == CoinType.Rare ? GameData.RareCoinReward : GameData.CoinReward;
 
             DestroyCoin(slot.Id);
@@ -189,6 +197,8 @@ namespace Meldaren.Models
             Log("RespawnCoin: GrabBucks");
 
             yield return new WaitForSeconds(GameData.RespawnTime);
+
+            respawningSlots.Remove(slotId);
 
             photonView.RPC("RespawnedCoin", RpcTarget.All, slotId);
         }
