@@ -210,6 +210,11 @@ namespace Meldaren.Models
         {
             Log("BonusGameStarted: Quiz Bomb");
 
+            if (GameData.IsBombTapped)
+            {
+                return;
+            }
+
             UpdateBonusGame();
         }
 
