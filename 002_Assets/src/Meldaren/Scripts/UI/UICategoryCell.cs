@@ -286,7 +286,7 @@ namespace Meldaren.UI
                     Match match = Regex.Match(categoryData.PercentageUsed, @"\d+");
                     var perentageValue = match.Value;
 
-                    ProgressBar.value = ((float)float.Parse(perentageValue) / (float)100);
+                    ProgressBar.value = match.Success ? ((float)float.Parse(perentageValue) / (float)100) : 0;
                 }
             }
             else if (itemData is MultiPackData)
