@@ -51,6 +51,7 @@ namespace Meldaren.UI
 		public ViewNavigation ViewNavigation;
         private bool ignoreCachedProfilePicture = false;
         PlayerData cachedData = new PlayerData();
+        private UnityAction<string> firstNameChangedAction, lastNameChangedAction, firstNameSelectAction, nameEndEditAction;
 		public override void ViewWillAppear(UIView sourceView = null)
 		{
 			base.ViewWillAppear(sourceView);
@@ -68,11 +69,11 @@ namespace Meldaren.UI
 			ButtonAdult.OnSelected += AdultAgeSet;
 			FirstNameInputField.onValidateInput += ValidateNameInput;
 			LastNameInputField.onValidateInput += ValidateNameInput;
-			FirstNameInputField.onValueChanged.AddListener(a => { SetPlayerFirstName(); });
-			LastNameInputField.onValueChanged.AddListener(a => { SetPlayerLastName(); });
-			FirstNameInputField.onSelect.AddListener(a => { firstNameHint.SetActive(false); });
-            FirstNameInputField.onEndEdit.AddListener(a => { SetNextSelectableObject(); });
-            LastNameInputField.onEndEdit.AddListener(a => { SetNextSelectableObject(); });
+			FirstNameInputField.onValueChanged.AddListener(firstNameChangedAction = a => { SetPlayerFirstName(); });
+			LastNameInputField.onValueChanged.AddListener(lastNameChangedAction = a => { SetPlayerLastName(); });
+			FirstNameInputField.onSelect.AddListener(firstNameSelectAction = a => { firstNameHint.SetActive(false); });
+            FirstNameInputField.onEndEdit.AddListener(nameEndEditAction = a => { SetNextSelectableObject(); });
+            LastNameInputField.onEndEdit.AddListener(nameEndEditAction);
 			extraTimeToggle.onValueChanged.AddListener(OnExtraTimeToggleTapped);
 			OnPlayerDataUpdated(PlayersModel.CurrentPlayer);
 			StartCoroutine(FixButtonsLayout());
@@ -99,6 +100,11 @@ namespace Meldaren.UI
 			FirstNameInputField.onValidateInput -= ValidateNameInput;
 			LastNameInputField.onValidateInput -= ValidateNameInput;
 			extraTimeToggle.onValueChanged.RemoveListener(OnExtraTimeToggleTapped);
+			FirstNameInputField.onValueChanged.RemoveListener(firstNameChangedAction);
+			LastNameInputField.onValueChanged.RemoveListener(lastNameChangedAction);
+			FirstNameInputField.onSelect.RemoveListener(firstNameSelectAction);
+            FirstNameInputField.onEndEdit.RemoveListener(nameEndEditAction);
+            LastNameInputField.onEndEdit.RemoveListener(nameEndEditAction);
 			ViewNavigation.OnLostFocus(false);
             screenHeightController.UnSubscribe();
             foreach (SoftMask mask in masks)
