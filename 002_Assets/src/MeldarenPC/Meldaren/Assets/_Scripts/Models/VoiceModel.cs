@@ -18,6 +18,7 @@ namespace Meldaren.Models
         public bool MicModalShown = false;
         public bool IsTransmittingAudio => Recorder.TransmitEnabled;
         bool IsReceivingAudio = false;
+        bool IsMicRequested = false;
         const float VoiceAmplitudeThreshold = 0.1f;
 
         public Action<bool> OnMicrophonePermissionEvent;
@@ -103,6 +104,7 @@ namespace Meldaren.Models
 
         public void ManageTrasmitVoice(bool isMicOn)
         {
+            IsMicRequested = isMicOn;
             if (MicrophonePermission.HasPermission)
             {
                 if (isMicOn && !punVoiceClient.Client.IsConnected)
@@ -136,6 +138,11 @@ namespace Meldaren.Models
         IEnumerator WaitForVoiceConnection()
         {
             yield return new WaitUntil(() => punVoiceClient.Client.IsConnected);
+
+            if (!IsMicRequested)
+            {
+                yield break;
+            }
 
             Recorder.RecordingEnabled = true;
             Recorder.TransmitEnabled = true;
