@@ -237,7 +237,7 @@ namespace Meldaren.Models
                 try
                 {
                     DateTime date = new DateTime(year, month, day);
-                    User.DOB = date.ToString("dd/MM/yyyy");
+                    User.DOB = date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     isDateOfBirthValid = true;
                 }
                 catch
