@@ -130,7 +130,7 @@ namespace Meldaren.UI
                 return;
             }
 
-            float correctAnswer = float.Parse(RingSliderRangeModel.RingData.RingData.Options[RingSliderRangeModel.RingData.RingData.Answer[0]]);
+            float correctAnswer = float.Parse(RingSliderRangeModel.RingData.RingData.Options[RingSliderRangeModel.RingData.RingData.Answer[0]], System.Globalization.CultureInfo.InvariantCulture);
             sliderRange.Init(RingSliderRangeModel.RingData.Parts, RingSliderRangeModel.RingData.TotalParts, correctAnswer, AudioController, PhotonController);
 
             RingSliderRangeController.PopulatedQuestion();
