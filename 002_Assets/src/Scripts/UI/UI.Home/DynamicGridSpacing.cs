@@ -52,7 +52,7 @@ namespace Meldaren.UI
             float totalCellSpace = cellWidth * columnCount;
 
             // Calculate initial horizontal spacing between columns
-            float horizontalSpacing = (contentWidth - totalCellSpace - totalPadding) / (columnCount - 1);
+            float horizontalSpacing = (contentWidth - totalCellSpace - totalPadding) / Mathf.Max(1, columnCount - 1);
 
             // If spacing is less than minimum, reduce column count and recalculate
             while (horizontalSpacing < minSpacing && columnCount > 1)
@@ -60,7 +60,7 @@ namespace Meldaren.UI
                 columnCount--;
                 gridLayout.constraintCount = columnCount;
                 totalCellSpace = cellWidth * columnCount;
-                horizontalSpacing = (contentWidth - totalCellSpace - totalPadding) / (columnCount - 1);
+                horizontalSpacing = (contentWidth - totalCellSpace - totalPadding) / Mathf.Max(1, columnCount - 1);
             }
 
             // Apply the final calculated spacing
