@@ -125,8 +125,11 @@ namespace Meldaren.UI
             sequence.Append(background.DOFade(1, 0.2f));
             sequence.AppendCallback(() =>
             {
+                Sequence showSequence = sequence;
                 SpawnGenius(() =>
                 {
+                    if (sequence != showSequence) return;
+                    sequence = DOTween.Sequence();
                     sequence.Append(popupRect.DOScale(Vector3.one, 0.25f).SetEase(popupCurve));
                 });
             });
