@@ -102,6 +102,17 @@ namespace Meldaren.Tests
 
                 var profiles = (JObject)Post("/test/records", new JObject())["profiles"];
                 Assert.Contains(profiles.Properties(), p => (string)p.Value["firstName"] == "Anna" && (string)p.Value["email"] == "anna@example.com");
+
+                // A name typed, then Home with the changes discarded: the profile keeps the saved name.
+                Until(scene, () => !scene.View("ModalView").IsVisible, "the alert closed");
+                Tap(scene, "MyProfileView.ButtonEditTapped");
+                Shown(scene, "EditMyProfileView");
+                Tap(scene, "EditMyProfileView.firstName Bea");
+                Tap(scene, "EditMyProfileView.ButtonHomeTapped");
+                Assert.Equal(Constants.TERM_DISCARD_MY_PROFILE_DESCRIPTION, Alert(scene));
+                Answer(scene, Constants.TERM_OK);
+                Shown(scene, "HomeRegisteredView");
+                Assert.Equal("Anna", scene.Get<GameRegistrationModel>().User.FirstName);
             }
             finally { End(scene); }
         }

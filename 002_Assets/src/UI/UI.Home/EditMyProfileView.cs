@@ -434,6 +434,7 @@ public class EditMyProfileView : HomeBaseView
             {
                 if (term == Constants.TERM_OK)
                 {
+                    GameRegistrationModel.GetStoredUserData();
                     confirm?.Invoke();
                     return;
                 }
