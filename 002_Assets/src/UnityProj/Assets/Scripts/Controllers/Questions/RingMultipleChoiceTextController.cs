@@ -25,7 +25,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -49,7 +49,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -73,7 +73,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -97,7 +97,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -121,7 +121,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
