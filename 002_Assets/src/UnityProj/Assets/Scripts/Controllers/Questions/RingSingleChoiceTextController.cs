@@ -26,7 +26,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -50,7 +50,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -74,7 +74,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -98,7 +98,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -122,7 +122,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
