@@ -24,7 +24,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -48,7 +48,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -73,7 +73,7 @@ namespace Meldaren.Controllers
             }
 
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
@@ -97,7 +97,7 @@ namespace Meldaren.Controllers
                 }
             }
 
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                 {
