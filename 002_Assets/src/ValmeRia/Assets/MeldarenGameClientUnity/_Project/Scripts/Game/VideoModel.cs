@@ -77,6 +77,7 @@ public class VideoModel : MonoBehaviour, Meldaren.Models.IModel
 		if (CategoryIntroVideoData == null && OnInitFailed != null)
 		{
 			OnInitFailed(this, "CategoryIntroVideoData is null");
+			return;
 		}
 
 		QuestionVideoPlayer.isLooping = true;
