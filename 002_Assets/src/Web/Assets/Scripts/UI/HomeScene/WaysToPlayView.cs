@@ -61,6 +61,8 @@ public class WaysToPlayView : HomeBaseView
             this.linkOpener.onLinkTapped -= this.OnSelected;
         }
 
+        SettingsModel.OnLanguageUpdated -= OnLanguageUpdated;
+
         if (thumbnails.Count > 0)
         {
             foreach (var thumbnail in thumbnails)
