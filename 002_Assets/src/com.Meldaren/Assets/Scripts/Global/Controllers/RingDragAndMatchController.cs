@@ -22,7 +22,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndMatchModel.SelectExtraTimeAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -44,7 +44,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndMatchModel.SelectSkipAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -66,7 +66,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndMatchModel.UpdateMatchOption(GameModel.GameData.CurrentPlayer.UserId, matchOptions);
@@ -88,7 +88,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndMatchModel.SubmitAnswer(GameModel.GameData.CurrentPlayer.UserId);
