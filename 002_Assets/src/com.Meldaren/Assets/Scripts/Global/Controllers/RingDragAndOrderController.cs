@@ -22,7 +22,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndOrderModel.SelectExtraTimeAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -44,7 +44,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndOrderModel.SelectSkipAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -66,7 +66,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndOrderModel.UpdateDropOption(GameModel.GameData.CurrentPlayer.UserId, dropOptions);
@@ -88,7 +88,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if(PhotonController.IsHostActive)
+            if(PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingDragAndOrderModel.SubmitAnswer(GameModel.GameData.CurrentPlayer.UserId);
