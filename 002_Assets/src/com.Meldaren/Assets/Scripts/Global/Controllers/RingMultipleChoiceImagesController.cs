@@ -21,7 +21,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingMultipleChoiceImagesModel.SelectAnswer(GameModel.GameData.CurrentPlayer.UserId, answer);
@@ -43,7 +43,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingMultipleChoiceImagesModel.SelectFiftyFiftyAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -65,7 +65,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingMultipleChoiceImagesModel.SelectExtraTimeAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -87,7 +87,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingMultipleChoiceImagesModel.SelectSkipAssist(GameModel.GameData.CurrentPlayer.UserId);
@@ -109,7 +109,7 @@ namespace Meldaren.Controllers
                     return;
                 }
             }
-            if (PhotonController.IsHostActive)
+            if (PhotonController == null || PhotonController.IsHostActive)
             {
                 if (GameModel != null)
                     RingMultipleChoiceImagesModel.SubmitAnswer(GameModel.GameData.CurrentPlayer.UserId);
