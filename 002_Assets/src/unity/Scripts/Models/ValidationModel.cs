@@ -111,6 +111,9 @@ public class ValidationModel : MonoBehaviour, IModel
                 if (response["status"].ToObject<string>() == "completed")
                 {
                     StartCoroutine(GetMessages(threadId, onSuccess, onError));
+                }else if (new[] { "failed", "expired", "cancelled" }.Contains(response["status"].ToObject<string>()))
+                {
+                    onError?.Invoke($"[Validation] Run ended with status {response["status"]}");
                 }else 
                 {
                     StartCoroutine(WaitForRun(threadId, runId, onSuccess, onError));
