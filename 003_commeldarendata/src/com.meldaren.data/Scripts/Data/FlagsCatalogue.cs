@@ -10,7 +10,7 @@ namespace Meldaren.Data
 
         public string GetFlagPath(string region)
         {
-            return Flags.Find(f => f.Region == region).AssetPath;
+            return Flags.Find(f => f.Region == region)?.AssetPath;
         }
     }
 }
