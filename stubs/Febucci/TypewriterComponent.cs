@@ -108,6 +108,7 @@ namespace Febucci.TextAnimatorCore.Typing
 {
     public enum ActionStatus
     {
+        Running,
         Completed,
         Skipped,
     }

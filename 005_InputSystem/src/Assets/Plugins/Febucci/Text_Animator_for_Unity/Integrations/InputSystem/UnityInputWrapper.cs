@@ -14,7 +14,7 @@ namespace Febucci.TextAnimatorForUnity.Actions
 			if (Input.anyKeyDown)
 				return ActionStatus.Completed;
 
-			return ActionStatus.Skipped;
+			return ActionStatus.Running;
 		}
 
 		public void Cancel()
